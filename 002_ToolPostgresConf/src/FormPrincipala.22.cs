@@ -1,0 +1,62 @@
+using System;
+using System.Management;
+using System.Net.Http;
+using System.Threading;
+using System.Windows.Forms;
+using LiveChartsCore;
+using LiveChartsCore.Geo;
+using LiveChartsCore.SkiaSharpView;
+using LiveChartsCore.SkiaSharpView.Painting.Effects;
+using LiveChartsCore.SkiaSharpView.WinForms;
+using Npgsql;
+using NpgsqlTypes;
+using PgCompactTable;
+using SkiaSharp;
+using ToolPostgresConf;
+using Timer = System.Windows.Forms.Timer;
+
+namespace ToolPostgresConf
+{
+    public partial class FormPrincipala : Form
+    {
+        /*----------------------------
+          API Kill Tranzactie dialog detalii tabel de asteptare
+        ------------------------------*/
+        
+        private async void BtnTerminaPid_Click()
+        {
+            // The prompt runs first; any answer other than Yes leaves the backend untouched and
+            // nothing is logged or refreshed.
+            if (MessageBox.Show($"Terminați forțat tranzacția cu PID {pid}?\n\n⚠️ ATENȚIE: Aceasta va anula toate modificările nesalvate!",
+                "Confirmare Kill", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
+            {
+                try
+                {
+                    // The @pid::int cast makes the server read the parameter as an integer, which
+                    // is the argument type pg_terminate_backend takes.
+                    await using var cmd = new NpgsqlCommand("SELECT pg_terminate_backend(@pid::int)", gf.directConn);
+                    cmd.Parameters.AddWithValue("pid", pid);
+                    var result = await cmd.ExecuteScalarAsync();
+                    // Logging, closing and refreshing happen only on a true result; false or any
+                    // other value skips all of them with no message.
+                    if (result is bool success && success)
+                    {
+                        MessageBox.Show($"Tranzacția {pid} a fost terminată.", "Succes", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        gf.eu.AdaugaInJurnal($"Tranzacție terminată din dialog detalii: PID {pid}");
+                        detailsForm.Close(); // Închide dialogul
+                        // The dialog closes before the refresh, so the list and dashboard are
+                        // reloaded after the terminated backend is gone.
+                        await gf.loadTransactions(); // Refresh lista
+                        await gf.updateDashboard(); // Refresh dashboard
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // Failures from the query or from the refresh calls are all shown here; the
+                    // dialog stays open if the error came before Close.
+                    MessageBox.Show($"Eroare: {ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+            }
+        }
+    }
+}
