@@ -71,7 +71,7 @@ public class PgTableCompactor : IDisposable
                 AND (@maxSize = 0 OR pg_total_relation_size(c.oid) <= @maxSize)
             ORDER BY pg_total_relation_size(c.oid) DESC";
 
-        await using var cmd = new NpgsqlCommand(sql, conn);
+        using var cmd = new NpgsqlCommand(sql, conn);
         cmd.Parameters.Add(new NpgsqlParameter("schema", NpgsqlDbType.Text) 
         { 
             Value = (object?)_options.Schema ?? DBNull.Value 
@@ -161,7 +161,7 @@ public class PgTableCompactor : IDisposable
                 free_percent
             FROM pgstattuple(quote_ident(@schema) || '.' || quote_ident(@table))";
 
-        await using var cmd = new NpgsqlCommand(sql, conn);
+        using var cmd = new NpgsqlCommand(sql, conn);
         cmd.Parameters.AddWithValue("schema", schema);
         cmd.Parameters.AddWithValue("table", table);
         // pgstattuple scans the whole table, so the timeout grows with table size.
@@ -215,7 +215,7 @@ public class PgTableCompactor : IDisposable
                 AND i.relkind = 'i'
             ORDER BY pg_relation_size(i.oid) ASC";
 
-        await using var listCmd = new NpgsqlCommand(listSql, conn);
+        using var listCmd = new NpgsqlCommand(listSql, conn);
         listCmd.Parameters.AddWithValue("schema", schema);
         listCmd.Parameters.AddWithValue("table", table);
 
@@ -250,7 +250,7 @@ public class PgTableCompactor : IDisposable
                         avg_leaf_density
                     FROM pgstatindex(quote_ident(@schema) || '.' || quote_ident(@index))";
 
-                await using var bloatCmd = new NpgsqlCommand(bloatSql, conn);
+                using var bloatCmd = new NpgsqlCommand(bloatSql, conn);
                 bloatCmd.Parameters.AddWithValue("schema", schema);
                 bloatCmd.Parameters.AddWithValue("index", name);
                 bloatCmd.CommandTimeout = 120;
@@ -274,7 +274,7 @@ public class PgTableCompactor : IDisposable
                         BloatPercent = bloatPercent,
                         IsUnique = unique,
                         IsPrimary = primary,
-                        IsPartial = def.Contains(" WHERE ", StringComparison.OrdinalIgnoreCase),
+                        IsPartial = def.IndexOf(" WHERE ", StringComparison.OrdinalIgnoreCase) >= 0,
                         IndexDef = def,
                         Tablespace = ts
                     });
@@ -324,7 +324,7 @@ public class PgTableCompactor : IDisposable
             // The doubly quoted name is passed as a text literal that PostgreSQL resolves to the
             // relation. For example, schema s and table T become '"s"."T"', so case and special
             // characters survive.
-            await using (var initSizeCmd = new NpgsqlCommand(
+            using (var initSizeCmd = new NpgsqlCommand(
                 $"SELECT pg_total_relation_size({QuoteLiteral($"{QuoteIdentifier(schema)}.{QuoteIdentifier(table)}")})", conn))
             {
                 // pg_total_relation_size returns bigint, which arrives as a boxed long.
@@ -372,7 +372,7 @@ public class PgTableCompactor : IDisposable
                     Message = "pg_repack în curs (online, fără blocare)..."
                 });
                 
-                await using var repackCmd = new NpgsqlCommand(
+                using var repackCmd = new NpgsqlCommand(
                     $"SELECT pg_repack.repack_table({QuoteLiteral($"{schema}.{table}")})", conn);
                 repackCmd.CommandTimeout = _options.CommandTimeoutSeconds;
                 await repackCmd.ExecuteNonQueryAsync(ct);
@@ -397,7 +397,7 @@ public class PgTableCompactor : IDisposable
                 _reporter.OnProgress(new CompactProgress
                 { Schema = schema, TableName = table, Phase = CompactPhase.Analyze });
                 
-                await using var analyzeCmd = new NpgsqlCommand($"ANALYZE {QuoteIdentifier(schema)}.{QuoteIdentifier(table)}", conn);
+                using var analyzeCmd = new NpgsqlCommand($"ANALYZE {QuoteIdentifier(schema)}.{QuoteIdentifier(table)}", conn);
                 analyzeCmd.CommandTimeout = _options.CommandTimeoutSeconds;
                 await analyzeCmd.ExecuteNonQueryAsync(ct);
             }
@@ -412,7 +412,7 @@ public class PgTableCompactor : IDisposable
                     Message = "REINDEX TABLE în curs..."
                 });
                 
-                await using var reindexCmd = new NpgsqlCommand($"REINDEX TABLE {QuoteIdentifier(schema)}.{QuoteIdentifier(table)}", conn);
+                using var reindexCmd = new NpgsqlCommand($"REINDEX TABLE {QuoteIdentifier(schema)}.{QuoteIdentifier(table)}", conn);
                 reindexCmd.CommandTimeout = _options.CommandTimeoutSeconds;
                 await reindexCmd.ExecuteNonQueryAsync(ct);
                 // This counts the one REINDEX TABLE command, not the number of indexes on the
@@ -421,7 +421,7 @@ public class PgTableCompactor : IDisposable
             }
 
             // Get final size
-            await using (var sizeCmd = new NpgsqlCommand(
+            using (var sizeCmd = new NpgsqlCommand(
                 $"SELECT pg_total_relation_size({QuoteLiteral($"{QuoteIdentifier(schema)}.{QuoteIdentifier(table)}")})", conn))
             {
                 result.FinalSize = (long)await sizeCmd.ExecuteScalarAsync(ct)!;
@@ -494,7 +494,7 @@ public class PgTableCompactor : IDisposable
             LIMIT 1";
             
         string firstColumn;
-        await using (var colCmd = new NpgsqlCommand(firstColumnSql, conn))
+        using (var colCmd = new NpgsqlCommand(firstColumnSql, conn))
         {
             colCmd.Parameters.AddWithValue("schema", schema);
             colCmd.Parameters.AddWithValue("table", table);
@@ -533,7 +533,7 @@ public class PgTableCompactor : IDisposable
 
                         var ctidsToUpdate = new List<string>();
             
-            await using (var selectCmd = new NpgsqlCommand(selectSql, conn))
+            using (var selectCmd = new NpgsqlCommand(selectSql, conn))
             {
                 selectCmd.CommandTimeout = _options.CommandTimeoutSeconds;
                 
@@ -556,7 +556,7 @@ public class PgTableCompactor : IDisposable
                 SET {QuoteIdentifier(firstColumn)} = t.{QuoteIdentifier(firstColumn)}
                 WHERE t.ctid = ANY(ARRAY[{string.Join(",", ctidsToUpdate.Select(c => $"'{c}'::tid"))}])";
 
-            await using (var updateCmd = new NpgsqlCommand(updateSql, conn))
+            using (var updateCmd = new NpgsqlCommand(updateSql, conn))
             {
                 updateCmd.CommandTimeout = _options.CommandTimeoutSeconds;
                 var rowsAffected = await updateCmd.ExecuteNonQueryAsync(ct);
@@ -653,7 +653,7 @@ public class PgTableCompactor : IDisposable
                     ? $"REINDEX INDEX CONCURRENTLY {QuoteIdentifier(schema)}.{QuoteIdentifier(index.IndexName)}"
                     : $"REINDEX INDEX {QuoteIdentifier(schema)}.{QuoteIdentifier(index.IndexName)}";
 
-                await using var cmd = new NpgsqlCommand(reindexSql, conn);
+                using var cmd = new NpgsqlCommand(reindexSql, conn);
                 cmd.CommandTimeout = _options.CommandTimeoutSeconds;
                 await cmd.ExecuteNonQueryAsync(ct);
                 indexSuccess = true;
@@ -668,7 +668,7 @@ public class PgTableCompactor : IDisposable
                     try
                     {
                         var reindexSql = $"REINDEX INDEX {QuoteIdentifier(schema)}.{QuoteIdentifier(index.IndexName)}";
-                        await using var cmd = new NpgsqlCommand(reindexSql, conn);
+                        using var cmd = new NpgsqlCommand(reindexSql, conn);
                         cmd.CommandTimeout = _options.CommandTimeoutSeconds;
                         await cmd.ExecuteNonQueryAsync(ct);
                         indexSuccess = true;
@@ -745,7 +745,7 @@ public class PgTableCompactor : IDisposable
 
         try
         {
-            await using var cmd = new NpgsqlCommand(sql, conn);
+            using var cmd = new NpgsqlCommand(sql, conn);
             await using var reader = await cmd.ExecuteReaderAsync(ct);
             
             while (await reader.ReadAsync(ct))
@@ -789,7 +789,7 @@ public class PgTableCompactor : IDisposable
                 AND c.relname = @table
             ORDER BY array_position(i.indkey, a.attnum)";
 
-        await using var cmd = new NpgsqlCommand(sql, conn);
+        using var cmd = new NpgsqlCommand(sql, conn);
         cmd.Parameters.AddWithValue("schema", schema);
         cmd.Parameters.AddWithValue("table", table);
 
@@ -810,7 +810,7 @@ public class PgTableCompactor : IDisposable
     private async Task<PostgresVersion> GetPostgresVersionAsync(NpgsqlConnection conn, CancellationToken ct)
     {
         var sql = "SHOW server_version";
-        await using var cmd = new NpgsqlCommand(sql, conn);
+        using var cmd = new NpgsqlCommand(sql, conn);
         
         var versionStr = (string)(await cmd.ExecuteScalarAsync(ct))!;
         // server_version is split on dots. For example, "16.2" gives Major 16 and Minor 2. A first
@@ -830,7 +830,7 @@ public class PgTableCompactor : IDisposable
     {
         // Check if extension exists
         var checkSql = "SELECT 1 FROM pg_extension WHERE extname = 'pgstattuple'";
-        await using var checkCmd = new NpgsqlCommand(checkSql, conn);
+        using var checkCmd = new NpgsqlCommand(checkSql, conn);
         var exists = await checkCmd.ExecuteScalarAsync(ct);
         
         // ExecuteScalarAsync returns null when no row matches, meaning the extension is not
@@ -840,7 +840,7 @@ public class PgTableCompactor : IDisposable
             // Try to create
             try
             {
-                await using var createCmd = new NpgsqlCommand(
+                using var createCmd = new NpgsqlCommand(
                     "CREATE EXTENSION IF NOT EXISTS pgstattuple", conn);
                 await createCmd.ExecuteNonQueryAsync(ct);
             }
@@ -857,7 +857,7 @@ public class PgTableCompactor : IDisposable
 
     private async Task<bool> CheckExtensionExistsAsync(NpgsqlConnection conn, string extensionName, CancellationToken ct)
     {
-        await using var cmd = new NpgsqlCommand(
+        using var cmd = new NpgsqlCommand(
             "SELECT 1 FROM pg_extension WHERE extname = @ext", conn);
         cmd.Parameters.AddWithValue("ext", extensionName);
         
@@ -872,9 +872,9 @@ public class PgTableCompactor : IDisposable
         var fullTableName = QuoteIdentifier(schema) + "." + QuoteIdentifier(table);
         // The temp and old-table names each get their own 8-hex-character suffix, so repeated or
         // concurrent runs do not collide on names.
-        var tempSuffix = Guid.NewGuid().ToString("N")[..8];
+        var tempSuffix = Guid.NewGuid().ToString("N").Substring(0, 8);
         var tempTableName = QuoteIdentifier(schema) + "." + QuoteIdentifier($"_compact_temp_{table}_{tempSuffix}");
-        var oldTableSuffix = Guid.NewGuid().ToString("N")[..8];
+        var oldTableSuffix = Guid.NewGuid().ToString("N").Substring(0, 8);
 
         try
         {
@@ -909,7 +909,7 @@ public class PgTableCompactor : IDisposable
                 AND d.objid != d.refobjid  -- exclude self
                 LIMIT 20";
 
-            await using var depCheckCmd = new NpgsqlCommand(depCheckSql, conn);
+            using var depCheckCmd = new NpgsqlCommand(depCheckSql, conn);
             depCheckCmd.Parameters.AddWithValue("schema", schema);
             depCheckCmd.Parameters.AddWithValue("table", table);
 
@@ -934,7 +934,7 @@ public class PgTableCompactor : IDisposable
                 AND n.nspname = @schema
                 AND t.relname = @table";
 
-            await using var fkCheckCmd = new NpgsqlCommand(fkCheckSql, conn);
+            using var fkCheckCmd = new NpgsqlCommand(fkCheckSql, conn);
             fkCheckCmd.Parameters.AddWithValue("schema", schema);
             fkCheckCmd.Parameters.AddWithValue("table", table);
             var referencingFKs = Convert.ToInt32(await fkCheckCmd.ExecuteScalarAsync(ct));
@@ -949,7 +949,7 @@ public class PgTableCompactor : IDisposable
                 JOIN pg_namespace n ON n.oid = t.relnamespace
                 WHERE n.nspname = @schema AND t.relname = @table";
 
-            await using var viewCheckCmd = new NpgsqlCommand(viewCheckSql, conn);
+            using var viewCheckCmd = new NpgsqlCommand(viewCheckSql, conn);
             viewCheckCmd.Parameters.AddWithValue("schema", schema);
             viewCheckCmd.Parameters.AddWithValue("table", table);
             var dependentViews = Convert.ToInt32(await viewCheckCmd.ExecuteScalarAsync(ct));
@@ -968,7 +968,7 @@ public class PgTableCompactor : IDisposable
 
                 _reporter.OnWarning(
                     $"Tabela {schema}.{table} are dependențe ({string.Join(", ", reasons)}) - se face VACUUM FULL în loc de recreare.");
-                await using var vacuumCmd = new NpgsqlCommand($"VACUUM FULL {fullTableName}", conn);
+                using var vacuumCmd = new NpgsqlCommand($"VACUUM FULL {fullTableName}", conn);
                 vacuumCmd.CommandTimeout = _options.CommandTimeoutSeconds;
                 await vacuumCmd.ExecuteNonQueryAsync(ct);
                 return;
@@ -983,7 +983,7 @@ public class PgTableCompactor : IDisposable
             });
 
             // Create temp table with same structure
-            await using var createCmd = new NpgsqlCommand(
+            using var createCmd = new NpgsqlCommand(
                 $"CREATE TABLE {tempTableName} (LIKE {fullTableName} INCLUDING ALL)", conn);
             createCmd.CommandTimeout = _options.CommandTimeoutSeconds;
             await createCmd.ExecuteNonQueryAsync(ct);
@@ -997,7 +997,7 @@ public class PgTableCompactor : IDisposable
             });
 
             // Copy data - much faster than row-by-row update
-            await using var insertCmd = new NpgsqlCommand(
+            using var insertCmd = new NpgsqlCommand(
                 $"INSERT INTO {tempTableName} SELECT * FROM {fullTableName}", conn);
             insertCmd.CommandTimeout = _options.CommandTimeoutSeconds;
             
@@ -1018,7 +1018,7 @@ public class PgTableCompactor : IDisposable
             var oldTableName = $"_compact_old_{table}_{oldTableSuffix}";
             // The original table is renamed aside first, so the compacted copy can take the
             // original name. Both renames are sent in one command.
-            await using var renameCmd = new NpgsqlCommand(
+            using var renameCmd = new NpgsqlCommand(
                 $@"
                 ALTER TABLE {fullTableName} RENAME TO {QuoteIdentifier(oldTableName)};
                 ALTER TABLE {tempTableName} RENAME TO {QuoteIdentifier(table)}", conn);
@@ -1034,7 +1034,7 @@ public class PgTableCompactor : IDisposable
                 Message = "Șterg tabela veche..."
             });
 
-            await using var dropCmd = new NpgsqlCommand($"DROP TABLE IF EXISTS {QuoteIdentifier(schema)}.{QuoteIdentifier(oldTableName)}", conn);
+            using var dropCmd = new NpgsqlCommand($"DROP TABLE IF EXISTS {QuoteIdentifier(schema)}.{QuoteIdentifier(oldTableName)}", conn);
             dropCmd.CommandTimeout = _options.CommandTimeoutSeconds;
             await dropCmd.ExecuteNonQueryAsync(ct);
 
@@ -1053,7 +1053,7 @@ public class PgTableCompactor : IDisposable
             // Cleanup on error
             try
             {
-                await using var cleanupCmd = new NpgsqlCommand($"DROP TABLE IF EXISTS {tempTableName};", conn);
+                using var cleanupCmd = new NpgsqlCommand($"DROP TABLE IF EXISTS {tempTableName};", conn);
                 // CancellationToken.None lets the cleanup still run when the failure was a
                 // cancellation. IF EXISTS covers a failure that happened before the temp table was
                 // created.
@@ -1073,7 +1073,7 @@ public class PgTableCompactor : IDisposable
             // Cleanup on error
             try
             {
-                await using var cleanupCmd = new NpgsqlCommand($"DROP TABLE IF EXISTS {tempTableName};", conn);
+                using var cleanupCmd = new NpgsqlCommand($"DROP TABLE IF EXISTS {tempTableName};", conn);
                 await cleanupCmd.ExecuteNonQueryAsync(CancellationToken.None);
             }
             catch { /* ignore cleanup errors */ }
@@ -1099,7 +1099,7 @@ public class PgTableCompactor : IDisposable
 
         foreach (var sql in commands)
         {
-            await using var cmd = new NpgsqlCommand(sql, conn);
+            using var cmd = new NpgsqlCommand(sql, conn);
             await cmd.ExecuteNonQueryAsync(ct);
         }
     }

@@ -1,0 +1,53 @@
+using Npgsql;
+using PgCompactTable;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>The local server that .ci/run starts; PGHOST, PGPORT, PGUSER and PGPASSWORD override it.</summary>
+internal static class Db
+{
+    internal static string Host => Environment.GetEnvironmentVariable("PGHOST") ?? "localhost";
+    internal static int Port => int.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
+    internal static string User => Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
+    internal static string Password => Environment.GetEnvironmentVariable("PGPASSWORD") ?? "postgres";
+
+    internal static CompactOptions Options(string? schema) => new()
+    {
+        Host = Host, Port = Port, Database = "postgres", Username = User, Password = Password, Schema = schema
+    };
+
+    internal static NpgsqlConnection Open()
+    {
+        var conn = new NpgsqlConnection(Options(null).GetConnectionString());
+        conn.Open();
+        return conn;
+    }
+
+    internal static void Exec(string sql)
+    {
+        using var conn = Open();
+        using var cmd = new NpgsqlCommand(sql, conn) { CommandTimeout = 300 };
+        cmd.ExecuteNonQuery();
+    }
+
+    internal static T Scalar<T>(string sql)
+    {
+        using var conn = Open();
+        using var cmd = new NpgsqlCommand(sql, conn);
+        return (T)Convert.ChangeType(cmd.ExecuteScalar()!, typeof(T));
+    }
+
+    /// <summary>A fresh schema with table <c>name</c> (id primary key, text payload) of 20,000 rows, of which
+    /// all but every tenth are deleted and vacuumed when <c>bloated</c>.</summary>
+    internal static void SeedTable(string schema, string name, bool bloated)
+    {
+        Exec($"CREATE SCHEMA IF NOT EXISTS {schema}; DROP TABLE IF EXISTS {schema}.{name} CASCADE;" +
+             $"CREATE TABLE {schema}.{name} (id int PRIMARY KEY, payload text);" +
+             $"INSERT INTO {schema}.{name} SELECT g, repeat('x', 100) FROM generate_series(1, 20000) g;");
+        if (bloated)
+            Exec($"DELETE FROM {schema}.{name} WHERE id % 10 <> 0");
+        Exec($"VACUUM {schema}.{name}");
+    }
+
+    internal static void DropSchema(string schema) => Exec($"DROP SCHEMA IF EXISTS {schema} CASCADE");
+}

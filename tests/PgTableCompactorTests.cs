@@ -1,0 +1,169 @@
+using PgCompactTable;
+using Xunit;
+
+public class PgTableCompactorTests
+{
+    private sealed class Recorder : ICompactProgressReporter
+    {
+        public readonly List<string> Completed = new();
+        public readonly List<string> Errors = new();
+        public readonly List<CompactPhase> Phases = new();
+        public void OnProgress(CompactProgress progress) => Phases.Add(progress.Phase);
+        public void OnTableStart(string schema, string table, TableBloatInfo bloatInfo) { }
+        public void OnTableComplete(CompactResult result) => Completed.Add($"{result.Schema}.{result.TableName}");
+        public void OnIndexStart(string schema, string indexName, IndexBloatInfo bloatInfo) { }
+        public void OnIndexComplete(string schema, string indexName, bool success, TimeSpan duration) { }
+        public void OnReplicationWait(ReplicationStats stats, TimeSpan waitTime) { }
+        public void OnWarning(string message) { }
+        public void OnError(string message, Exception? ex = null) => Errors.Add(message);
+    }
+
+    private static async Task<PgTableCompactor> Started(CompactOptions options, ICompactProgressReporter? reporter = null)
+    {
+        var compactor = new PgTableCompactor(options, reporter);
+        await compactor.InitializeAsync();
+        return compactor;
+    }
+
+    [Fact]
+    public async Task InitializeAsync_installs_pgstattuple_and_methods_need_it_first()
+    {
+        Db.Exec("DROP EXTENSION IF EXISTS pgstattuple");
+        using var notStarted = new PgTableCompactor(Db.Options(null));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => notStarted.GetBloatedTablesAsync());
+
+        using var compactor = await Started(Db.Options(null));
+        Assert.Equal(1, Db.Scalar<int>("SELECT count(*) FROM pg_extension WHERE extname = 'pgstattuple'"));
+    }
+
+    [Fact]
+    public async Task InitializeAsync_fails_on_a_wrong_password()
+    {
+        var options = Db.Options(null);
+        options.Password = "not-the-password";
+        using var compactor = new PgTableCompactor(options);
+        await Assert.ThrowsAnyAsync<Exception>(() => compactor.InitializeAsync());
+    }
+
+    [Fact]
+    public async Task GetBloatedTablesAsync_finds_bloat_within_schema_and_threshold()
+    {
+        Db.SeedTable("ptc_scan", "bloated", bloated: true);
+        Db.SeedTable("ptc_scan", "healthy", bloated: false);
+        Db.SeedTable("ptc_scan_other", "bloated", bloated: true);
+        try
+        {
+            using var compactor = await Started(Db.Options("ptc_scan"));
+            var tables = await compactor.GetBloatedTablesAsync();
+
+            var found = Assert.Single(tables);
+            Assert.Equal("ptc_scan.bloated", found.FullName);
+            Assert.InRange(found.BloatPercent, 80, 100);
+            Assert.True(found.ReclaimableBytes > found.TupleLen);
+            Assert.Equal(2000, found.TupleCount);
+            Assert.Equal(Db.Scalar<long>("SELECT pg_total_relation_size('ptc_scan.bloated')"), found.TableSize);
+
+            var options = Db.Options("ptc_scan");
+            options.MinBloatPercent = 99.9;
+            using var strict = await Started(options);
+            Assert.Empty(await strict.GetBloatedTablesAsync());
+        }
+        finally
+        {
+            Db.DropSchema("ptc_scan");
+            Db.DropSchema("ptc_scan_other");
+        }
+    }
+
+    [Fact]
+    public async Task GetIndexBloatInfoAsync_reports_a_bloated_btree()
+    {
+        Db.SeedTable("ptc_index", "t", bloated: true);
+        try
+        {
+            using var compactor = await Started(Db.Options("ptc_index"));
+            using var conn = Db.Open();
+            var index = Assert.Single(await compactor.GetIndexBloatInfoAsync(conn, "ptc_index", "t"));
+
+            Assert.Equal("t_pkey", index.IndexName);
+            Assert.True(index.IsPrimary && index.IsUnique && !index.IsPartial);
+            Assert.InRange(index.BloatPercent, 50, 100);
+            Assert.True(index.ReclaimableBytes > 0 && index.ReclaimableBytes < index.IndexSize);
+        }
+        finally { Db.DropSchema("ptc_index"); }
+    }
+
+    [Fact]
+    public async Task CompactTableAsync_shrinks_the_table_and_keeps_its_rows()
+    {
+        Db.SeedTable("ptc_compact", "t", bloated: true);
+        try
+        {
+            long before = Db.Scalar<long>("SELECT pg_total_relation_size('ptc_compact.t')");
+
+            var dry = Db.Options("ptc_compact");
+            dry.DryRun = true;
+            using (var dryRun = await Started(dry))
+            {
+                var result = await dryRun.CompactTableAsync("ptc_compact", "t");
+                Assert.True(result.Success);
+                Assert.Equal(0, result.BytesReclaimed);
+                Assert.Equal(before, Db.Scalar<long>("SELECT pg_total_relation_size('ptc_compact.t')"));
+            }
+
+            using var compactor = await Started(Db.Options("ptc_compact"));
+            var compacted = await compactor.CompactTableAsync("ptc_compact", "t");
+
+            Assert.True(compacted.Success, compacted.ErrorMessage);
+            Assert.Equal(before, compacted.InitialSize);
+            Assert.True(compacted.FinalSize < before);
+            Assert.True(compacted.BytesReclaimed > 0);
+            Assert.Equal(before, Db.Scalar<long>("SELECT pg_total_relation_size('ptc_compact.t')") + compacted.BytesReclaimed);
+            Assert.Equal(2000, Db.Scalar<int>("SELECT count(*) FROM ptc_compact.t WHERE id % 10 = 0"));
+            Assert.Equal(2000, Db.Scalar<int>("SELECT count(*) FROM ptc_compact.t"));
+        }
+        finally { Db.DropSchema("ptc_compact"); }
+    }
+
+    [Fact]
+    public async Task CompactTableAsync_skips_below_threshold_and_reports_a_missing_table()
+    {
+        Db.SeedTable("ptc_rules", "healthy", bloated: false);
+        try
+        {
+            var recorder = new Recorder();
+            using var compactor = await Started(Db.Options("ptc_rules"), recorder);
+
+            var skipped = await compactor.CompactTableAsync("ptc_rules", "healthy");
+            Assert.True(skipped.Success);
+            Assert.Contains("sub prag", skipped.ErrorMessage);
+            Assert.Equal([CompactPhase.Skipped], recorder.Phases);
+
+            var missing = await compactor.CompactTableAsync("ptc_rules", "absent");
+            Assert.False(missing.Success);
+            Assert.Single(recorder.Errors);
+            Assert.Equal(["ptc_rules.healthy", "ptc_rules.absent"], recorder.Completed);
+        }
+        finally { Db.DropSchema("ptc_rules"); }
+    }
+
+    [Fact]
+    public async Task CompactAllAsync_compacts_each_bloated_table_once()
+    {
+        Db.SeedTable("ptc_all", "a", bloated: true);
+        Db.SeedTable("ptc_all", "b", bloated: true);
+        Db.SeedTable("ptc_all", "healthy", bloated: false);
+        try
+        {
+            var recorder = new Recorder();
+            using var compactor = await Started(Db.Options("ptc_all"), recorder);
+            var results = await compactor.CompactAllAsync();
+
+            Assert.Equal(["ptc_all.a", "ptc_all.b"], results.Select(r => $"{r.Schema}.{r.TableName}").OrderBy(n => n));
+            Assert.All(results, r => Assert.True(r.Success && r.BytesReclaimed > 0, r.ErrorMessage));
+            Assert.Equal(["ptc_all.a", "ptc_all.b"], recorder.Completed.OrderBy(n => n));
+            Assert.Empty(recorder.Errors);
+        }
+        finally { Db.DropSchema("ptc_all"); }
+    }
+}
