@@ -6,7 +6,6 @@ using System.Drawing.Drawing2D;
 using System.IO.Compression;
 using System.Management;
 using System.Net.NetworkInformation;
-using System.Runtime.InteropServices.JavaScript;
 using System.Security.Principal;
 using System.Text;
 using System.Text.Json;
@@ -25,9 +24,6 @@ namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form
     {
-        private bool showingSQLAnalysis = false;
-        private Dictionary<int, ErrorDetail> errorDetailsByRow = new Dictionary<int, ErrorDetail>();
-        private DataGridView dataGridViewProcese;
 
         /// <summary>
         /// Rebuilds the grid for the slow-statement view: info rows on top, then up to 20

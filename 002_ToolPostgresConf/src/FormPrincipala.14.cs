@@ -20,20 +20,6 @@ namespace ToolPostgresConf
             try
             {
             string schemaSelectata = comboBoxFirme.SelectedItem?.ToString() ?? "";
-            // The handlers replace or clear compactor: Scan, Compact, Reindex All and temp cleanup
-            // each create a new one, and Cancel sets it to null. While it is null, the loaders and
-            // most buttons return without doing anything.
-            var compactor = (PgCompactTable.CompactTable?)null;
-            // A new cts is created at the start of each long operation and disposed and nulled in
-            // its finally, so Cancel has an effect only while an operation is running.
-            var cts = (CancellationTokenSource?)null;
-            List<PgCompactTable.TableBloatInfo> bloatedTables = new();
-            List<PgCompactTable.IndexBloatInfo> bloatedIndexes = new();
-            // These totals are the denominators of the dashboard gauges. They stay 0 until the
-            // first scan.
-            int totalTablesInSchema = 0, totalIndexesInSchema = 0;
-            List<string> compactWarnings = new(), compactErrors = new();
-            NpgsqlConnection? directConn = null;
 
             formCompactare.Text = "Compactare & Monitorizare PostgreSQL";
             formCompactare.Size = new Size(1250, 750);
@@ -79,50 +65,29 @@ namespace ToolPostgresConf
                 return Color.FromArgb(255, blue, 0);
             };
 
-            // Redraws the whole bitmap on every update. The colored sweep is proportional to the
-            // value over the 270 degree track, so 40% gives 108 degrees.
-            Action<PictureBox, double> updateGauge = (pb, percent) => {
-                var bmp = new Bitmap(44, 44);
-                using (var g = Graphics.FromImage(bmp))
-                {
-                    g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-                    g.Clear(Color.Transparent);
-                    using (var p = new Pen(Color.LightGray, 6)) { g.DrawArc(p, 4, 4, 35, 35, 135, 270); }
-                    using (var p2 = new Pen(getGradientColor(percent), 6)) { g.DrawArc(p2, 4, 4, 35, 35, 135, (float)(270 * percent / 100.0)); }
-                    string pctText = percent.ToString("F0") + "%";
-                    var font = new Font(Font.FontFamily, 7, FontStyle.Bold);
-                    var sz = g.MeasureString(pctText, font);
-                    // The +6 offset moves the text below center, toward the open gap of the arc.
-                    g.DrawString(pctText, font, Brushes.Black, (44 - sz.Width) / 2, (44 - sz.Height) / 2 + 6);
-                }
-                // The previous bitmap is disposed before it is replaced, so repeated updates do
-                // not pile up images.
-                pb.Image?.Dispose();
-                pb.Image = bmp;
-            };
 
             var pnlTableBloat = new Panel { Width = 150, Height = 58, BackColor = Color.White, Margin = new Padding(3) };
             // The border is drawn at Width-1 and Height-1 so the right and bottom edges fall
             // inside the panel and are not clipped.
-            pnlTableBloat.Paint += (s, e) => { using var p = new Pen(Color.FromArgb(200, 200, 200)); e.Graphics.DrawRectangle(p, 0, 0, pnlTableBloat.Width - 1, pnlTableBloat.Height - 1); };
+            pnlTableBloat.Paint += (s, e) => PnlTableBloat_Paint(s, e, pnlTableBloat);
             var pbTableBloat = createGaugePb();
             var lblTableBloatText = new Label { Text = "Table Bloat\n--", Location = new Point(52, 12), AutoSize = true, Font = new Font(Font.FontFamily, 9) };
             pnlTableBloat.Controls.AddRange(new Control[] { pbTableBloat, lblTableBloatText });
 
             var pnlIndexBloat = new Panel { Width = 150, Height = 58, BackColor = Color.White, Margin = new Padding(3) };
-            pnlIndexBloat.Paint += (s, e) => { using var p = new Pen(Color.FromArgb(200, 200, 200)); e.Graphics.DrawRectangle(p, 0, 0, pnlIndexBloat.Width - 1, pnlIndexBloat.Height - 1); };
+            pnlIndexBloat.Paint += (s, e) => PnlIndexBloat_Paint(s, e, pnlIndexBloat);
             var pbIndexBloat = createGaugePb();
             var lblIndexBloatText = new Label { Text = "Index Bloat\n--", Location = new Point(52, 12), AutoSize = true, Font = new Font(Font.FontFamily, 9) };
             pnlIndexBloat.Controls.AddRange(new Control[] { pbIndexBloat, lblIndexBloatText });
 
             var pnlLongTrans = new Panel { Width = 160, Height = 58, BackColor = Color.White, Margin = new Padding(3) };
-            pnlLongTrans.Paint += (s, e) => { using var p = new Pen(Color.FromArgb(200, 200, 200)); e.Graphics.DrawRectangle(p, 0, 0, pnlLongTrans.Width - 1, pnlLongTrans.Height - 1); };
+            pnlLongTrans.Paint += (s, e) => PnlLongTrans_Paint(s, e, pnlLongTrans);
             var pbLongTrans = createGaugePb();
             var lblLongTransText = new Label { Text = "Tranzactii\nLungi: --", Location = new Point(52, 12), AutoSize = true, Font = new Font(Font.FontFamily, 9) };
             pnlLongTrans.Controls.AddRange(new Control[] { pbLongTrans, lblLongTransText });
 
             var pnlConnections = new Panel { Width = 160, Height = 58, BackColor = Color.White, Margin = new Padding(3) };
-            pnlConnections.Paint += (s, e) => { using var p = new Pen(Color.FromArgb(200, 200, 200)); e.Graphics.DrawRectangle(p, 0, 0, pnlConnections.Width - 1, pnlConnections.Height - 1); };
+            pnlConnections.Paint += (s, e) => PnlConnections_Paint(s, e, pnlConnections);
             var pbConnections = createGaugePb();
             var lblConnText = new Label { Text = "Conexiuni\n--", Location = new Point(52, 12), AutoSize = true, Font = new Font(Font.FontFamily, 9) };
             pnlConnections.Controls.AddRange(new Control[] { pbConnections, lblConnText });
@@ -153,7 +118,6 @@ namespace ToolPostgresConf
             var btnCancel = new Button { Text = "⏹ Anulare", Width = 85, Height = 28, Enabled = false };
             var btnCleanupTemp = new Button { Text = "🧹 Curăță Temp", Width = 110, Height = 28, Enabled = false };
             var lblTempWarning = new Label { Text = "", AutoSize = true, ForeColor = Color.DarkRed, Padding = new Padding(5, 8, 0, 0), Visible = false, MinimumSize = new Size(120, 0) };
-            var tempElements = new List<(string type, string name, bool isCandidate, string reason)>();
             topPanel.Controls.AddRange(new Control[] { lblSchema, lblMinBloat, numMinBloat, chkProcessIndexes, chkDryRun, chkForceDeps, btnScan, btnCompact, btnReindex, btnCancel, btnCleanupTemp, lblTempWarning });
             mainLayout.Controls.Add(topPanel, 0, 1);
 
@@ -326,392 +290,48 @@ namespace ToolPostgresConf
 
             formCompactare.Controls.Add(mainLayout);
 
-            // === DASHBOARD & DATA LOADING ===
-            Func<Task> updateDashboard = async () =>
+            // === VERSION B: one l holds the window's state; its handlers do every job ===
+            var ctx = new l
             {
-                // Gauge percent is the share of objects over the threshold. For example, 5 bloated
-                // out of 40 tables gives 12.5%. A total of 0 gives 0 instead of dividing by zero.
-                double pctTabele = totalTablesInSchema > 0 ? bloatedTables.Count * 100.0 / totalTablesInSchema : 0;
-                double pctIndexuri = totalIndexesInSchema > 0 ? bloatedIndexes.Count * 100.0 / totalIndexesInSchema : 0;
-                updateGauge(pbTableBloat, pctTabele);
-                lblTableBloatText.Text = $"Table Bloat\n{bloatedTables.Count}/{totalTablesInSchema}";
-                updateGauge(pbIndexBloat, pctIndexuri);
-                lblIndexBloatText.Text = $"Index Bloat\n{bloatedIndexes.Count}/{totalIndexesInSchema}";
-                // The bloat gauges update even before a scan. The connection gauge needs a
-                // compactor, and any failure there resets it to "--".
-                if (compactor == null) return;
-                try
-                {
-                    var (active, max) = await compactor.GetConnectionStats();
-                    updateGauge(pbConnections, max > 0 ? active * 100.0 / max : 0);
-                    lblConnText.Text = $"Conexiuni\n{active}/{max}";
-                }
-                catch { lblConnText.Text = "Conexiuni\n--"; }
+                eu = this, formCompactare = formCompactare, schemaSelectata = schemaSelectata,
+                numMinBloat = numMinBloat, chkProcessIndexes = chkProcessIndexes, chkDryRun = chkDryRun, chkForceDeps = chkForceDeps,
+                btnScan = btnScan, btnCompact = btnCompact, btnReindex = btnReindex, btnReindexSelected = btnReindexSelected,
+                btnCancel = btnCancel, btnCleanupTemp = btnCleanupTemp, lblTempWarning = lblTempWarning,
+                dgvTables = dgvTables, dgvIndexes = dgvIndexes, dgvTransactions = dgvTransactions,
+                btnDetailsTrans = btnDetailsTrans, btnKillTrans = btnKillTrans,
+                numAvThreshold = numAvThreshold, numAvScaleFactor = numAvScaleFactor, numAvCostDelay = numAvCostDelay, numAvCostLimit = numAvCostLimit,
+                btnApplyAutovacuum = btnApplyAutovacuum, lblAvStatus = lblAvStatus,
+                lblCurrentTable = lblCurrentTable, lblProgressPct = lblProgressPct, progressBar = progressBar, lblStatus = lblStatus
             };
+            ctx.updateDashboard = () => UpdateDashboardGraficar(ctx.directConn, ctx.totalTablesInSchema, ctx.bloatedTables, lblTableBloatText,
+                (pb, percent) => UpdateGaugeImage(pb, percent, getGradientColor), pbTableBloat, ctx.totalIndexesInSchema, ctx.bloatedIndexes,
+                lblIndexBloatText, pbIndexBloat, lblLongTransText, pbLongTrans, lblConnText, pbConnections);
+            ctx.loadTransactions = () => LoadTransactions(dgvTransactions, btnKillTrans, btnDetailsTrans, lblStatus, ctx.directConn);
+            ctx.loadAutovacuumSettings = () => LoadAutovacuumSettings(dgvAutovacuum, criticalTables, lblStatsWarning, btnAnalyzeCritical, ctx.directConn, lblStatus);
+            ctx.detectTempElements = () => DetectTempElements(ctx.tempElements, btnCleanupTemp, lblTempWarning, ctx.directConn);
+            Func<List<(string Schema, string TableName)>, Task> ruleazaAnalyze = tinte => RuleazaAnalyze(tinte, ctx.directConn, ctx.loadAutovacuumSettings);
 
-            // On success the shared list is replaced, and the cleanup handler later reads it. The
-            // cleanup button is enabled only when at least one element was found.
-            Func<Task> detectTempElements = async () =>
-            {
-                if (compactor == null) return;
-                try
-                {
-                    var elemente = await compactor.DetectTempElements();
-                    tempElements.Clear();
-                    tempElements.AddRange(elemente);
-                    lblTempWarning.Text = tempElements.Count > 0 ? $"⚠ {tempElements.Count} elemente temporare" : "";
-                    lblTempWarning.Visible = tempElements.Count > 0;
-                    btnCleanupTemp.Enabled = tempElements.Count > 0;
-                }
-                catch (Exception ex) { lblTempWarning.Text = $"✗ {ex.Message}"; lblTempWarning.Visible = true; }
-            };
-
-            Func<Task> loadTransactions = async () =>
-            {
-                if (compactor == null) return;
-                try
-                {
-                    var tranzactii = await compactor.GetLongTransactions();
-                    dgvTransactions.Rows.Clear();
-                    foreach (var t in tranzactii) dgvTransactions.Rows.Add(t.pid, t.usename, t.datname, t.application_name, t.client_addr, t.state, t.wait_event, t.duration, t.query);
-                    // Each long transaction adds 10% to the gauge, capped at 100. For example, 3
-                    // transactions give 30%, and 12 give 100%.
-                    updateGauge(pbLongTrans, Math.Min(100, tranzactii.Count * 10.0));
-                    lblLongTransText.Text = $"Tranzactii\nLungi: {tranzactii.Count}";
-                }
-                catch (Exception ex) { lblStatus.Text = $"✗ Eroare: {ex.Message}"; }
-            };
-
-            Func<Task> loadAutovacuumSettings = async () =>
-            {
-                if (compactor == null) return;
-                try
-                {
-                    var setari = await compactor.GetAutovacuumStats(schemaSelectata);
-                    dgvAutovacuum.Rows.Clear();
-                    // The critical list is rebuilt on every load. Because the "all critical"
-                    // button passes this same list object, a reload during an ANALYZE changes what
-                    // that run sees.
-                    criticalTables.Clear();
-                    foreach (var a in setari)
-                    {
-                        dgvAutovacuum.Rows.Add(a.schemaname, a.relname, a.stare, a.n_live_tup, a.threshold, a.scale_factor, a.last_vacuum, a.last_analyze);
-                        if (a.critica) criticalTables.Add((a.schemaname, a.relname));
-                    }
-                    lblStatsWarning.Text = criticalTables.Count > 0 ? $"⛔ {criticalTables.Count} tabele cu statistici critice" : "✅ Statistici OK";
-                    lblStatsWarning.ForeColor = criticalTables.Count > 0 ? Color.DarkRed : Color.DarkGreen;
-                    btnAnalyzeCritical.Enabled = criticalTables.Count > 0;
-                }
-                catch (Exception ex) { lblStatsWarning.Text = $"✗ Eroare: {ex.Message}"; }
-            };
-
-            // === RULE ANALYZE ===
-            Func<List<(string schema, string table)>, Task> ruleazaAnalyze = async (tabele) =>
-            {
-                // An empty list or a missing compactor returns with no UI change.
-                if (compactor == null || tabele.Count == 0) return;
-                dgvAutovacuum.Invoke(() => { progressBar.Value = 0; lblCurrentTable.Text = "Analyze-uri în curs..."; lblProgressPct.Text = "0%"; });
-                // The ANALYZE calls run on the thread pool. Each progress message is marshaled
-                // back to the UI thread through Invoke.
-                long exa = await Task.Run(async () => await compactor.RuleazaAnalyzeManual(tabele, msg =>
-                {
-                    dgvAutovacuum.Invoke(() => lblCurrentTable.Text = msg);
-                }));
-                dgvAutovacuum.Invoke(() => { progressBar.Value = progressBar.Maximum; lblProgressPct.Text = "100%"; lblStatus.Text = $"✅ ANALYZE terminat pentru {tabele.Count} tabele!"; MessageBox.Show($"ANALYZE terminat pentru {tabele.Count} tabele.", "Succes", MessageBoxButtons.OK, MessageBoxIcon.Information); });
-                // Refresh automat după ANALYZE
-                _ = loadAutovacuumSettings();
-            };
-
-            dgvAutovacuum.SelectionChanged += (s, ev) =>
-            {
-                bool has = dgvAutovacuum.SelectedRows.Count > 0;
-                // Both buttons need a selected row and an existing compactor.
-                btnAnalyzeSelected.Enabled = btnApplyAutovacuum.Enabled = has && compactor != null;
-                if (has) lblAvStatus.Text = $"Tabela selectată: {dgvAutovacuum.SelectedRows[0].Cells["Schema"].Value}.{dgvAutovacuum.SelectedRows[0].Cells["Table"].Value}";
-            };
-
-            btnAnalyzeSelected.Click += async (s, ev) =>
-            {
-                if (compactor == null || dgvAutovacuum.SelectedRows.Count == 0) return;
-                // Schema and Table cells are assumed non-null for every row the loader adds.
-                string sch = dgvAutovacuum.SelectedRows[0].Cells["Schema"].Value.ToString()!;
-                string tbl = dgvAutovacuum.SelectedRows[0].Cells["Table"].Value.ToString()!;
-                await ruleazaAnalyze([(sch, tbl)]);
-            };
-
-            btnAnalyzeCritical.Click += async (s, ev) =>
-            {
-                if (compactor == null || criticalTables.Count == 0) return;
-                await ruleazaAnalyze(criticalTables);
-            };
-
-            // === SCAN ===
-            btnScan.Click += async (s, ev) =>
-            {
-                btnScan.Enabled = false; btnScan.Text = "Se scanează...";
-                cts = new CancellationTokenSource();
-                // Each scan creates a new compactor from the selected company item. The !
-                // operators assume an item is selected.
-                compactor = new PgCompactTable.CompactTable(comboBoxFirme.SelectedItem!.ToString()!);
-                dgvTables.Rows.Clear(); dgvIndexes.Rows.Clear();
-                _ = updateDashboard?.Invoke();
-                try
-                {
-                    // The threshold goes in as both a fraction and a percent. The third tuple
-                    // element is ignored.
-                    var (bt, bi, _, tt, ti) = await compactor.ScanBloat(Convert.ToDecimal(numMinBloat.Value)/100, Convert.ToInt32(numMinBloat.Value), schemaSelectata, cts.Token);
-                    bloatedTables = bt; bloatedIndexes = bi; totalTablesInSchema = tt; totalIndexesInSchema = ti;
-                    dgvTables.Invoke(() => {
-                        foreach (var t in bloatedTables) dgvTables.Rows.Add(t.schemaname, t.relname, t.size_pretty, t.bloat_pct.ToString("F1"), t.reclaimable_mb.ToString("F1") + " MB", t.live_rows, t.dead_rows);
-                        // An index is labeled UNIQUE when its definition contains that text, and
-                        // BTREE in every other case.
-                        foreach (var i in bloatedIndexes) dgvIndexes.Rows.Add(i.schemaname, i.indexname, i.table_name, i.index_size, i.bloat_pct.ToString("F1"), i.indexdef.Contains("UNIQUE") ? "UNIQUE" : "BTREE");
-                        lblStatus.Text = $"✓ {bloatedTables.Count} tabele bloat | {bloatedIndexes.Count} indexuri bloat";
-                        btnScan.Enabled = true; btnScan.Text = "🔍 Scanare";
-                        // Compact and Reindex Selected are both enabled if either grid has rows.
-                        btnCompact.Enabled = btnReindexSelected.Enabled = dgvTables.Rows.Count > 0 || dgvIndexes.Rows.Count > 0;
-                        _ = updateDashboard?.Invoke();
-                        _ = detectTempElements?.Invoke();
-                        _ = loadTransactions?.Invoke();
-                        _ = loadAutovacuumSettings?.Invoke();
-                    });
-                }
-                catch (Exception ex) { dgvTables.Invoke(() => { lblStatus.Text = $"✗ Eroare: {ex.Message}"; btnScan.Enabled = true; btnScan.Text = "🔍 Scanare"; }); }
-                finally { cts?.Dispose(); cts = null; }
-            };
-            
-            // === COMPACT ===
-            btnCompact.Click += async (s, ev) =>
-            {
-                compactWarnings.Clear(); compactErrors.Clear();
-                btnCompact.Enabled = btnReindexSelected.Enabled = btnReindex.Enabled = false;
-                btnCancel.Enabled = true; progressBar.Value = 0; lblProgressPct.Text = "0%";
-                cts = new CancellationTokenSource();
-                // The compactor is recreated here, so a compact run does not depend on a prior
-                // scan having created one.
-                compactor = new PgCompactTable.CompactTable(comboBoxFirme.SelectedItem!.ToString()!);
-                var ropts = new PgCompactTable.ReindexOptions {
-                    Method = PgCompactTable.ReindexMethod.ReindexConcurrently,
-                    ForceDisableForeignKeys = chkForceDeps.Checked
-                };
-                try
-                {
-                    // Maximum is set before Value so the new value is never above the old maximum.
-                    // Counts are cast to int. For example, 3 of 8 shows 37.5%, and a total of 0
-                    // shows 0%.
-                    void UpdP(long c, long t, string cur) => progressBar.Invoke(() => { progressBar.Maximum = (int)t; progressBar.Value = (int)c; lblCurrentTable.Text = cur ?? "-"; lblProgressPct.Text = $"{(t>0?(c*100.0/t):0):F1}%"; });
-                    // In analysis mode only estimates are computed and shown. Nothing is changed
-                    // in the database.
-                    if (chkDryRun.Checked)
-                    {
-                        var r = await compactor.ExplainOnly(Convert.ToDecimal(numMinBloat.Value)/100, Convert.ToInt32(numMinBloat.Value), schemaSelectata, cts.Token);
-                        progressBar.Invoke(() => { lblCurrentTable.Text = $"Analiză: {r.tablesWithBloat} tabele, {r.indexesWithBloat} indexuri, {r.totalReclaimableMB:F1} MB"; progressBar.Value = progressBar.Maximum; lblProgressPct.Text = "100%"; lblStatus.Text = "✓ Doar analiză - nu s-au făcut modificări"; MessageBox.Show($"Mod ANALYZĂ.\nTabele: {r.tablesWithBloat} ({r.estimatedLockTime.TotalMinutes:F1} min)\nIndexuri: {r.indexesWithBloat} ({r.estimatedReindexTime.TotalMinutes:F1} min)", "Analiză", MessageBoxButtons.OK, MessageBoxIcon.Information); });
-                    }
-                    else
-                    {
-                        var result = await compactor.RunCompact(Convert.ToDecimal(numMinBloat.Value)/100, Convert.ToInt32(numMinBloat.Value), false, chkProcessIndexes.Checked, false, UpdP, schemaSelectata, ropts, cts.Token);
-                        // The lists from this run replace the shared warning and error lists.
-                        compactWarnings = result.warnings; compactErrors = result.errors;
-                        progressBar.Invoke(() => { progressBar.Value = progressBar.Maximum; lblProgressPct.Text = "100%"; lblStatus.Text = $"✓ Finalizat!"; });
-                        string msg = $"Compactare terminată!\n✓ {result.tablesCompacted}/{result.tablesProcessed} tabele\n✓ {result.indexesReindexed} indexuri\n✓ {result.totalReclaimableMB:F1} MB";
-                        if (result.warnings.Count>0) msg += $"\n\n⚠️ Avertismente: {result.warnings.Count}\n"+string.Join("\n",result.warnings.Take(3));
-                        if (result.errors.Count>0) msg += $"\n\n❌ Erori: {result.errors.Count}\n"+string.Join("\n",result.errors.Take(3));
-                        MessageBox.Show(msg, result.errors.Count>0?"Erori":result.warnings.Count>0?"Avertisment":"Succes", MessageBoxButtons.OK, result.errors.Count>0?MessageBoxIcon.Error:result.warnings.Count>0?MessageBoxIcon.Warning:MessageBoxIcon.Information);
-                    }
-                }
-                catch (Exception ex) { progressBar.Invoke(() => { lblStatus.Text = $"✗ Eroare: {ex.Message}"; MessageBox.Show($"Eroare: {ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error); }); }
-                finally
-                {
-                    cts?.Dispose(); cts = null;
-                    // After a run, buttons are re-enabled based on whether either grid still has
-                    // rows. Then the temp, transaction and autovacuum views are refreshed in the
-                    // background.
-                    btnCompact.Invoke(() => btnCompact.Enabled = btnReindexSelected.Enabled = dgvTables.Rows.Count > 0 || dgvIndexes.Rows.Count > 0);
-                    btnReindex.Invoke(() => btnReindex.Enabled = true);
-                    btnCancel.Invoke(() => btnCancel.Enabled = false);
-                    _ = detectTempElements?.Invoke();
-                    _ = loadTransactions?.Invoke();
-                    _ = loadAutovacuumSettings?.Invoke();
-                }
-            };
-
-            // === REINDEX SELECTED ===
-            btnReindexSelected.Click += async (s, ev) =>
-            {
-                // Unlike compact, this handler reuses the existing compactor, so a scan must have
-                // run first.
-                if (compactor == null) { MessageBox.Show("Rulați Scanare.", "Informație", MessageBoxButtons.OK, MessageBoxIcon.Information); return; }
-                btnReindexSelected.Enabled = btnReindex.Enabled = false; btnCancel.Enabled = true; cts = new CancellationTokenSource();
-                // A selected index takes priority over a selected table.
-                if (dgvIndexes.SelectedRows.Count > 0)
-                {
-                    string sch = dgvIndexes.SelectedRows[0].Cells["Schema"].Value.ToString()!;
-                    string idx = dgvIndexes.SelectedRows[0].Cells["IndexName"].Value.ToString()!;
-                    // A single target, so the bar runs from 0 to 1 unless the callback sets a
-                    // different maximum.
-                    progressBar.Value = 0; progressBar.Minimum = 0; progressBar.Maximum = 1;
-                    lblCurrentTable.Text = $"Reindex: {sch}.{idx}";
-                    try
-                    {
-                        var targets = new List<(string, string)> { (sch, idx) };
-                        var ropts = new PgCompactTable.ReindexOptions { Method = PgCompactTable.ReindexMethod.ReindexConcurrently, ForceDisableForeignKeys = chkForceDeps.Checked };
-                        var result = await compactor.RunReindexTargets(sch, targets, ropts, (c,t,cur) => progressBar.Invoke(()=>{ progressBar.Maximum=(int)t; progressBar.Value=(int)c; lblCurrentTable.Text=cur; lblProgressPct.Text=$"{(t>0?(c*100.0/t):0):F1}%"; }), cts.Token);
-                        progressBar.Invoke(() => { progressBar.Value = progressBar.Maximum; lblProgressPct.Text = "100%"; lblStatus.Text = $"✓ Finalizat!"; });
-                        var sbW = new System.Text.StringBuilder(); if (result.warnings.Count>0){sbW.Append($"\n\n⚠️ Avertismente ({result.warnings.Count}):\n");foreach(var w in result.warnings.Take(3))sbW.Append($"  • {w}\n");} var sbE = new System.Text.StringBuilder(); if (result.errors.Count>0){sbE.Append($"\n\n❌ Erori ({result.errors.Count}):\n");foreach(var e in result.errors.Take(3))sbE.Append($"  • {e}\n");} string msg2 = $"Reindex terminat!\n✓ {result.indexesReindexed}/{result.indexesProcessed} indexuri\n✓ {result.totalReclaimableMB:F1} MB"+sbW+sbE; MessageBox.Show(msg2, result.errors.Count>0?"Erori":result.warnings.Count>0?"Avertisment":"Succes", MessageBoxButtons.OK, result.errors.Count>0?MessageBoxIcon.Error:result.warnings.Count>0?MessageBoxIcon.Warning:MessageBoxIcon.Information);
-                    }
-                    catch (Exception ex) { progressBar.Invoke(() => { lblStatus.Text = $"✗ Eroare: {ex.Message}"; MessageBox.Show($"Eroare: {ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error); }); }
-                    finally { cts?.Dispose(); cts = null; btnReindexSelected.Invoke(() => btnReindexSelected.Enabled = true); btnReindex.Invoke(() => btnReindex.Enabled = true); btnCancel.Invoke(() => btnCancel.Enabled = false); _ = detectTempElements?.Invoke(); _ = loadTransactions?.Invoke(); _ = loadAutovacuumSettings?.Invoke(); }
-                }
-                else if (dgvTables.SelectedRows.Count > 0)
-                {
-                    // The tables grid has MultiSelect off, so this count is at most 1.
-                    int rc = dgvTables.SelectedRows.Count;
-                    // On "No", the buttons disabled above are restored before returning.
-                    if (MessageBox.Show($"Reindex {rc} tabele?", "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) { btnReindexSelected.Enabled = btnReindex.Enabled = true; btnCancel.Enabled = false; return; }
-                    compactWarnings.Clear(); compactErrors.Clear(); progressBar.Value = 0;
-                    try
-                    {
-                        foreach (DataGridViewRow row in dgvTables.SelectedRows)
-                        {
-                            string sch = row.Cells["Schema"].Value.ToString()!;
-                            var indexes = await compactor.GetIndexesForTable(sch, row.Cells["Table"].Value.ToString()!, cts.Token);
-                            if (indexes.Count > 0)
-                            {
-                                // The maximum is reassigned only when it changes, so each table's
-                                // indexes restart the bar at their own total.
-                                var r = await compactor.RunReindexTargets(sch, indexes, new PgCompactTable.ReindexOptions { Method = PgCompactTable.ReindexMethod.ReindexConcurrently, ForceDisableForeignKeys = chkForceDeps.Checked },
-                                    (c,t,cur)=>progressBar.Invoke(()=>{ if(progressBar.Maximum!=t)progressBar.Maximum=(int)t; progressBar.Value=(int)c; lblCurrentTable.Text=cur; lblProgressPct.Text=$"{(t>0?(c*100.0/t):0):F1}%"; }), cts.Token);
-                                foreach (var w in r.warnings) compactWarnings.Add($"[{row.Cells["Table"].Value}] {w}");
-                                foreach (var e in r.errors) compactErrors.Add($"[{row.Cells["Table"].Value}] {e}");
-                            }
-                        }
-                        progressBar.Invoke(() => { progressBar.Value = progressBar.Maximum; lblProgressPct.Text = "100%"; lblStatus.Text = $"✓ Finalizat!"; });
-                        // The MB figure is the sum over all bloated tables from the last scan, not
-                        // only the selected one.
-                        var sbW = new System.Text.StringBuilder(); if (compactWarnings.Count>0){sbW.Append($"\n\n⚠️ Avertismente ({compactWarnings.Count}):\n");foreach(var w in compactWarnings.Take(3))sbW.Append($"  • {w}\n");} var sbE = new System.Text.StringBuilder(); if (compactErrors.Count>0){sbE.Append($"\n\n❌ Erori ({compactErrors.Count}):\n");foreach(var e in compactErrors.Take(3))sbE.Append($"  • {e}\n");} string msg2 = $"Reindex terminat!\n✓ {rc} tabele procesate\n✓ {bloatedTables.Sum(t => t.reclaimable_mb):F1} MB"+sbW+sbE; MessageBox.Show(msg2, compactErrors.Count>0?"Erori":compactWarnings.Count>0?"Avertisment":"Succes", MessageBoxButtons.OK, compactErrors.Count>0?MessageBoxIcon.Error:compactWarnings.Count>0?MessageBoxIcon.Warning:MessageBoxIcon.Information);
-                    }
-                    catch (Exception ex) { progressBar.Invoke(() => { lblStatus.Text = $"✗ Eroare: {ex.Message}"; MessageBox.Show($"Eroare: {ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error); }); }
-                    finally { cts?.Dispose(); cts = null; btnReindexSelected.Invoke(() => btnReindexSelected.Enabled = true); btnReindex.Invoke(() => btnReindex.Enabled = true); btnCancel.Invoke(() => btnCancel.Enabled = false); _ = detectTempElements?.Invoke(); _ = loadTransactions?.Invoke(); _ = loadAutovacuumSettings?.Invoke(); }
-                }
-                else { MessageBox.Show("Selectați un element.", "Informație", MessageBoxButtons.OK, MessageBoxIcon.Information); }
-            };
-
-            // === REINDEX ALL ===
-            btnReindex.Click += async (s, ev) =>
-            {
-                // Reindex All runs only when "Reindexare" is checked.
-                if (!chkProcessIndexes.Checked) { MessageBox.Show("Activați 'Reindexare'.", "Info", MessageBoxButtons.OK, MessageBoxIcon.Information); return; }
-                btnReindex.Enabled = btnReindexSelected.Enabled = false; btnCancel.Enabled = true; progressBar.Value = 0; lblProgressPct.Text = "0%"; cts = new CancellationTokenSource();
-                // The compactor and the shared warning and error lists are reset for this run.
-                compactor = new PgCompactTable.CompactTable(comboBoxFirme.SelectedItem!.ToString()!); compactWarnings.Clear(); compactErrors.Clear();
-                var ropts = new PgCompactTable.ReindexOptions { Method = PgCompactTable.ReindexMethod.ReindexConcurrently, ForceDisableForeignKeys = chkForceDeps.Checked };
-                try
-                {
-                    var result = await compactor.RunReindexSchema(schemaSelectata, ropts, (c,t,cur)=>progressBar.Invoke(()=>{ progressBar.Maximum=(int)t; progressBar.Value=(int)c; lblCurrentTable.Text=cur; lblProgressPct.Text=$"{(t>0?(c*100.0/t):0):F1}%"; }), cts.Token);
-                    progressBar.Invoke(() => { progressBar.Value = progressBar.Maximum; lblProgressPct.Text = "100%"; lblStatus.Text = $"✓ Finalizat!"; });
-                    var sbW = new System.Text.StringBuilder(); if (result.warnings.Count>0){sbW.Append($"\n\n⚠️ Avertismente ({result.warnings.Count}):\n");foreach(var w in result.warnings.Take(3))sbW.Append($"  • {w}\n");} var sbE = new System.Text.StringBuilder(); if (result.errors.Count>0){sbE.Append($"\n\n❌ Erori ({result.errors.Count}):\n");foreach(var e in result.errors.Take(3))sbE.Append($"  • {e}\n");} string msgR = $"Reindex terminat!\n✓ {result.indexesReindexed}/{result.indexesProcessed} indexuri\n✓ {bloatedIndexes.Sum(i=>i.reclaimable_mb):F1} MB"+sbW+sbE; MessageBox.Show(msgR, result.errors.Count>0?"Erori":result.warnings.Count>0?"Avertisment":"Succes", MessageBoxButtons.OK, result.errors.Count>0?MessageBoxIcon.Error:result.warnings.Count>0?MessageBoxIcon.Warning:MessageBoxIcon.Information);
-                }
-                catch (Exception ex) { progressBar.Invoke(() => { lblStatus.Text = $"✗ Eroare: {ex.Message}"; MessageBox.Show($"Eroare: {ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error); }); }
-                finally { cts?.Dispose(); cts = null; btnReindex.Invoke(() => btnReindex.Enabled = true); btnReindexSelected.Invoke(() => btnReindexSelected.Enabled = true); btnCancel.Invoke(() => btnCancel.Enabled = false); _ = detectTempElements?.Invoke(); _ = loadTransactions?.Invoke(); _ = loadAutovacuumSettings?.Invoke(); }
-            };
-
-            // === KILL TRANSACTION ===
-            btnKillTrans.Click += async (s, ev) =>
-            {
-                // Needs a compactor and a selected row. The PID comes from the grid as loaded at
-                // the last refresh.
-                if (compactor == null || dgvTransactions.SelectedRows.Count == 0) return;
-                int pid = Convert.ToInt32(dgvTransactions.SelectedRows[0].Cells["PID"].Value);
-                if (MessageBox.Show($"Terminați tranzacția PID {pid}?", "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return;
-                try { var (ok, msg) = await compactor.KillTransaction(pid); MessageBox.Show(msg, ok?"Succes":"Eroare", MessageBoxButtons.OK, ok?MessageBoxIcon.Information:MessageBoxIcon.Error); _ = loadTransactions(); }
-                catch (Exception ex) { MessageBox.Show($"Eroare: {ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error); }
-            };
-
-            btnRefreshTrans.Click += async (s, ev) => await loadTransactions();
-            btnDetailsTrans.Click += (s, ev) =>
-            {
-                if (dgvTransactions.SelectedRows.Count == 0) return;
-                var row = dgvTransactions.SelectedRows[0];
-                MessageBox.Show($"PID: {row.Cells["PID"].Value}\nQuery: {row.Cells["Query"].Value}", "Detalii Tranzacție");
-            };
-
-            dgvTransactions.SelectionChanged += (s, ev) =>
-            {
-                bool has = dgvTransactions.SelectedRows.Count > 0;
-                btnDetailsTrans.Enabled = btnKillTrans.Enabled = has;
-                if (has)
-                {
-                    string state = dgvTransactions.SelectedRows[0].Cells["State"].Value.ToString() ?? "";
-                    // This overrides the line above: ending a transaction is offered only for
-                    // "active" and "idle in transaction" rows.
-                    btnKillTrans.Enabled = state == "active" || state == "idle in transaction";
-                }
-            };
-
-            dgvTransactions.CellDoubleClick += (s, e) =>
-            {
-                if (e.RowIndex >= 0) MessageBox.Show(dgvTransactions.Rows[e.RowIndex].Cells["Query"].Value?.ToString(), "Query Complet");
-            };
-
-            // === AUTOVACUUM SETTINGS ===
-            btnApplyAutovacuum.Click += async (s, ev) =>
-            {
-                if (compactor == null || dgvAutovacuum.SelectedRows.Count == 0) return;
-                _ = await compactor.ApplyAutovacuumSettings(
-                    dgvAutovacuum.SelectedRows[0].Cells["Schema"].Value.ToString()!,
-                    dgvAutovacuum.SelectedRows[0].Cells["Table"].Value.ToString()!,
-                    Convert.ToInt32(numAvThreshold.Value),
-                    Convert.ToDecimal(numAvScaleFactor.Value),
-                    Convert.ToInt32(numAvCostDelay.Value),
-                    Convert.ToInt32(numAvCostLimit.Value));
-                _ = loadAutovacuumSettings();
-            };
-
-            // Any table selection with a compactor present reloads the whole autovacuum grid.
-            dgvTables.SelectionChanged += (s, ev) => { if (dgvTables.SelectedRows.Count > 0 && compactor != null) _ = loadAutovacuumSettings(); };
-
-            // === TEMP CLEANUP & ACTIONS ===
-            btnCleanupTemp.Click += async (s, ev) =>
-            {
-                btnCleanupTemp.Enabled = false; btnCleanupTemp.Text = "Se curăță...";
-                // The compactor is recreated for cleanup.
-                cts = new CancellationTokenSource(); compactor = new PgCompactTable.CompactTable(comboBoxFirme.SelectedItem!.ToString()!);
-                // If the error flag is set, the handler stops before asking for confirmation. The
-                // counts shown are from this call, but the items dropped come from the list built
-                // at the last detection. Each drop that fails is skipped, and c counts only
-                // successes.
-                try { var (td,ti,err) = await compactor.CleanupTempTables(cts.Token); if (err) { MessageBox.Show("Eroare.", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error); btnCleanupTemp.Enabled = true; return; }
-                    if (td + ti == 0) { MessageBox.Show("Nicio tabelă temporară.", "Curățare", MessageBoxButtons.OK, MessageBoxIcon.Information); } else { if (MessageBox.Show($"{td+ti} elemente temporare.\n{td} tabele + {ti} indexuri.", "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question)==DialogResult.Yes) { int c=0; foreach(var tbl in compactor.CollectTempTables(tempElements.Where(e=>e.type=="TABLE"))){try{await compactor.DropTempTable(tbl,cts.Token);c++;}catch{}} foreach(var idx in compactor.CollectTempIndexes(tempElements.Where(e=>e.type=="INDEX"))){try{await compactor.DropTempIndex(idx.schema,idx.name,cts.Token);c++;}catch{}} MessageBox.Show($"{c} șterse.","Succes",MessageBoxButtons.OK,MessageBoxIcon.Information); lblTempWarning.Text=""; lblTempWarning.Visible=false; tempElements.Clear(); } }
-                } finally { cts?.Dispose(); cts = null; btnCleanupTemp.Enabled = true; btnCleanupTemp.Text = "🧹 Curăță Temp"; _ = detectTempElements(); _ = loadTransactions(); _ = loadAutovacuumSettings(); }
-            };
-
-            // Cancel signals the token and drops the compactor, so handlers that check for null
-            // stop until a new compactor is created. The buttons are re-enabled at once, without
-            // waiting for the running task to finish.
-            btnCancel.Click += (s, ev) => { cts?.Cancel(); compactor = null; btnCancel.Enabled = false; btnCompact.Enabled = btnReindexSelected.Enabled = btnReindex.Enabled = true; progressBar.Value = 0; lblProgressPct.Text = "0%"; lblStatus.Text = "Anulat."; };
-            chkDryRun.CheckedChanged += (s, ev) => btnCompact.Text = chkDryRun.Checked ? "▶ Analiză" : "▶ Compactare";
-
-            dgvTransactions.SelectionChanged += (s, ev) => { };
-            dgvIndexes.SelectionChanged += (s, ev) =>
-            {
-                if (compactor == null) return;
-                bool has = dgvIndexes.SelectedRows.Count > 0;
-                // Enabled only when there is a selection, no scan is running, and compact is
-                // disabled.
-                btnReindexSelected.Enabled = (has || dgvTables.SelectedRows.Count > 0) && btnScan.Enabled && !btnCompact.Enabled;
-            };
-
-            // Closing the window cancels any running operation and disposes the compactor if one
-            // exists.
-            formCompactare.FormClosing += (s, e2) => { cts?.Cancel(); compactor?.Dispose(); };
-            formCompactare.Load += async (s, e2) =>
-            {
-                formCompactare.BringToFront();
-                formCompactare.Activate();
-                // No handler has run yet at load, so compactor is null and this call returns
-                // immediately.
-                _ = loadAutovacuumSettings();
-            };
+            btnScan.Click += (s, ev) => ctx.ScanDatabaseAsync();
+            btnCompact.Click += ctx.BtnCompactTable_Click;
+            btnReindex.Click += ctx.BtnReindex_Click;
+            btnReindexSelected.Click += ctx.btnReindexSelected_Click;
+            btnCancel.Click += ctx.OnCancelClick;
+            btnCleanupTemp.Click += ctx.btnCurataTemp_Click;
+            chkDryRun.CheckedChanged += ctx.OnDryRunCheckedChanged;
+            dgvTables.SelectionChanged += ctx.OnTableSelectionChanged;
+            dgvIndexes.SelectionChanged += ctx.OnIndexSelectionChanged;
+            btnRefreshTrans.Click += ctx.OnRefreshTransactionsClick;
+            btnDetailsTrans.Click += ctx.OnTransactionDetailsClick;
+            btnKillTrans.Click += ctx.BtnKillTrans_Click;
+            dgvTransactions.SelectionChanged += ctx.OnTransactionSelectionChanged;
+            dgvTransactions.CurrentCellChanged += ctx.OnTransactionRowChanged;
+            dgvTransactions.CellDoubleClick += ctx.OnTransactionCellDoubleClick;
+            btnApplyAutovacuum.Click += ctx.btnAplicaAutovacuum_Click;
+            dgvAutovacuum.SelectionChanged += (s, ev) => DgvAutovacuum_SelectionChanged(s, ev, btnAnalyzeSelected, dgvAutovacuum, ctx.directConn);
+            btnAnalyzeSelected.Click += (s, ev) => BtnAnalyzeSelected_Click(s, ev, dgvAutovacuum, btnAnalyzeSelected, btnAnalyzeCritical, formCompactare, ruleazaAnalyze);
+            btnAnalyzeCritical.Click += (s, ev) => BtnAnalyzeCritical_Click(s, ev, criticalTables, btnAnalyzeSelected, btnAnalyzeCritical, formCompactare, ruleazaAnalyze);
+            formCompactare.FormClosing += ctx.OnFormClosing;
+            formCompactare.Load += ctx.Form1_Load;
             // Modal: execution stays here until the window closes, and then the finally block
             // disposes it.
             formCompactare.ShowDialog(this);

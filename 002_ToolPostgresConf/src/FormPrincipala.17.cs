@@ -38,6 +38,23 @@ namespace ToolPostgresConf
             return $"{ts.TotalSeconds:F0} sec";
         }
 
+        /// <summary>
+        /// Bytes in the largest unit that keeps at least 1, with one decimal: 1536 gives "1.5 KB",
+        /// 512 gives "512 B".
+        /// </summary>
+        internal static string FormatBytesCompact(long bytes)
+        {
+            string[] unitati = ["B", "KB", "MB", "GB", "TB"];
+            double valoare = bytes;
+            int i = 0;
+            while (Math.Abs(valoare) >= 1024 && i < unitati.Length - 1)
+            {
+                valoare /= 1024;
+                i++;
+            }
+            return i == 0 ? $"{bytes} B" : $"{valoare:F1} {unitati[i]}";
+        }
+
         private class ConexiuneInfo
         {
             public string Nume { get; set; } = "";
@@ -99,7 +116,7 @@ namespace ToolPostgresConf
                 }
 
                 // Query longer than 5 minutes
-                await using (var cmdLong = new NpgsqlCommand(@"
+                using (var cmdLong = new NpgsqlCommand(@"
                             SELECT COUNT(*) FROM pg_stat_activity
                             WHERE state != 'idle'
                             AND xact_start < now() - interval '5 minutes'", directConn))
@@ -112,7 +129,7 @@ namespace ToolPostgresConf
                     updateGauge(pbLongTrans, longPercent);
 
                     // Connections
-                    await using (var cmdConn = new NpgsqlCommand(@"
+                    using (var cmdConn = new NpgsqlCommand(@"
                             SELECT count(*), (SELECT setting::int FROM pg_settings WHERE name = 'max_connections')
                             FROM pg_stat_activity", directConn))
                     await using (var reader = await cmdConn.ExecuteReaderAsync())
@@ -207,7 +224,7 @@ namespace ToolPostgresConf
         }
         // ── Detectare elemente temp ──
 
-        private async Task DetectTempElements(List<(string Schema, string Name, bool IsIndex, string? Table)> tempElements, Button btnCleanupTemp, Label lblTempWarning, NpgsqlConnection? directConn)
+        private async Task DetectTempElements(List<(string Schema, string Name, bool IsIndex, string? TableName)> tempElements, Button btnCleanupTemp, Label lblTempWarning, NpgsqlConnection? directConn)
         {
             try
             {
@@ -220,7 +237,7 @@ namespace ToolPostgresConf
                 tempElements.Clear();
 
                 // Tabelele TEMP
-                await using (var cmdTables = new NpgsqlCommand(@"
+                using (var cmdTables = new NpgsqlCommand(@"
                             SELECT n.nspname, c.relname
                             FROM pg_class c
                             JOIN pg_namespace n ON n.oid = c.relnamespace
@@ -237,7 +254,7 @@ namespace ToolPostgresConf
                 }
 
                 // Indexurile TEMP
-                await using (var cmdIndexes = new NpgsqlCommand(@"
+                using (var cmdIndexes = new NpgsqlCommand(@"
                             SELECT n.nspname, i.relname as index_name, t.relname as table_name
                             FROM pg_class i
                             JOIN pg_namespace n ON n.oid = i.relnamespace
@@ -282,7 +299,7 @@ namespace ToolPostgresConf
                 // The session's own backend is excluded, and rows are ordered oldest first by
                 // transaction start, or by query start when there is no transaction. Only the
                 // first 100 are shown, with query text cut to 150 characters.
-                await using var cmd = new NpgsqlCommand(@"
+                using var cmd = new NpgsqlCommand(@"
                             SELECT pid, usename, datname,
                                    COALESCE(application_name, '') as app_name,
                                    COALESCE(client_addr::text, 'local') as client_addr,
@@ -351,7 +368,7 @@ namespace ToolPostgresConf
                 // Tabelele critice = au date (n_live_tup > 0) dar n-au fost niciodată analizate
                 // (last_analyze NULL și last_autoanalyze NULL).
                 // Tabelele goale (n_live_tup = 0) nu sunt critice.
-                await using var cmd = new NpgsqlCommand(@"
+                using var cmd = new NpgsqlCommand(@"
                             SELECT
                                 n.nspname as schema,
                                 c.relname as table_name,
@@ -454,7 +471,7 @@ namespace ToolPostgresConf
                 {
                     // The 600-second timeout applies to each table separately, so one large table
                     // can take up to ten minutes before it counts as failed.
-                    await using var cmd = new NpgsqlCommand($"ANALYZE \"{s}\".\"{t}\";", directConn) { CommandTimeout = 600 };
+                    using var cmd = new NpgsqlCommand($"ANALYZE \"{s}\".\"{t}\";", directConn) { CommandTimeout = 600 };
                     await cmd.ExecuteNonQueryAsync();
                     ok++;
                 }

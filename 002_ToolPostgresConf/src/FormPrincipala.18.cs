@@ -12,6 +12,8 @@ namespace ToolPostgresConf;
 
 public partial class FormPrincipala
 {
+private sealed partial class l
+{
     // =========================================================
     //  PG COMPACT SCAN
     // =========================================================
@@ -21,7 +23,7 @@ public partial class FormPrincipala
     /// Popula dgvTables (tab-ul "Tabele Bloated") și dgvIndexes
     /// (tab-ul "Indexi Bloated"), cu tipul fiecărui index (PK/UNIQUE/INDEX).
     /// </summary>
-    private async void ScanDatabaseAsync()
+    internal async void ScanDatabaseAsync()
     {
         // Async void, so any exception escaping here would crash the UI thread; every failure is
         // caught below and the finally always re-enables Scan.
@@ -46,11 +48,11 @@ public partial class FormPrincipala
             // port falls back to 5432 when the text does not parse.
             CompactOptions options = new CompactOptions
             {
-                Host                = ExtrageHost(comboBoxHost.Text),
-                Port                = int.TryParse(tBPort.Text, out int p) ? p : 5432,
+                Host                = eu.ExtrageHost(eu.comboBoxHost.Text),
+                Port                = int.TryParse(eu.tBPort.Text, out int p) ? p : 5432,
                 Database            = "postgres",
-                Username            = tBUtilizator.Text.Trim(),
-                Password            = tBParola.Text.Trim(),
+                Username            = eu.tBUtilizator.Text.Trim(),
+                Password            = eu.tBParola.Text.Trim(),
                 Schema              = string.IsNullOrEmpty(schemaSelectata) ? null : schemaSelectata,
                 MinBloatPercent     = (double)numMinBloat.Value,
                 MinIndexBloatPercent = (double)numMinBloat.Value,
@@ -90,7 +92,7 @@ public partial class FormPrincipala
                             JOIN pg_namespace n ON n.oid = c.relnamespace
                             WHERE c.relkind = 'r' AND {schemaFilterSql}
                             AND c.relname NOT LIKE '_compact_temp_%'";
-                await using var tablesCmd = new NpgsqlCommand(tablesSql, directConn);
+                using var tablesCmd = new NpgsqlCommand(tablesSql, directConn);
                 // The parameter is added only when the filter text contains @schema, so the
                 // command and its parameters stay in step.
                 if (!string.IsNullOrEmpty(schemaSelectata))
@@ -107,7 +109,7 @@ public partial class FormPrincipala
                             WHERE i.relkind = 'i' AND {schemaFilterSql}
                             AND i.relname NOT LIKE '_compact_temp_%'
                             AND i.relname NOT LIKE 'pg_%'";
-                await using var indexesCmd = new NpgsqlCommand(indexesSql, directConn);
+                using var indexesCmd = new NpgsqlCommand(indexesSql, directConn);
                 if (!string.IsNullOrEmpty(schemaSelectata))
                     indexesCmd.Parameters.AddWithValue("schema", schemaSelectata);
                 object cntI = await indexesCmd.ExecuteScalarAsync() ?? 0;
@@ -225,4 +227,5 @@ public partial class FormPrincipala
             btnScan.Enabled        = true;
         }
     }
+}
 }

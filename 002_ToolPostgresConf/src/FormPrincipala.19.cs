@@ -12,6 +12,8 @@ namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form
     {
+    private sealed partial class l
+    {
         private static string QuoteSqlIdentifier(string name)
         {
             // Doubles every embedded double quote and wraps the result in double quotes, so a name
@@ -20,7 +22,7 @@ namespace ToolPostgresConf
             return "\"" + (name ?? string.Empty).Replace("\"", "\"\"") + "\"";
         }
 
-        private async void BtnCompactTable_Click(object? sender, EventArgs e)
+        internal async void BtnCompactTable_Click(object? sender, EventArgs e)
         {
             if (compactor == null || bloatedTables.Count == 0)
             {
@@ -121,7 +123,7 @@ namespace ToolPostgresConf
                         GROUP BY con.conname, nsp_src.nspname, cl_src.relname, nsp_tgt.nspname, cl_tgt.relname, con.confdeltype, con.confupdtype
                         ORDER BY source_schema, source_table, constraint_name";
                     
-                    await using (var cmd = new NpgsqlCommand(sqlGetFKs, directConn))
+                    using (var cmd = new NpgsqlCommand(sqlGetFKs, directConn))
                     {
                         cmd.CommandTimeout = 60;
                         // A null schema or table name is sent as an empty string, which matches no
@@ -164,7 +166,7 @@ namespace ToolPostgresConf
                             try
                             {
                                 string sqlDrop = $"ALTER TABLE {QuoteSqlIdentifier(fk.SourceSchema)}.{QuoteSqlIdentifier(fk.SourceTable)} DROP CONSTRAINT {QuoteSqlIdentifier(fk.ConstraintName)}";
-                                await using (var cmd = new NpgsqlCommand(sqlDrop, directConn))
+                                using (var cmd = new NpgsqlCommand(sqlDrop, directConn))
                                 {
                                     cmd.CommandTimeout = 60;
                                     await cmd.ExecuteNonQueryAsync();
@@ -277,7 +279,7 @@ namespace ToolPostgresConf
                                         REFERENCES {QuoteSqlIdentifier(fk.RefSchema)}.{QuoteSqlIdentifier(fk.RefTable)} ({fk.RefColumns})
                                         ON DELETE {fk.OnDelete} ON UPDATE {fk.OnUpdate}";
                             
-                            await using (var cmd = new NpgsqlCommand(sqlRecreate, directConn))
+                            using (var cmd = new NpgsqlCommand(sqlRecreate, directConn))
                             {
                                 // Adding a foreign key validates every existing row, so recreating
                                 // a key on a large table can take longer than the timeouts used
@@ -336,7 +338,7 @@ namespace ToolPostgresConf
                                         REFERENCES {QuoteSqlIdentifier(fk.RefSchema)}.{QuoteSqlIdentifier(fk.RefTable)} ({fk.RefColumns})
                                         ON DELETE {fk.OnDelete} ON UPDATE {fk.OnUpdate}";
                             
-                            await using (var cmd = new NpgsqlCommand(sqlRecreate, directConn))
+                            using (var cmd = new NpgsqlCommand(sqlRecreate, directConn))
                             {
                                 cmd.CommandTimeout = 120;
                                 await cmd.ExecuteNonQueryAsync();
@@ -370,7 +372,7 @@ namespace ToolPostgresConf
                                         REFERENCES {QuoteSqlIdentifier(fk.RefSchema)}.{QuoteSqlIdentifier(fk.RefTable)} ({fk.RefColumns})
                                         ON DELETE {fk.OnDelete} ON UPDATE {fk.OnUpdate}";
                             
-                            await using (var cmd = new NpgsqlCommand(sqlRecreate, directConn))
+                            using (var cmd = new NpgsqlCommand(sqlRecreate, directConn))
                             {
                                 cmd.CommandTimeout = 120;
                                 await cmd.ExecuteNonQueryAsync();
@@ -397,5 +399,6 @@ namespace ToolPostgresConf
                 cts = null;
             }
         }
+    }
     }
 }

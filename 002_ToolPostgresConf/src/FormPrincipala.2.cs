@@ -522,7 +522,7 @@ namespace ToolPostgresConf
             int sharedBuffersInt = Convert.ToInt32(Math.Round(sharedBuffersNumericUpDown.Value));
             // The tier range is only reported in a comment. The written shared_buffers always
             // comes from the numeric control.
-            var sbRange = ComputeSharedBuffersRange(ramMBLocal);
+            (int Min, int Default, int Max) sbRange = ComputeSharedBuffersRange(ramMBLocal);
             config += $"shared_buffers = {sharedBuffersInt}MB\n";
             config += $"# Tier range pentru {ramMBLocal / 1024}GB RAM: {sbRange.Min}-{sbRange.Max}MB (default {sbRange.Default}MB). Sursa: EDB Harnessing Shared Buffers 2024 + pgdba.org 2025.\n";
             config += "listen_addresses = '*'\n";

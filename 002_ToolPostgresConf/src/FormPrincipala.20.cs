@@ -10,6 +10,8 @@ namespace ToolPostgresConf
     {
     public partial class FormPrincipala : Form
         {
+        private sealed partial class l
+        {
         /// <summary>
         /// Wraps a name in double quotes and doubles any embedded quote, so my"idx becomes
         /// "my""idx". Identifiers cannot be bound as parameters, so every name spliced into SQL
@@ -21,7 +23,7 @@ namespace ToolPostgresConf
         /// Rebuilds only the index in the current grid row. It reports the size before and after,
         /// then rescans.
         /// </summary>
-        private async void btnReindexSelected_Click ( object? sender, EventArgs e )
+        internal async void btnReindexSelected_Click ( object? sender, EventArgs e )
             {
             if ( directConn == null || dgvIndexes.CurrentRow == null)
                 return;
@@ -37,7 +39,7 @@ namespace ToolPostgresConf
             long currentSize = 0;
             try
                 {
-                await using var sizeCmd = new NpgsqlCommand(
+                using var sizeCmd = new NpgsqlCommand(
                     "SELECT pg_relation_size(@rel::regclass)", directConn);
                 // The quoted text is cast to regclass on the server, so mixed case and special
                 // characters resolve to the exact relation.
@@ -69,7 +71,7 @@ namespace ToolPostgresConf
 
                 // REINDEX CONCURRENTLY cannot run inside a transaction block, so it is sent as a
                 // single standalone command on directConn.
-                await using var cmd = new NpgsqlCommand(
+                using var cmd = new NpgsqlCommand(
                     $"REINDEX INDEX CONCURRENTLY {QuoteIdent(schema)}.{QuoteIdent(indexName)}", directConn);
                 // The timeout is in seconds, so 3600 allows up to one hour per index.
                 cmd.CommandTimeout = 3600;
@@ -79,7 +81,7 @@ namespace ToolPostgresConf
                 long newSize = 0;
                 try
                     {
-                    await using var sizeCmd = new NpgsqlCommand(
+                    using var sizeCmd = new NpgsqlCommand(
                         "SELECT pg_relation_size(@rel::regclass)", directConn);
                     sizeCmd.Parameters.AddWithValue("rel", $"{QuoteIdent(schema)}.{QuoteIdent(indexName)}");
                     var result = await sizeCmd.ExecuteScalarAsync();
@@ -124,7 +126,7 @@ namespace ToolPostgresConf
         /// Ends the whole server backend for the PID in the selected row, not just its current
         /// statement, after the user confirms.
         /// </summary>
-        private async void DgvTransactions_CellDoubleClick(object? sender, DataGridViewCellEventArgs e)
+        internal async void BtnKillTrans_Click(object? sender, EventArgs e)
             {
             if ( directConn == null || dgvTransactions.CurrentRow == null)
                 return;
@@ -146,7 +148,7 @@ namespace ToolPostgresConf
 
             try
                 {
-                await using var cmd = new NpgsqlCommand(
+                using var cmd = new NpgsqlCommand(
                     "SELECT pg_terminate_backend(@pid)", directConn);
                 // A PID that is not an integer throws FormatException here, and the catch below
                 // shows it as an error.
@@ -180,7 +182,7 @@ namespace ToolPostgresConf
         /// Rebuilds every index in bloatedIndexes, one command at a time, and collects per-index
         /// errors instead of stopping at the first one.
         /// </summary>
-        private async void BtnReindex_Click ( object? sender, EventArgs e )
+        internal async void BtnReindex_Click ( object? sender, EventArgs e )
             {
             if ( directConn == null || bloatedIndexes.Count == 0)
                 return;
@@ -233,7 +235,7 @@ namespace ToolPostgresConf
 
                     try
                         {
-                        await using var cmd = new NpgsqlCommand(
+                        using var cmd = new NpgsqlCommand(
                             $"REINDEX INDEX CONCURRENTLY {QuoteIdent(idx.Schema)}.{QuoteIdent(idx.IndexName)}", directConn);
                         cmd.CommandTimeout = 3600;
                         await cmd.ExecuteNonQueryAsync(cts.Token);
@@ -299,4 +301,5 @@ namespace ToolPostgresConf
                 }
             }
         }
+    }
     }

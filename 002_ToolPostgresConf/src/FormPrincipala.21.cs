@@ -6,17 +6,18 @@ using System.Drawing.Drawing2D;
 using System.Management;
 using System.Windows.Forms;
 using static System.Net.Mime.MediaTypeNames;
-using static ToolPostgresConf.EditorUtilizatori;
 using RtbPanel = System.Windows.Forms.RichTextBox;
 
 namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form
     {
+    private sealed partial class l
+    {
         /// <summary>
         /// Creează și inițializează fereastra principală cu dashboard PostgreSQL.
         /// </summary>
-        private async void Form1_Load(object? sender, EventArgs e)
+        internal async void Form1_Load(object? sender, EventArgs e)
         {
             try
             {
@@ -55,7 +56,7 @@ namespace ToolPostgresConf
         /// <summary>
         /// Aplică setările de autovacuum pe tabela selectată.
         /// </summary>
-        private async void btnAplicaAutovacuum_Click(object sender, EventArgs e)
+        internal async void btnAplicaAutovacuum_Click(object sender, EventArgs e)
         {
             // Does nothing without a connection or a selected row; an empty schema or table cell
             // also ends the handler.
@@ -82,7 +83,7 @@ namespace ToolPostgresConf
                              $"                            autovacuum_vacuum_cost_delay = {numAvCostDelay.Value},\r\n" +
                              $"                            autovacuum_vacuum_cost_limit = {numAvCostLimit.Value}\r\n" +
                              $"                        )";
-                await using var cmd = new NpgsqlCommand(sql, directConn);
+                using var cmd = new NpgsqlCommand(sql, directConn);
                 await cmd.ExecuteNonQueryAsync();
                 MessageBox.Show($"Setări autovacuum aplicate pe {schema}.{table}!", "Succes", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 lblAvStatus.Text = $"✅ Aplicat pe {schema}.{table}";
@@ -101,7 +102,7 @@ namespace ToolPostgresConf
         /// Removes temporary tables, indexes and constraints left by failed compactions after the
         /// user confirms, and reports how many were dropped and how many failed.
         /// </summary>
-        private async void btnCurataTemp_Click(object sender, EventArgs e)
+        internal async void btnCurataTemp_Click(object sender, EventArgs e)
         {
             // Does nothing without an open connection or when there is nothing to clean.
             if (directConn == null || tempElements.Count == 0) return;
@@ -134,7 +135,7 @@ namespace ToolPostgresConf
                         if (elem.IsIndex)
                         {
                             // Pentru index, verificăm dacă este constraint
-                            await using (var checkCmd = new NpgsqlCommand(@"
+                            using (var checkCmd = new NpgsqlCommand(@"
                                         SELECT con.conname FROM pg_constraint con
                                         JOIN pg_namespace n ON n.oid = con.connamespace
                                         WHERE con.conname = @name AND n.nspname = @schema", directConn))
@@ -150,7 +151,7 @@ namespace ToolPostgresConf
                                 string dropSql = isConstraint != null && elem.TableName != null
                                     ? $"ALTER TABLE {CitatIdentificator(elem.Schema)}.{CitatIdentificator(elem.TableName)} DROP CONSTRAINT IF EXISTS {CitatIdentificator(elem.Name)}"
                                     : $"DROP INDEX IF EXISTS {CitatIdentificator(elem.Schema)}.{CitatIdentificator(elem.Name)}";
-                                await using var cmd = new NpgsqlCommand(dropSql, directConn);
+                                using var cmd = new NpgsqlCommand(dropSql, directConn);
                                 // Index and constraint drops get 120 seconds and table drops get
                                 // 60, because they may have to wait for locks on large tables.
                                 cmd.CommandTimeout = 120;
@@ -162,7 +163,7 @@ namespace ToolPostgresConf
                             // CASCADE also removes objects that depend on the temporary table, so
                             // the drop does not fail because of them.
                             string dropSql2 = $"DROP TABLE IF EXISTS {CitatIdentificator(elem.Schema)}.{CitatIdentificator(elem.Name)} CASCADE";
-                            await using var cmd = new NpgsqlCommand(dropSql2, directConn);
+                            using var cmd = new NpgsqlCommand(dropSql2, directConn);
                             cmd.CommandTimeout = 60;
                             await cmd.ExecuteNonQueryAsync();
                         }
@@ -193,5 +194,6 @@ namespace ToolPostgresConf
                 formCompactare.Cursor = Cursors.Default;
             }
         }
+    }
     }
 }

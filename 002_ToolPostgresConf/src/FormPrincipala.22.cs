@@ -19,11 +19,29 @@ namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form
     {
+    /// <summary>
+    /// The transaction-details dialog of the compaction window: gf is the window's state, pid the
+    /// session shown.
+    /// </summary>
+    private sealed class n
+    {
+        internal l gf = null!;
+        internal string? pid;
+        internal Form detailsForm = null!;
+        internal TextBox queryText = null!;
+
+        internal void gg(object? s, EventArgs ev) => detailsForm.Close();
+
+        internal void gh(object? s, EventArgs ev)
+        {
+            if (!string.IsNullOrEmpty(queryText.Text)) Clipboard.SetText(queryText.Text);
+        }
+
         /*----------------------------
           API Kill Tranzactie dialog detalii tabel de asteptare
         ------------------------------*/
         
-        private async void BtnTerminaPid_Click()
+        internal async void gi(object? s, EventArgs ev)
         {
             // The prompt runs first; any answer other than Yes leaves the backend untouched and
             // nothing is logged or refreshed.
@@ -34,7 +52,7 @@ namespace ToolPostgresConf
                 {
                     // The @pid::int cast makes the server read the parameter as an integer, which
                     // is the argument type pg_terminate_backend takes.
-                    await using var cmd = new NpgsqlCommand("SELECT pg_terminate_backend(@pid::int)", gf.directConn);
+                    using var cmd = new NpgsqlCommand("SELECT pg_terminate_backend(@pid::int)", gf.directConn);
                     cmd.Parameters.AddWithValue("pid", pid);
                     var result = await cmd.ExecuteScalarAsync();
                     // Logging, closing and refreshing happen only on a true result; false or any
@@ -58,5 +76,6 @@ namespace ToolPostgresConf
                 }
             }
         }
+    }
     }
 }

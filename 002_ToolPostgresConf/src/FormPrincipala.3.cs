@@ -331,7 +331,6 @@ namespace ToolPostgresConf
         /// Detectează timezone-ul serverului PostgreSQL în format IANA (Europe/Bucharest etc.)
         /// Folosește TimeZoneInfo.Local.
         /// </summary>
-        private static readonly string[] TimezoneEuropene = { "Europe/Bucharest", "Europe/Chisinau", "Europe/Berlin", "Europe/Paris", "Europe/Vilnius", "Europe/Riga", "Europe/Tallinn", "Europe/Warsaw", "Europe/Budapest", "Europe/Prague", "Europe/Vienna", "Europe/Belgrade" };
 
         private string DetecteazaTimezonePostgreSQL()
         {
@@ -340,10 +339,10 @@ namespace ToolPostgresConf
             string timezoneIANA;
             try
             {
-                // The built-in Windows-to-IANA conversion is tried first. The name-based mapping
-                // is used only when it fails or throws.
-                if (TimeZoneInfo.TryConvertWindowsIdToIanaId(timezoneWindows, out string? iana) && iana != null)
-                    timezoneIANA = iana;
+                // An id with a slash is already an IANA name (Mono, Linux). A Windows id goes
+                // through the name-based mapping, also when anything throws.
+                if (timezoneWindows.Contains("/"))
+                    timezoneIANA = timezoneWindows;
                 else
                     timezoneIANA = MapareManualTimezone(timezoneWindows);
             }

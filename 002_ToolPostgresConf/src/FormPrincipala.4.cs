@@ -379,7 +379,10 @@ namespace ToolPostgresConf
             DriveInfo driveInfo;
             try
             {
-                driveInfo = new DriveInfo(driveLetter + ":");
+                // Without drive letters (Mono on Linux) the disk is the mount that holds the
+                // folder the test writes to (PAS 4).
+                driveInfo = Path.VolumeSeparatorChar == ':' ? new DriveInfo(driveLetter + ":")
+                    : DriveInfo.GetDrives().Where(d => (Directory.Exists(postgresDataDir) ? postgresDataDir : Path.GetTempPath()).StartsWith(d.Name)).OrderBy(d => d.Name.Length).Last();
                 // A drive that is not ready is turned into DriveNotFoundException so it is handled
                 // by the same catch as a missing drive.
                 if (!driveInfo.IsReady)
@@ -1133,7 +1136,15 @@ namespace ToolPostgresConf
 
         private void AflaDatePC()
         {
-            // Preluare memorie RAM totală
+            // Preluare memorie RAM totală. Under Mono WMI is not implemented and the "Memory"
+            // category reads 0; Mono's own "Mono Memory" counters give both figures in bytes.
+            bool peMono = Type.GetType("Mono.Runtime") != null;
+            if (peMono)
+            {
+                totalMemory = (ulong)new PerformanceCounter("Mono Memory", "Total Physical Memory").RawValue / (1024 * 1024);
+                textBoxMemorieRAMTotala.Text = totalMemory.ToString();
+            }
+            else
             foreach (var obj in new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem").Get())
             {
                 // TotalPhysicalMemory arrives boxed as a 64-bit unsigned value, and it is
@@ -1141,8 +1152,8 @@ namespace ToolPostgresConf
                 totalMemory = (ulong)obj["TotalPhysicalMemory"] / (1024 * 1024);
                 textBoxMemorieRAMTotala.Text = totalMemory.ToString();
             }
-            PerformanceCounter ramCounter = new PerformanceCounter("Memory", "Available MBytes");
-            availableMemory = ramCounter.NextValue();
+            PerformanceCounter ramCounter = peMono ? new PerformanceCounter("Mono Memory", "Available Physical Memory") : new PerformanceCounter("Memory", "Available MBytes");
+            availableMemory = peMono ? ramCounter.RawValue / (1024 * 1024) : ramCounter.NextValue();
             textBoxMemorieRAMDisponibila.Text = availableMemory.ToString();
 
             // Used RAM is total minus available, both in MB.

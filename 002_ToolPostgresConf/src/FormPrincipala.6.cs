@@ -7,8 +7,6 @@ using System.Security.Cryptography;
 using System.Management;
 using System.Net.NetworkInformation;
 using Npgsql;
-using ToolPostgresConf.Core;
-using static ToolPostgresConf.Core.FunctiiPostgreSQL;
 
 
 namespace ToolPostgresConf

@@ -4,7 +4,6 @@ using System;
 using System.Data;
 using System.Drawing;
 using System.Net.NetworkInformation;
-using System.Reflection.Metadata;
 using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;

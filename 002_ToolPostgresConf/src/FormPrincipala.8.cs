@@ -293,7 +293,7 @@ namespace ToolPostgresConf
           dataGridViewProcese.CellClick += DataGridViewProcese_ComparatieCellClick;
 
           // 4. Obține recomandări
-          var recomandari = GetParametriOrdonati();
+          List<(string Parametru, string Sectiune, string ValoareRecomandata, string Explicatie)> recomandari = GetParametriOrdonati();
           string currentSection = "";
 
           foreach (var rec in recomandari)

@@ -25,6 +25,7 @@ namespace ToolPostgresConf
 
         // Dictionar pentru detalii erori
         private Dictionary<int, ErrorDetail> errorDetailsByRow = new Dictionary<int, ErrorDetail>();
+        private class ErrorDetail { }
         
         // Conexiuni disponibile pe host-uri
         private Dictionary<string, ConexiuneInfo> conexiuniDisponibile = new Dictionary<string, ConexiuneInfo>();
@@ -45,7 +46,6 @@ namespace ToolPostgresConf
         private ToolStripMenuItem menuExportNumeSql;
 
         // Controale
-        private System.ComponentModel.IContainer components;
         private Button generateConfigButton;
         private Button btnValidareParametri;
         private TextBox databaseDirectoryTextBox;

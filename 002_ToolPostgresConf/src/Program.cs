@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing;
 using System.Management;
 using System.Runtime.Versioning;
-using Attribute = PgCompactTable.Attribute;
 
 // ==========================================
 // GUI WINDOWS FORMS APPLICATION
@@ -15,6 +14,27 @@ namespace ToolPostgresConf
     {
         private sealed partial class l
         {
+            // The state and controls of one compaction window, handed over by btnCompactare_Click.
+            internal FormPrincipala eu = null!;
+            internal Form formCompactare = null!;
+            internal string schemaSelectata = "";
+            internal PgTableCompactor? compactor;
+            internal CancellationTokenSource? cts;
+            internal NpgsqlConnection? directConn;
+            internal List<TableBloatInfo> bloatedTables = new();
+            internal List<IndexBloatInfo> bloatedIndexes = new();
+            internal int totalTablesInSchema, totalIndexesInSchema;
+            internal List<string> compactWarnings = new(), compactErrors = new();
+            internal List<(string Schema, string Name, bool IsIndex, string? TableName)> tempElements = new();
+            internal Func<Task> updateDashboard = null!, loadTransactions = null!, loadAutovacuumSettings = null!, detectTempElements = null!;
+            internal NumericUpDown numMinBloat = null!, numAvThreshold = null!, numAvScaleFactor = null!, numAvCostDelay = null!, numAvCostLimit = null!;
+            internal CheckBox chkProcessIndexes = null!, chkDryRun = null!, chkForceDeps = null!;
+            internal Button btnScan = null!, btnCompact = null!, btnReindex = null!, btnReindexSelected = null!, btnCancel = null!, btnCleanupTemp = null!;
+            internal Button btnDetailsTrans = null!, btnKillTrans = null!, btnApplyAutovacuum = null!;
+            internal DataGridView dgvTables = null!, dgvIndexes = null!, dgvTransactions = null!;
+            internal Label lblTempWarning = null!, lblAvStatus = null!, lblCurrentTable = null!, lblProgressPct = null!, lblStatus = null!;
+            internal ProgressBar progressBar = null!;
+
             internal bool IsBloatedIndex(IndexBloatInfo i)
             {
                 // An index is bloated at or above the threshold, e.g. 30% when the box shows 30;
@@ -56,7 +76,7 @@ namespace ToolPostgresConf
                     // Every nullable text column except state, usename, datname, backend_type and
                     // query is coalesced in SQL, so ordinals 3, 4, 5, 7 and 8 can be read with
                     // GetString without a null check.
-                    await using var cmd = new NpgsqlCommand(@"
+                    using var cmd = new NpgsqlCommand(@"
                             SELECT
                                 pid,
                                 usename,
@@ -172,11 +192,11 @@ namespace ToolPostgresConf
                     infoLayout.Controls.Add(Value(reader.GetString(7) + ":" + reader.GetString(8)), 3, 3);
 
                     infoLayout.Controls.Add(Caption("Durată Sesiune:"), 0, 4);
-                    infoLayout.Controls.Add(Value(FormPrincipala.bk(sessionDuration)), 1, 4);
+                    infoLayout.Controls.Add(Value(FormPrincipala.FormatDurata(sessionDuration)), 1, 4);
                     infoLayout.Controls.Add(Caption("Durată Tranzacție:"), 2, 4);
                     // A zero transaction duration is shown as a dash, since a missing xact_start
                     // was coalesced to interval 0.
-                    var xactLabel = Value(xactDuration == TimeSpan.Zero ? "-" : FormPrincipala.bk(xactDuration));
+                    var xactLabel = Value(xactDuration == TimeSpan.Zero ? "-" : FormPrincipala.FormatDurata(xactDuration));
                     // Red above 30 minutes, orange above 5; for example 12 minutes is orange and
                     // exactly 30 minutes is still orange.
                     if (xactDuration.TotalMinutes > 30)

@@ -1,0 +1,29 @@
+// Stand-in for Microsoft.WindowsAPICodePack.Dialogs, which no registry here serves: a folder
+// picker over WinForms' FolderBrowserDialog, with only the members FormPrincipala.5.cs uses.
+namespace Microsoft.WindowsAPICodePack.Dialogs
+{
+    public enum CommonFileDialogResult
+    {
+        None,
+        Ok,
+        Cancel
+    }
+
+    public class CommonOpenFileDialog
+    {
+        private readonly FolderBrowserDialog dialog = new();
+
+        public string InitialDirectory { get; set; } = "";
+
+        /// <summary>Always a folder picker; the flag is kept for the callers.</summary>
+        public bool IsFolderPicker { get; set; }
+
+        public string FileName => dialog.SelectedPath;
+
+        public CommonFileDialogResult ShowDialog()
+        {
+            dialog.SelectedPath = InitialDirectory;
+            return dialog.ShowDialog() == DialogResult.OK ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
+        }
+    }
+}
