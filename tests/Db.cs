@@ -51,3 +51,28 @@ internal static class Db
 
     internal static void DropSchema(string schema) => Exec($"DROP SCHEMA IF EXISTS {schema} CASCADE");
 }
+
+/// <summary>What a run of the program needs in database postgres (README, "Seeds").</summary>
+internal static class Seed
+{
+    internal const string Firma = "firma_test";
+
+    /// <summary>A firm's schema: a table npart (which enables "Interogări") and the durata_liste table.</summary>
+    internal static void Firm()
+    {
+        Db.Exec($"CREATE SCHEMA IF NOT EXISTS {Firma}; CREATE TABLE IF NOT EXISTS {Firma}.npart (id int PRIMARY KEY, nume text);" +
+                "CREATE EXTENSION IF NOT EXISTS pgstattuple; CREATE EXTENSION IF NOT EXISTS pg_stat_statements;");
+        string sql = File.ReadAllText(Path.Combine(RepoRoot, "002_ToolPostgresConf", "sql", "durata_liste.sql"));
+        Db.Exec($"SET search_path TO {Firma}; {sql}");
+    }
+
+    internal static string RepoRoot
+    {
+        get
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "README.md"))) dir = dir.Parent!;
+            return dir.FullName;
+        }
+    }
+}

@@ -57,15 +57,15 @@ namespace ToolPostgresConf
                 // reader is already disposed. Reusing that connection for cmdReset and cmdReload
                 // below depends on reader1 not blocking it.
                 using var cmd1 = new NpgsqlCommand("SELECT name, setting, unit, context, vartype, source FROM pg_settings WHERE name = 'enable_seqscan';", DbConnectionManager.GetConnection());
-                // reader1 is not in a using block, so it stays open while the reset and reload
-                // commands run on the same connection. With Npgsql a second command on a
-                // connection that has an open reader throws, and the catch would then show the
-                // error.
-                var reader1 = cmd1.ExecuteReader(CommandBehavior.Default); // single row
-                while (reader1.Read())
+                // reader1 is closed as soon as its single row is read: with Npgsql a second
+                // command on a connection that has an open reader throws, and the reset, the
+                // reload and every later use of the shared connection need it free.
+                using var reader1 = cmd1.ExecuteReader(CommandBehavior.Default); // single row
+                if (reader1.Read())
                 {
                     var name = reader1.GetString(0);
                     var settingValue = reader1.GetString(1);
+                    reader1.Close();
 
                     // The null-conditional plus "== true" makes a null or unexpected value fall
                     // into the reset branch. Only an exact "on" (ignoring case and surrounding
