@@ -29,9 +29,12 @@ internal static class Ui
     /// <summary>The main window as the program starts it, logged in when a password is given.</summary>
     internal static FormPrincipala Start(Dialogs dialogs, string? password = null, string? schema = null)
     {
+        // Each test is a fresh start of the program, which begins disconnected.
+        Flags.EsteConectat = false;
         var form = new FormPrincipala();
         form.Show();
         Application.DoEvents();
+        dialogs.Seen.Clear();
         if (password != null)
         {
             Get<TextBox>(form, "tBParola").Text = password;
@@ -40,7 +43,6 @@ internal static class Ui
             Click(form, "btnLogare");
             if (schema != null) Get<ComboBox>(form, "comboBoxFirme").SelectedItem = schema;
         }
-        dialogs.Seen.Clear();
         return form;
     }
 
@@ -49,6 +51,14 @@ internal static class Ui
     internal static void Click(Control root, string name)
     {
         Get<Button>(root, name).PerformClick();
+        Application.DoEvents();
+    }
+
+    internal static void Menu(Form form, string name)
+    {
+        IEnumerable<ToolStripMenuItem> Items(ToolStripItemCollection items) =>
+            items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(Items(i.DropDownItems)));
+        Items(form.Controls.OfType<MenuStrip>().Single().Items).Single(i => i.Name == name).PerformClick();
         Application.DoEvents();
     }
 

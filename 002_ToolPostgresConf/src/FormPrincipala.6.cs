@@ -734,10 +734,11 @@ namespace ToolPostgresConf
                     ArataSchemele();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 pictureBoxLogare.Image = PGConf.Properties.Resources.uncheck;
                 Interogari.Enabled = false;
+                MessageBox.Show("Conectare eșuată:\n" + ex.Message, "Logare", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                 return;
             }
