@@ -76,3 +76,27 @@ internal static class Seed
         }
     }
 }
+
+/// <summary>A session of its own that runs one statement in the background, as another user would.</summary>
+internal sealed class Session : IDisposable
+{
+    private readonly Npgsql.NpgsqlConnection conn = Db.Open();
+    public readonly int Pid;
+    public readonly Task Running;
+
+    public Session(string sql)
+    {
+        using (var cmd = new Npgsql.NpgsqlCommand("SELECT pg_backend_pid()", conn)) Pid = (int)cmd.ExecuteScalar()!;
+        var run = new Npgsql.NpgsqlCommand(sql, conn) { CommandTimeout = 0 };
+        Running = Task.Run(() => run.ExecuteNonQuery());
+        for (int i = 0; i < 200 && Db.Scalar<long>($"SELECT count(*) FROM pg_stat_activity WHERE pid = {Pid} AND state <> 'idle'") == 0; i++)
+            Thread.Sleep(25);
+    }
+
+    public void Dispose()
+    {
+        Db.Exec($"SELECT pg_terminate_backend({Pid})");
+        try { Running.Wait(5000); } catch { }
+        conn.Dispose();
+    }
+}

@@ -68,6 +68,27 @@ internal static class Ui
         grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow)
             .Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => c.Value?.ToString() ?? "").ToArray()).ToList();
 
+    /// <summary>A user's click on a grid cell: the grid raises CellClick and, on a button, CellContentClick.</summary>
+    internal static void ClickCell(DataGridView grid, int column, int row)
+    {
+        var args = new DataGridViewCellEventArgs(column, row);
+        foreach (var name in new[] { "OnCellClick", "OnCellContentClick" })
+            typeof(DataGridView).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(grid, new object[] { args });
+        Application.DoEvents();
+    }
+
+    internal static void ClickHeader(DataGridView grid, int column)
+    {
+        var args = new DataGridViewCellMouseEventArgs(column, -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+        typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(grid, new object[] { args });
+        Application.DoEvents();
+    }
+
+    internal static int Column(DataGridView grid, string name) => grid.Columns[name].Index;
+
+    internal static int RowWith(DataGridView grid, int column, string value) =>
+        grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells[column].Value?.ToString() == value).Index;
+
     /// <summary>Pumps messages until the condition holds, so async handlers can finish.</summary>
     internal static void WaitUntil(Func<bool> condition, int seconds = 120)
     {

@@ -547,7 +547,7 @@ namespace ToolPostgresConf
                         // Column 0 is the pid column from the SELECT above.
                         if (!reader.IsDBNull(0)) // Pid-ul
                         {
-                            string tableName = reader.GetString(0).Trim();
+                            string tableName = reader.GetInt32(0).ToString();
                             sw.WriteLine($"VACUUM FULL ANALYZE \"{tableName}\";");
                         }
                     }

@@ -234,7 +234,7 @@ namespace ToolPostgresConf
           conn.Open();
 
           // 1. Citește valorile actuale
-          var currentSettings = new Dictionary<string, (string value, string unit)>();
+          var currentSettings = new Dictionary<string, (string value, string unit)>(StringComparer.OrdinalIgnoreCase);
           var cmdSettings = new NpgsqlCommand(
               "SELECT name, setting, unit FROM pg_settings", conn);
           cmdSettings.CommandTimeout = 60;
@@ -251,7 +251,7 @@ namespace ToolPostgresConf
           }
 
           // 2. Citește valorile curente din postgresql.auto.conf
-          var currentAutoConf = new Dictionary<string, string>();
+          var currentAutoConf = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
           var cmdAutoConf = new NpgsqlCommand(
               "SELECT name, setting FROM pg_file_settings WHERE sourcefile LIKE '%postgresql.auto.conf%' AND applied = true", conn);
           cmdAutoConf.CommandTimeout = 60;

@@ -1503,7 +1503,7 @@ namespace ToolPostgresConf
             this.Interogari.Enabled = false;
             this.Interogari.Location = new System.Drawing.Point(679, 26);
             this.Interogari.Name = "Interogari";
-            this.Interogari.Size = new System.Drawing.Size(293, 275);
+            this.Interogari.Size = new System.Drawing.Size(293, 297);
             this.Interogari.TabIndex = 20;
             this.Interogari.TabStop = false;
             this.Interogari.Text = "Interogări";
@@ -1582,7 +1582,7 @@ namespace ToolPostgresConf
             // 
             // btnIndexiFragmentati
             // 
-            this.btnIndexiFragmentati.Location = new System.Drawing.Point(148, 103);
+            this.btnIndexiFragmentati.Location = new System.Drawing.Point(7, 265);
             this.btnIndexiFragmentati.Name = "btnIndexiFragmentati";
             this.btnIndexiFragmentati.Size = new System.Drawing.Size(135, 25);
             this.btnIndexiFragmentati.TabIndex = 13;
@@ -1636,9 +1636,9 @@ namespace ToolPostgresConf
             // Linkuri
             // 
             this.Linkuri.Controls.Add(this.listBoxLinkuri);
-            this.Linkuri.Location = new System.Drawing.Point(679, 307);
+            this.Linkuri.Location = new System.Drawing.Point(679, 327);
             this.Linkuri.Name = "Linkuri";
-            this.Linkuri.Size = new System.Drawing.Size(297, 88);
+            this.Linkuri.Size = new System.Drawing.Size(297, 68);
             this.Linkuri.TabIndex = 21;
             this.Linkuri.TabStop = false;
             this.Linkuri.Text = "Linkuri utile";
@@ -1649,7 +1649,7 @@ namespace ToolPostgresConf
             this.listBoxLinkuri.ItemHeight = 15;
             this.listBoxLinkuri.Location = new System.Drawing.Point(7, 22);
             this.listBoxLinkuri.Name = "listBoxLinkuri";
-            this.listBoxLinkuri.Size = new System.Drawing.Size(284, 64);
+            this.listBoxLinkuri.Size = new System.Drawing.Size(284, 44);
             this.listBoxLinkuri.TabIndex = 0;
             // 
             // FormPrincipala
