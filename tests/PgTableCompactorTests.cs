@@ -121,6 +121,8 @@ public class PgTableCompactorTests
             Assert.Equal(before, Db.Scalar<long>("SELECT pg_total_relation_size('ptc_compact.t')") + compacted.BytesReclaimed);
             Assert.Equal(2000, Db.Scalar<int>("SELECT count(*) FROM ptc_compact.t WHERE id % 10 = 0"));
             Assert.Equal(2000, Db.Scalar<int>("SELECT count(*) FROM ptc_compact.t"));
+            Assert.Equal("t_pkey", Db.Scalar<string>("SELECT string_agg(indexname, ',') FROM pg_indexes WHERE schemaname = 'ptc_compact'"));
+            Assert.Equal("t_pkey", Db.Scalar<string>("SELECT conname FROM pg_constraint WHERE conrelid = 'ptc_compact.t'::regclass"));
         }
         finally { Db.DropSchema("ptc_compact"); }
     }

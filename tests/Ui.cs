@@ -6,23 +6,39 @@ using Timer = System.Windows.Forms.Timer;
 /// <summary>Drives the program's windows the way a user does, on a thread of their own.</summary>
 internal static class Ui
 {
-    /// <summary>Runs the body on a new STA thread whose WinForms context takes the handlers' awaits.</summary>
-    internal static void Run(Action body)
+    // Mono binds WinForms' synchronization context to the first UI thread, so every window of
+    // the tests lives on one thread, as in the program.
+    private static readonly System.Collections.Concurrent.BlockingCollection<Action> work = new();
+    private static readonly Thread uiThread = StartUiThread();
+
+    private static Thread StartUiThread()
     {
-        Exception? error = null;
         var thread = new Thread(() =>
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            foreach (var item in work.GetConsumingEnumerable()) item();
+        }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return thread;
+    }
+
+    /// <summary>Runs the body on the UI thread; the windows it opened are closed afterwards.</summary>
+    internal static void Run(Action body)
+    {
+        Exception? error = null;
+        using var done = new ManualResetEventSlim();
+        work.Add(() =>
+        {
             try { body(); }
             catch (Exception ex) { error = ex; }
             finally
             {
                 foreach (var form in Application.OpenForms.Cast<Form>().ToList()) form.Dispose();
+                done.Set();
             }
         });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        thread.Join();
+        done.Wait();
         if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
     }
 
@@ -90,12 +106,12 @@ internal static class Ui
         grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells[column].Value?.ToString() == value).Index;
 
     /// <summary>Pumps messages until the condition holds, so async handlers can finish.</summary>
-    internal static void WaitUntil(Func<bool> condition, int seconds = 120)
+    internal static void WaitUntil(Func<bool> condition, int seconds = 120, Func<string>? shown = null)
     {
         var end = DateTime.Now.AddSeconds(seconds);
         while (!condition())
         {
-            if (DateTime.Now > end) throw new TimeoutException("The window did not reach the expected state.");
+            if (DateTime.Now > end) throw new TimeoutException("The window did not reach the expected state: " + shown?.Invoke());
             Application.DoEvents();
             Thread.Sleep(20);
         }
@@ -118,12 +134,18 @@ internal sealed class Dialogs : IDisposable
     public readonly List<string> Seen = new();
     private readonly Queue<object> answers = new();
     private readonly HashSet<Form> handled = new();
-    private readonly Timer timer = new() { Interval = 50 };
+    private readonly Timer timer;
 
-    public Dialogs()
+    public Dialogs() => timer = Watch();
+
+    /// <summary>A timer does not fire again while its own Tick runs, so a window driven from an
+    /// answer gets a second timer for the dialogs it opens.</summary>
+    private Timer Watch()
     {
-        timer.Tick += (s, e) => Answer();
-        timer.Start();
+        var watch = new Timer { Interval = 50 };
+        watch.Tick += (s, e) => Answer();
+        watch.Start();
+        return watch;
     }
 
     public Dialogs Then(params object[] next)
@@ -153,7 +175,7 @@ internal sealed class Dialogs : IDisposable
                     FillPath(form, path);
                     break;
                 case Action<Form> act:
-                    act(form);
+                    using (Watch()) act(form);
                     break;
             }
             return;

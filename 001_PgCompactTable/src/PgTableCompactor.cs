@@ -1034,9 +1034,36 @@ public class PgTableCompactor : IDisposable
                 Message = "Șterg tabela veche..."
             });
 
+            // The copy's indexes (and the constraints they back) were named after the temp table.
+            // Each is paired with the old index of the same definition, whose name it takes once
+            // the old table is gone.
+            var indexNames = new List<(string NewName, string OldName)>();
+            using (var namesCmd = new NpgsqlCommand(@"
+                SELECT DISTINCT ON (ni.indexrelid) n.relname, o.relname
+                FROM pg_index ni
+                JOIN pg_class n ON n.oid = ni.indexrelid
+                JOIN pg_index oi ON oi.indrelid = @old::regclass
+                JOIN pg_class o ON o.oid = oi.indexrelid
+                WHERE ni.indrelid = @new::regclass
+                  AND regexp_replace(pg_get_indexdef(ni.indexrelid), '^.* USING ', '') = regexp_replace(pg_get_indexdef(oi.indexrelid), '^.* USING ', '')", conn))
+            {
+                namesCmd.Parameters.AddWithValue("old", $"{QuoteIdentifier(schema)}.{QuoteIdentifier(oldTableName)}");
+                namesCmd.Parameters.AddWithValue("new", fullTableName);
+                await using var namesReader = await namesCmd.ExecuteReaderAsync(ct);
+                while (await namesReader.ReadAsync(ct))
+                    indexNames.Add((namesReader.GetString(0), namesReader.GetString(1)));
+            }
+
             using var dropCmd = new NpgsqlCommand($"DROP TABLE IF EXISTS {QuoteIdentifier(schema)}.{QuoteIdentifier(oldTableName)}", conn);
             dropCmd.CommandTimeout = _options.CommandTimeoutSeconds;
             await dropCmd.ExecuteNonQueryAsync(ct);
+
+            foreach (var (newName, oldName) in indexNames)
+            {
+                using var renameIndexCmd = new NpgsqlCommand(
+                    $"ALTER INDEX {QuoteIdentifier(schema)}.{QuoteIdentifier(newName)} RENAME TO {QuoteIdentifier(oldName)}", conn);
+                await renameIndexCmd.ExecuteNonQueryAsync(ct);
+            }
 
             _reporter.OnProgress(new CompactProgress 
             {

@@ -219,6 +219,10 @@ namespace ToolPostgresConf
                 progressBar.Value = 25;
 
                 var result_compact = await compactor.CompactTableAsync(tableInfo.Schema, tableInfo.TableName, cts.Token);
+                // CompactTableAsync reports a failure or a cancellation in its result instead of
+                // throwing, so both are raised here for the handlers below.
+                cts.Token.ThrowIfCancellationRequested();
+                if (!result_compact.Success) throw new InvalidOperationException(result_compact.ErrorMessage);
 
                 progressBar.Value = 100;
                 lblProgressPct.Text = "100%";
@@ -315,7 +319,9 @@ namespace ToolPostgresConf
                 eu.AdaugaInJurnal($"Compactare completată: {tableInfo.FullName}, {bytesRecovered} recuperați");
 
                 // The rescan is started only on success. It refreshes bloatedTables, and the
-                // cancel and error paths leave that list as it was.
+                // cancel and error paths leave that list as it was. A disabled button ignores
+                // PerformClick, so Scan is enabled first.
+                btnScan.Enabled = true;
                 btnScan.PerformClick();
             }
             catch (OperationCanceledException)

@@ -275,7 +275,9 @@ namespace ToolPostgresConf
 
                 lblStatus.Text = $"Reindexare completă: {successCount} reușite, {errorCount} eșuate. Se rescanează...";
 
-                // Rescanează pentru a actualiza valorile de bloat
+                // Rescanează pentru a actualiza valorile de bloat (a disabled button ignores
+                // PerformClick, so Scan is enabled first)
+                btnScan.Enabled = true;
                 btnScan.PerformClick();
                 }
             catch ( OperationCanceledException )

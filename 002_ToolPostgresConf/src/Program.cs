@@ -102,6 +102,10 @@ namespace ToolPostgresConf
                     // and is shown as an error message.
                     cmd.Parameters.AddWithValue("pid", int.Parse(details.pid));
 
+                    // The reader lives in this block only: its scope ends before ShowDialog blocks,
+                    // because the dialog's Terminate runs on the same connection, and Npgsql hands
+                    // this very reader object to the connection's next command.
+                    {
                     await using var reader = await cmd.ExecuteReaderAsync();
                     // The session may have ended between the grid refresh and this click, so no
                     // row is reported as information, not as an error.
@@ -251,8 +255,7 @@ namespace ToolPostgresConf
                     mainLayout.Controls.Add(buttonPanel, 0, 2);
 
                     details.detailsForm.Controls.Add(mainLayout);
-                    // ShowDialog blocks until the window closes, and the reader and command stay
-                    // open until then because their await using scopes end after this call.
+                    }
                     details.detailsForm.ShowDialog();
                 }
                 catch (Exception ex)
