@@ -57,6 +57,7 @@ public class QueriesTests
     [Fact]
     public void Space_use_vacuums_a_row_or_a_whole_column_and_copies_others()
     {
+        Seed.Firm();
         Db.Exec($"INSERT INTO {Seed.Firma}.npart SELECT g, 'x' FROM generate_series(1, 1000) g ON CONFLICT DO NOTHING; DELETE FROM {Seed.Firma}.npart WHERE id > 100");
         LoggedIn((form, dialogs) =>
         {
@@ -82,6 +83,7 @@ public class QueriesTests
     [Fact]
     public void Size_reports_list_large_tables_top_tables_and_schemas()
     {
+        Seed.Firm();
         Db.Exec($"DROP TABLE IF EXISTS {Seed.Firma}.mare; CREATE UNLOGGED TABLE {Seed.Firma}.mare (x text); ALTER TABLE {Seed.Firma}.mare ALTER x SET STORAGE PLAIN;" +
                 $"INSERT INTO {Seed.Firma}.mare SELECT repeat('x', 8000) FROM generate_series(1, 135000)");
         try
@@ -166,6 +168,7 @@ public class QueriesTests
     [Fact]
     public void Fragmented_indexes_reindex_from_their_row()
     {
+        Seed.Firm();
         Db.Exec($"DROP TABLE IF EXISTS {Seed.Firma}.frag; CREATE TABLE {Seed.Firma}.frag (id int PRIMARY KEY);" +
                 $"INSERT INTO {Seed.Firma}.frag SELECT g FROM generate_series(1, 50000) g; DELETE FROM {Seed.Firma}.frag WHERE id % 10 <> 0");
         Db.Exec($"VACUUM {Seed.Firma}.frag");
