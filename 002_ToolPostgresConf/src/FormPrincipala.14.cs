@@ -8,9 +8,9 @@ namespace ToolPostgresConf
     public partial class FormPrincipala : Form
     {
         /// <summary>
-        /// Builds the whole compaction window in code. Every piece of state lives in locals
-        /// captured by the lambdas below, so the handlers share one compactor, one cancellation
-        /// source and one set of scan results for as long as the window is open.
+        /// Builds the whole compaction window in code. Its state lives in one l, whose handlers
+        /// share one compactor, one cancellation source and one set of scan results for as long
+        /// as the window is open.
         /// </summary>
         private async void btnCompactare_Click(object sender, EventArgs e)
         {
@@ -65,7 +65,6 @@ namespace ToolPostgresConf
                 return Color.FromArgb(255, blue, 0);
             };
 
-
             var pnlTableBloat = new Panel { Width = 150, Height = 58, BackColor = Color.White, Margin = new Padding(3) };
             // The border is drawn at Width-1 and Height-1 so the right and bottom edges fall
             // inside the panel and are not clipped.
@@ -98,16 +97,14 @@ namespace ToolPostgresConf
 
             // === TOP CONTROLS ===
             var topPanel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true };
-            // An empty schema is shown as "(toate)". The same empty string is passed to every scan
-            // and load below.
+            // An empty schema is shown as "(toate)", and the scan then covers every schema.
             var lblSchema = new Label { Text = $"Schema: {(string.IsNullOrEmpty(schemaSelectata) ? "(toate)" : schemaSelectata)}", AutoSize = true, Font = new Font(this.Font, FontStyle.Bold), Padding = new Padding(0, 8, 15, 0) };
             var lblMinBloat = new Label { Text = "Min Bloat %:", AutoSize = true, Padding = new Padding(0, 8, 5, 0) };
-            // This value is used in two forms: divided by 100 as a decimal fraction (20 becomes
-            // 0.20) and also as an integer percent (20).
+            // The same percent is the bloat threshold for tables and for indexes.
             var numMinBloat = new NumericUpDown { Value = 20, Minimum = 1, Maximum = 100, Width = 55 };
             var chkProcessIndexes = new CheckBox { Text = "Reindexare", Checked = true, Padding = new Padding(15, 5, 0, 0) };
-            // Analysis-only mode is on by default, so the first press of the compact button makes
-            // no changes.
+            // Analysis-only mode is on by default, and it keeps the compact and reindex buttons
+            // disabled until it is unchecked.
             var chkDryRun = new CheckBox { Text = "Doar analiză", Checked = true, Padding = new Padding(10, 5, 0, 0) };
             var chkForceDeps = new CheckBox { Text = "Forțează dependințe", Checked = false, Padding = new Padding(10, 5, 0, 0) };
             var toolTipForceDeps = new ToolTip();

@@ -39,21 +39,9 @@ namespace ToolPostgresConf
         }
 
         /// <summary>
-        /// Bytes in the largest unit that keeps at least 1, with one decimal: 1536 gives "1.5 KB",
-        /// 512 gives "512 B".
+        /// Sizes in the compaction window read as the library shows them: 1536 gives "1.5 KB".
         /// </summary>
-        internal static string FormatBytesCompact(long bytes)
-        {
-            string[] unitati = ["B", "KB", "MB", "GB", "TB"];
-            double valoare = bytes;
-            int i = 0;
-            while (Math.Abs(valoare) >= 1024 && i < unitati.Length - 1)
-            {
-                valoare /= 1024;
-                i++;
-            }
-            return i == 0 ? $"{bytes} B" : $"{valoare:F1} {unitati[i]}";
-        }
+        internal static string FormatBytesCompact(long bytes) => Bytes.Format(bytes);
 
         private class ConexiuneInfo
         {
