@@ -45,6 +45,11 @@ public class FourButtonsTests
             Assert.Equal(new[] { "Nume Lista;SQL Lista", "Stocuri;SELECT * FROM stocuri WHERE cant > 0" }, File.ReadAllLines(csv));
             MenuItem(grid, "Arată tot").PerformClick();
             Assert.Equal(3, Ui.Rows(grid).Count);
+            MenuItem(grid, "Filtrează").PerformClick();
+            Ui.Click(form, "btnAnalizaModificari");
+            Assert.Equal(3, Ui.Rows(grid).Count);
+            MenuItem(grid, "Arată tot").PerformClick();
+            Assert.Contains("Nu există filtru activ", dialogs.Last);
 
             MenuItem(grid, "Grafic").PerformClick();
             var chartWindow = Application.OpenForms.OfType<PGConf.FormGraficListe>().Single();

@@ -128,6 +128,26 @@ public class PgTableCompactorTests
     }
 
     [Fact]
+    public async Task CompactTableAsync_vacuums_full_a_table_that_others_reference()
+    {
+        Db.SeedTable("ptc_fk", "t", bloated: true);
+        Db.Exec("CREATE TABLE ptc_fk.child (id int PRIMARY KEY, t_id int REFERENCES ptc_fk.t(id)); INSERT INTO ptc_fk.child VALUES (1, 10)");
+        try
+        {
+            var warnings = new List<string>();
+            using var compactor = await Started(Db.Options("ptc_fk"), new ToolPostgresConf.CompactProgressCollector(warnings, new List<string>()));
+            long before = Db.Scalar<long>("SELECT pg_total_relation_size('ptc_fk.t')");
+            var result = await compactor.CompactTableAsync("ptc_fk", "t");
+
+            Assert.True(result.Success, result.ErrorMessage);
+            Assert.Contains(warnings, w => w.Contains("VACUUM FULL"));
+            Assert.True(Db.Scalar<long>("SELECT pg_total_relation_size('ptc_fk.t')") < before);
+            Assert.Equal("ptc_fk.t", Db.Scalar<string>("SELECT confrelid::regclass::text FROM pg_constraint WHERE conrelid = 'ptc_fk.child'::regclass AND contype = 'f'"));
+        }
+        finally { Db.DropSchema("ptc_fk"); }
+    }
+
+    [Fact]
     public async Task CompactTableAsync_skips_below_threshold_and_reports_a_missing_table()
     {
         Db.SeedTable("ptc_rules", "healthy", bloated: false);
