@@ -168,7 +168,7 @@ private sealed partial class l
                             directConn, table.Schema, table.TableName);
 
                         // Indexes use the same minimum bloat percentage as tables.
-                        foreach (var idx in indexes.Where(i => i.BloatPercent >= (double)numMinBloat.Value && !i.IndexName.StartsWith("_compact_temp_")))
+                        foreach (var idx in indexes.Where(IsBloatedIndex))
                         {
                             bloatedIndexes.Add(idx);
                             // A primary key is always shown as PK even if it is also unique.
