@@ -954,17 +954,33 @@ public class PgTableCompactor : IDisposable
             viewCheckCmd.Parameters.AddWithValue("table", table);
             var dependentViews = Convert.ToInt32(await viewCheckCmd.ExecuteScalarAsync(ct));
 
-            // Any referencing FK, dependent view or other normal dependency makes the method use
-            // VACUUM FULL instead of the swap. PostgreSQL binds those objects to the table's OID,
-            // so after the rename they would follow the old table, and that table is dropped
-            // below.
-            if (referencingFKs > 0 || dependentViews > 0 || dependencies.Count > 0)
+            // 4. Verifică secvențe deținute (serial / identity)
+            var sequenceCheckSql = @"
+                SELECT COUNT(*)
+                FROM pg_depend d
+                JOIN pg_class s ON s.oid = d.objid AND s.relkind = 'S'
+                JOIN pg_class t ON t.oid = d.refobjid
+                JOIN pg_namespace n ON n.oid = t.relnamespace
+                WHERE d.deptype IN ('a', 'i')
+                AND n.nspname = @schema AND t.relname = @table";
+
+            using var sequenceCheckCmd = new NpgsqlCommand(sequenceCheckSql, conn);
+            sequenceCheckCmd.Parameters.AddWithValue("schema", schema);
+            sequenceCheckCmd.Parameters.AddWithValue("table", table);
+            var ownedSequences = Convert.ToInt32(await sequenceCheckCmd.ExecuteScalarAsync(ct));
+
+            // Any referencing FK, dependent view, other normal dependency or owned sequence makes
+            // the method use VACUUM FULL instead of the swap. PostgreSQL binds those objects to the
+            // table's OID, so after the rename they would follow the old table, and that table is
+            // dropped below; a copy's identity would start over.
+            if (referencingFKs > 0 || dependentViews > 0 || dependencies.Count > 0 || ownedSequences > 0)
             {
                 // Warning and fall back to VACUUM FULL
                 var reasons = new List<string>();
                 if (referencingFKs > 0) reasons.Add($"{referencingFKs} FK");
                 if (dependentViews > 0) reasons.Add($"{dependentViews} view-uri");
                 if (dependencies.Count > 0) reasons.Add($"{dependencies.Count} alte dependențe");
+                if (ownedSequences > 0) reasons.Add($"{ownedSequences} secvențe serial/identity");
 
                 _reporter.OnWarning(
                     $"Tabela {schema}.{table} are dependențe ({string.Join(", ", reasons)}) - se face VACUUM FULL în loc de recreare.");
