@@ -230,7 +230,8 @@ public class CompactionWindowTests
             Assert.Contains("Setări autovacuum aplicate", dialogs.Seen[1]);
 
             var autovacuum = Grid(window, "ScaleFactor");
-            Assert.Contains(Ui.Rows(autovacuum), r => r[1] == "neanalizat" && r[2].Contains("NICIODATĂ"));
+            // The grid reloads after the success message closes.
+            Wait(window, dialogs, () => Ui.Rows(autovacuum).Any(r => r[1] == "neanalizat" && r[2].Contains("NICIODATĂ")), 10);
             dialogs.Seen.Clear();
             dialogs.Then(DialogResult.Yes, DialogResult.OK);
             Press(window, "ANALYZE toate criticele");

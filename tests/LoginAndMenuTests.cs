@@ -38,7 +38,10 @@ public class LoginAndMenuTests
 
             Assert.Contains("Verificare completă", dialogs.Last);
             Assert.True(File.Exists(Path.Combine(folder, "Parametri.txt")));
-            Assert.Contains("shared_buffers", File.ReadAllText(Path.Combine(folder, "ValidareParametri.txt")));
+            string report = File.ReadAllText(Path.Combine(folder, "ValidareParametri.txt"));
+            Assert.Contains("shared_buffers", report);
+            Assert.DoesNotContain("NECUNOSCUT", report);
+            Assert.DoesNotContain("Sub minimum", report);
         });
         Directory.Delete(folder, true);
     }
@@ -50,6 +53,8 @@ public class LoginAndMenuTests
         {
             using var dialogs = new Dialogs();
             var form = Ui.Start(dialogs);
+            Ui.Get<TextBox>(form, "textBoxCapacitateTotala").Text = (string)Ui.Call(form, "FormatDiskSize", 100L << 30)!;
+            Ui.Get<TextBox>(form, "textBoxSpatiuLiber").Text = (string)Ui.Call(form, "FormatDiskSize", 5L << 30)!;
             string report = "";
             dialogs.Then(new Action<Form>(window =>
             {
@@ -58,6 +63,7 @@ public class LoginAndMenuTests
             }));
             Ui.Click(form, "btnValidareParametri");
             Assert.Contains("RAPORT VALIDARE PARAMETRI POSTGRESQL", report);
+            Assert.Contains("Spațiu liber CRITIC (5 GB)", report);
             Assert.StartsWith("Raport Validare", dialogs.Last);
         });
     }

@@ -77,6 +77,11 @@ public class QueriesTests
 
             Ui.ClickHeader(grid, 0);
             Assert.Contains("copiată în clipboard", dialogs.Last);
+
+            Ui.Click(form, "btn1GB");
+            dialogs.Seen.Clear();
+            Ui.ClickHeader(Ui.Grid(form), 0);
+            Assert.Empty(dialogs.Seen);
         });
     }
 
@@ -156,11 +161,17 @@ public class QueriesTests
                 Ui.ClickCell(grid, 6, row);
                 Assert.Equal(value, Db.Scalar<string>("SHOW default_statistics_target"));
                 Assert.Contains($"default_statistics_target = {value}", File.ReadAllText(confPath));
+
+                row = rows.FindIndex(r => r[6].Contains("Aplică") && r[0] == "autovacuum_work_mem");
+                dialogs.Then(DialogResult.Yes, DialogResult.No);
+                Ui.ClickCell(grid, 6, row);
+                Ui.WaitUntil(() => Db.Scalar<string>("SHOW autovacuum_work_mem") == rows[row][2].Replace(" ", ""), 10);
             });
         }
         finally
         {
             File.WriteAllText(confPath, conf);
+            Db.Exec("ALTER SYSTEM RESET autovacuum_work_mem");
             Db.Exec("ALTER SYSTEM RESET default_statistics_target; SELECT pg_reload_conf()");
         }
     }

@@ -287,6 +287,7 @@ namespace ToolPostgresConf
                 dataGridViewProcese.Rows.Clear();
                 dataGridViewProcese.Columns.Clear();
                 errorDetailsByRow.Clear();
+                showingSpaceUtilization = false;
                 Cursor.Current = Cursors.WaitCursor;
 
                 try
@@ -375,6 +376,7 @@ namespace ToolPostgresConf
             dataGridViewProcese.Rows.Clear();
             dataGridViewProcese.Columns.Clear();
             errorDetailsByRow.Clear();
+            showingSpaceUtilization = false;
             Cursor.Current = Cursors.WaitCursor;
 
             try

@@ -20,6 +20,7 @@ namespace ToolPostgresConf
             // Cleared together with the grid rows so no stale error details stay keyed to row
             // positions from an earlier run.
             errorDetailsByRow.Clear();
+            showingSpaceUtilization = false;
 
             // This handler runs on the UI thread, so the wait cursor is only visible between the
             // DoEvents calls. The finally block always restores the default cursor.

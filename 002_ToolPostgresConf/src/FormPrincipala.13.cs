@@ -41,6 +41,7 @@ namespace ToolPostgresConf
             // Row indexes from any earlier view would point at the wrong rows once the grid is
             // rebuilt, so the map is emptied along with the rows.
             errorDetailsByRow.Clear();
+            showingSpaceUtilization = false;
 
             Cursor.Current = Cursors.WaitCursor;
 

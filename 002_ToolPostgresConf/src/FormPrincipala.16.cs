@@ -202,10 +202,10 @@ namespace ToolPostgresConf
                     // Verificare spațiu liber minim (recomandare 50GB+ pentru DB mici)
                     try
                     {
-                        // Only the " GB" suffix and comma separators are stripped. Text with a
-                        // decimal point or another unit fails to parse and the free-space checks
-                        // are skipped without any message.
-                        long spatiuLiber = long.Parse(textBoxSpatiuLiber.Text.Replace(" GB", "").Replace(",", ""));
+                        // The text is FormatDiskSize's, e.g. "75.26 GB" in the current culture,
+                        // and is turned into GB.
+                        var parti = textBoxSpatiuLiber.Text.Split(' ');
+                        double spatiuLiber = Math.Round(double.Parse(parti[0], System.Globalization.CultureInfo.CurrentCulture) * parti[1] switch { "TB" => 1024, "GB" => 1, "MB" => 1.0 / 1024, _ => 0 }, 2);
                         if (spatiuLiber < 10)
                         {
                             erori++;

@@ -707,7 +707,7 @@ namespace ToolPostgresConf
             // 1. Timezone din OS (DetecteazaTimezonePostgreSQL)
             string pgTimezone = DetecteazaTimezonePostgreSQL();
             // The same detected zone goes to both settings, so log timestamps match session times.
-            config += $"timezone = '{pgTimezone}'\n";
+            config += $"TimeZone = '{pgTimezone}'\n";
             config += $"log_timezone = '{pgTimezone}'\n";
 
             // 2. DateStyle din CurrentCulture.DateTimeFormat.ShortDatePattern
@@ -723,7 +723,7 @@ namespace ToolPostgresConf
                 dateStyle = "iso, ymd";   // Year first: 2016.08.28
             else
                 dateStyle = "iso, mdy";   // Month first: 08/28/2016 — US
-            config += $"datestyle = '{dateStyle}'\n";
+            config += $"DateStyle = '{dateStyle}'\n";
 
             // 3. Locale OS reale (nu hardcodate)
             string cultureName = culture.Name; // ex: "ro-RO", "en-US", "de-DE"

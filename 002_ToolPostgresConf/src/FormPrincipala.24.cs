@@ -118,12 +118,13 @@ namespace ToolPostgresConf
                             "Ultimele log-uri", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         return;
                     }
-                    // Only the last 64 KB are read, so a large log stays cheap.
+                    // Only the last 64 KB are read, so a large log stays cheap. They are read as bytes
+                    // and decoded here, so a character cut at the start can't fail the read.
                     using (var command = new NpgsqlCommand(
-                        "SELECT pg_read_file(@fisier, GREATEST(s.size - 65536, 0), 65536) FROM pg_stat_file(@fisier) s", connection))
+                        "SELECT pg_read_binary_file(@fisier, GREATEST(s.size - 65536, 0), 65536) FROM pg_stat_file(@fisier) s", connection))
                     {
                         command.Parameters.AddWithValue("fisier", fisier);
-                        continut = command.ExecuteScalar() as string ?? "";
+                        continut = System.Text.Encoding.UTF8.GetString(command.ExecuteScalar() as byte[] ?? []);
                     }
                 }
 

@@ -420,6 +420,11 @@ namespace ToolPostgresConf
                 case "MB": valueInKb = num * 1024; break;
                 case "GB": valueInKb = num * 1024 * 1024; break;
                 case "TB": valueInKb = num * 1024 * 1024 * 1024; break;
+                // A time suffix is turned into milliseconds, then into the setting's time unit.
+                case "MS": case "S": case "MIN": case "H": case "D":
+                    var ms = num * unitSuffix.ToUpper() switch { "MS" => 1, "S" => 1000, "MIN" => 60000, "H" => 3600000, _ => 86400000 };
+                    result = ms / (pgUnit switch { "ms" => 1, "min" => 60000, _ => 1000 });
+                    return true;
                 // A value without a known suffix is taken to be in pgUnit already. For time or
                 // unitless settings, the number is returned unchanged.
                 default:

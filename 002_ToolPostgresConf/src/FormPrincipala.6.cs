@@ -238,6 +238,7 @@ namespace ToolPostgresConf
             dataGridViewProcese.Rows.Clear();
             dataGridViewProcese.Columns.Clear();
             errorDetailsByRow.Clear();
+            showingSpaceUtilization = false;
             // Clears the per-row error details and the view flag so the click handlers do not
             // treat the new grid as the SQL analysis view.
             showingSQLAnalysis = false; // Reset tracking - not SQL View
@@ -480,6 +481,7 @@ namespace ToolPostgresConf
             dataGridViewProcese.Rows.Clear();
             dataGridViewProcese.Columns.Clear();
             errorDetailsByRow.Clear();
+            showingSpaceUtilization = false;
             showingSQLAnalysis = false; // Reset tracking - not SQL View
 
             Cursor.Current = Cursors.WaitCursor;

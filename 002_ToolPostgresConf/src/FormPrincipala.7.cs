@@ -171,8 +171,8 @@ namespace ToolPostgresConf
                     sb.AppendLine(value);
                 }
             }
-            // Clipboard.SetText throws on an empty string, so a grid with no rows makes this call
-            // fail.
+            // Clipboard.SetText throws on an empty string, so a grid with no rows copies nothing.
+            if (sb.Length == 0) return;
             Clipboard.SetText(sb.ToString());
             MessageBox.Show("Coloana '" + columnName + "' a fost copiată în clipboard.");
         }
@@ -189,6 +189,7 @@ namespace ToolPostgresConf
             // grid or the vacuum action columns, before ColumnCount rebuilds the grid.
             dataGridViewProcese.Columns.Clear();
             errorDetailsByRow.Clear(); // Clear error details
+            showingSpaceUtilization = false;
 
             Cursor.Current = Cursors.WaitCursor;
             var searchPath = comboBoxFirme.SelectedItem?.ToString();
@@ -262,6 +263,7 @@ namespace ToolPostgresConf
             dataGridViewProcese.Rows.Clear();
             dataGridViewProcese.Columns.Clear();
             errorDetailsByRow.Clear(); // Clear error details
+            showingSpaceUtilization = false;
 
             Cursor.Current = Cursors.WaitCursor;
             var searchPath = comboBoxFirme.SelectedItem?.ToString();
@@ -348,6 +350,7 @@ namespace ToolPostgresConf
             dataGridViewProcese.Rows.Clear();
             dataGridViewProcese.Columns.Clear();
             errorDetailsByRow.Clear(); // Clear error details
+            showingSpaceUtilization = false;
 
             Cursor.Current = Cursors.WaitCursor;
             try
@@ -545,6 +548,7 @@ namespace ToolPostgresConf
             dataGridViewProcese.Rows.Clear();
             dataGridViewProcese.Columns.Clear();
             errorDetailsByRow.Clear();
+            showingSpaceUtilization = false;
 
             dataGridViewProcese.ColumnCount = 4;
             dataGridViewProcese.Columns[0].Name = "Operațiune";

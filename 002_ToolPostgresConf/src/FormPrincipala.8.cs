@@ -22,6 +22,7 @@ namespace ToolPostgresConf
       dataGridViewProcese.Rows.Clear();
       dataGridViewProcese.Columns.Clear();
       errorDetailsByRow.Clear();
+      showingSpaceUtilization = false;
 
       Cursor.Current = Cursors.WaitCursor;
       try
@@ -225,6 +226,7 @@ namespace ToolPostgresConf
       dataGridViewProcese.Rows.Clear();
       dataGridViewProcese.Columns.Clear();
       errorDetailsByRow.Clear();
+      showingSpaceUtilization = false;
       Cursor.Current = Cursors.WaitCursor;
 
       try

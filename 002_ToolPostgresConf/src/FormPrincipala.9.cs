@@ -181,7 +181,8 @@ public partial class FormPrincipala : Form
         var walBuffersVal = (int)sharedBuffersNumericUpDown.Value / 32;
         var walBuffError = ramMB >= 16384 ? 64 : ramMB >= 8192 ? 32 : 16;
         var walBuffersCalc = Math.Max(1, Math.Min(walBuffError, walBuffersVal));
-        parametri.Add(("wal_buffers", "WAL / CHECKPOINT", walBuffersCalc.ToString(), $"{walBuffersCalc} MB"));
+        // PostgreSQL reads a unitless wal_buffers as 8 kB pages, so 16 MB is written as 2048.
+        parametri.Add(("wal_buffers", "WAL / CHECKPOINT", (walBuffersCalc * 128).ToString(), $"{walBuffersCalc} MB"));
 
         var minWalSize = SliderMinWalSize.Value;
         parametri.Add(("min_wal_size", "WAL / CHECKPOINT", minWalSize.ToString(), $"{minWalSize} MB"));
@@ -338,7 +339,8 @@ public partial class FormPrincipala : Form
         // 512 MB (16GB RAM) | 256 MB (8-15GB RAM) | 128 MB (< 8GB RAM)
         var autovacuumWorkMemMB = ramMB >= 16384 ? 512 :
             ramMB >= 8192 ? 256 : 128;
-        parametri.Add(("autovacuum_work_mem", "AUTOVACUUM", autovacuumWorkMemMB.ToString(),
+        // PostgreSQL reads a unitless autovacuum_work_mem as kB, so 512 MB is written as 524288.
+        parametri.Add(("autovacuum_work_mem", "AUTOVACUUM", (autovacuumWorkMemMB * 1024).ToString(),
             $"{autovacuumWorkMemMB} MB"));
 
         // GRUP: AUTOVACUUM TUNING — scale factor și praguri scalate invers cu RAM

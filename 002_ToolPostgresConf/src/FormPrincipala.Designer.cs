@@ -1264,7 +1264,7 @@ namespace ToolPostgresConf
             this.groupBox5.Controls.Add(this.databaseDirectoryTextBox);
             this.groupBox5.Controls.Add(this.btnValidareParametri);
             this.groupBox5.Controls.Add(this.generateConfigButton);
-            this.groupBox5.Location = new System.Drawing.Point(14, 621);
+            this.groupBox5.Location = new System.Drawing.Point(14, 790);
             this.groupBox5.Margin = new System.Windows.Forms.Padding(4, 3, 4, 3);
             this.groupBox5.Name = "groupBox5";
             this.groupBox5.Padding = new System.Windows.Forms.Padding(4, 3, 4, 3);
@@ -1656,7 +1656,7 @@ namespace ToolPostgresConf
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 15F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(1309, 799);
+            this.ClientSize = new System.Drawing.Size(1309, 896);
             this.Controls.Add(this.Linkuri);
             this.Controls.Add(this.Interogari);
             this.Controls.Add(this.Autentificare);
