@@ -138,6 +138,43 @@ public class CompactionWindowTests
     }
 
     [Fact]
+    public void Foreign_keys_that_cannot_come_back_after_a_cancel_or_a_failure_are_reported()
+    {
+        SeedSchema();
+        Db.Exec($"CREATE TABLE {Firma}.copil (id int PRIMARY KEY, bloat_id int REFERENCES {Firma}.bloat(id)); INSERT INTO {Firma}.copil VALUES (1, 10)");
+        string blocked = "SELECT count(*) FROM pg_locks WHERE NOT granted";
+        InWindow((window, dialogs) =>
+        {
+            Scan(window, dialogs);
+            All(window).OfType<CheckBox>().Single(c => c.Text == "Doar analiză").Checked = false;
+            All(window).OfType<CheckBox>().Single(c => c.Text == "Forțează dependințe").Checked = true;
+            foreach (bool cancel in new[] { true, false })
+            {
+                // A reader holds the table while the key is dropped; a second one, queued behind
+                // the drop, then holds the compaction before its swap, while a child row loses its parent.
+                dialogs.Seen.Clear();
+                using var reader = Db.Open();
+                using var readerTx = reader.BeginTransaction();
+                using (var cmd = new NpgsqlCommand($"SELECT count(*) FROM {Firma}.bloat", reader, readerTx)) cmd.ExecuteScalar();
+                dialogs.Then(DialogResult.Yes);
+                Select(Grid(window, "DeadTuples"), 0);
+                Press(window, "Compactare");
+                Wait(window, dialogs, () => Db.Scalar<long>(blocked) > 0, 30);
+                using var second = new Session($"SELECT count(*) FROM {Firma}.bloat, pg_sleep(60)");
+                Wait(window, dialogs, () => Db.Scalar<long>(blocked) > 1, 30);
+                readerTx.Rollback();
+                Wait(window, dialogs, () => Db.Scalar<long>($"SELECT count(*) FROM pg_constraint WHERE conrelid = '{Firma}.copil'::regclass AND contype = 'f'") == 0 && Db.Scalar<long>(blocked) > 0, 30);
+                Db.Exec($"INSERT INTO {Firma}.copil VALUES (2, 999999)");
+                if (cancel) Press(window, "Anulare");
+                else Db.Exec($"SELECT pg_terminate_backend(pid) FROM pg_locks WHERE NOT granted AND relation = '{Firma}.bloat'::regclass");
+                Wait(window, dialogs, () => Button(window, "Scanare").Enabled && dialogs.Seen.Any(d => d.Contains("Erori la recreare FK")), 30);
+                Assert.Contains(dialogs.Seen, d => d.Contains("copil_bloat_id_fkey") && d.Contains("violates foreign key constraint"));
+                Db.Exec($"DELETE FROM {Firma}.copil WHERE id = 2; ALTER TABLE {Firma}.copil ADD FOREIGN KEY (bloat_id) REFERENCES {Firma}.bloat(id)");
+            }
+        });
+    }
+
+    [Fact]
     public void Reindex_all_and_the_selected_index_report_sizes()
     {
         SeedSchema();

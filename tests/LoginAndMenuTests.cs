@@ -24,6 +24,24 @@ public class LoginAndMenuTests
     }
 
     [Fact]
+    public void A_password_with_separators_logs_in_and_queries()
+    {
+        Db.Exec("DROP ROLE IF EXISTS pgconf_punct; CREATE ROLE pgconf_punct LOGIN PASSWORD 'a;b=c'");
+        Ui.Run(() =>
+        {
+            using var dialogs = new Dialogs();
+            var form = Ui.Start(dialogs);
+            Ui.Get<TextBox>(form, "tBUtilizator").Text = "pgconf_punct";
+            Ui.Get<TextBox>(form, "tBParola").Text = "a;b=c";
+            Ui.Get<ComboBox>(form, "tBPort").Text = Db.Port.ToString();
+            Ui.Click(form, "btnLogare");
+            Assert.Same(PGConf.Properties.Resources.check, Ui.Get<PictureBox>(form, "pictureBoxLogare").Image);
+            Ui.Click(form, "btnSetari");
+            Assert.Contains(Ui.Rows(Ui.Grid(form)), r => r[0] == "max_connections");
+        });
+    }
+
+    [Fact]
     public void Generate_when_logged_in_validates_against_the_server()
     {
         Seed.Firm();

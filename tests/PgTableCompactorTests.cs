@@ -178,6 +178,59 @@ public class PgTableCompactorTests
     }
 
     [Fact]
+    public async Task CompactTableAsync_vacuums_full_a_table_whose_triggers_keys_or_rights_a_copy_would_lose()
+    {
+        Db.Exec("CREATE SCHEMA ptc_own; CREATE TABLE ptc_own.p (id int PRIMARY KEY); INSERT INTO ptc_own.p VALUES (1);" +
+                "CREATE FUNCTION ptc_own.f() RETURNS trigger LANGUAGE plpgsql AS 'BEGIN RETURN NEW; END'");
+        var extras = new[]
+        {
+            ("trig", "CREATE TRIGGER tr BEFORE UPDATE ON ptc_own.trig FOR EACH ROW EXECUTE FUNCTION ptc_own.f()"),
+            ("fk", "ALTER TABLE ptc_own.fk ADD COLUMN p_id int REFERENCES ptc_own.p(id)"),
+            ("acl", "GRANT SELECT ON ptc_own.acl TO PUBLIC"),
+        };
+        try
+        {
+            foreach (var (table, extra) in extras)
+            {
+                Db.SeedTable("ptc_own", table, bloated: true);
+                Db.Exec(extra);
+                var warnings = new List<string>();
+                using var compactor = await Started(Db.Options("ptc_own"), new ToolPostgresConf.CompactProgressCollector(warnings, new List<string>()));
+                var result = await compactor.CompactTableAsync("ptc_own", table);
+
+                Assert.True(result.Success, result.ErrorMessage);
+                Assert.Contains(warnings, w => w.Contains("VACUUM FULL"));
+                Assert.Equal(2000, Db.Scalar<int>($"SELECT count(*) FROM ptc_own.{table}"));
+            }
+            Assert.Equal(1, Db.Scalar<int>("SELECT count(*) FROM pg_trigger WHERE tgrelid = 'ptc_own.trig'::regclass AND tgname = 'tr'"));
+            Assert.Equal("ptc_own.p", Db.Scalar<string>("SELECT confrelid::regclass::text FROM pg_constraint WHERE conrelid = 'ptc_own.fk'::regclass AND contype = 'f'"));
+            Assert.Equal(1, Db.Scalar<int>("SELECT count(*) FROM pg_class WHERE oid = 'ptc_own.acl'::regclass AND relacl IS NOT NULL"));
+        }
+        finally { Db.DropSchema("ptc_own"); }
+    }
+
+    [Fact]
+    public async Task CompactTableAsync_keeps_a_row_committed_while_it_copies()
+    {
+        Db.SeedTable("ptc_write", "t", bloated: true);
+        try
+        {
+            using var compactor = await Started(Db.Options("ptc_write"));
+            using var writer = Db.Open();
+            using var writerTx = writer.BeginTransaction();
+            using (var cmd = new Npgsql.NpgsqlCommand("INSERT INTO ptc_write.t VALUES (999999, 'during')", writer, writerTx)) cmd.ExecuteNonQuery();
+            var compacting = compactor.CompactTableAsync("ptc_write", "t");
+            for (int i = 0; i < 600 && Db.Scalar<long>("SELECT count(*) FROM pg_locks WHERE NOT granted") == 0; i++) Thread.Sleep(50);
+            writerTx.Commit();
+
+            Assert.True((await compacting).Success);
+            Assert.Equal(2001, Db.Scalar<int>("SELECT count(*) FROM ptc_write.t"));
+            Assert.Equal("during", Db.Scalar<string>("SELECT payload FROM ptc_write.t WHERE id = 999999"));
+        }
+        finally { Db.DropSchema("ptc_write"); }
+    }
+
+    [Fact]
     public async Task CompactTableAsync_skips_below_threshold_and_reports_a_missing_table()
     {
         Db.SeedTable("ptc_rules", "healthy", bloated: false);

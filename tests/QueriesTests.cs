@@ -150,9 +150,11 @@ public class QueriesTests
                 Ui.Click(form, "btnSetari");
                 Assert.Contains(Ui.Rows(Ui.Grid(form)), r => r[0] == "default_statistics_target" || r[0] == "random_page_cost");
 
+                Assert.True(Ui.Get<RadioButton>(form, "rBWindows").Checked);
                 Ui.Click(form, "btnComparatie");
                 var grid = Ui.Grid(form);
                 var rows = Ui.Rows(grid);
+                Assert.Equal("0", rows.Single(r => r[0] == "effective_io_concurrency")[2]);
                 Assert.DoesNotContain(rows, r => (r[0] == "DateStyle" || r[0] == "TimeZone" || r[0] == "datestyle" || r[0] == "timezone") && r[1] == "Nu există");
                 int row = rows.FindIndex(r => r[6].Contains("Aplică") && r[0] == "default_statistics_target");
                 string value = grid.Rows[row].Tag!.ToString()!;
@@ -181,7 +183,8 @@ public class QueriesTests
     {
         Seed.Firm();
         Db.Exec($"DROP TABLE IF EXISTS {Seed.Firma}.frag; CREATE TABLE {Seed.Firma}.frag (id int PRIMARY KEY);" +
-                $"INSERT INTO {Seed.Firma}.frag SELECT g FROM generate_series(1, 50000) g; DELETE FROM {Seed.Firma}.frag WHERE id % 10 <> 0");
+                $"INSERT INTO {Seed.Firma}.frag SELECT g FROM generate_series(1, 50000) g; DELETE FROM {Seed.Firma}.frag WHERE id % 10 <> 0;" +
+                $"CREATE INDEX frag_hash ON {Seed.Firma}.frag USING hash (id)");
         Db.Exec($"VACUUM {Seed.Firma}.frag");
         try
         {

@@ -904,7 +904,10 @@ public class PgTableCompactor : IDisposable
                 JOIN pg_namespace n ON n.oid = c.relnamespace
                 WHERE n.nspname = @schema
                 AND c.relname = @table
-                AND d.deptype = 'n'  -- normal dependency
+                AND (d.deptype = 'n'  -- normal dependency
+                    -- triggers, policies, rules and the table's own FKs, which LIKE does not copy
+                    OR (d.deptype = 'a' AND (d.classid IN ('pg_trigger'::regclass, 'pg_policy'::regclass, 'pg_rewrite'::regclass)
+                        OR (d.classid = 'pg_constraint'::regclass AND EXISTS (SELECT 1 FROM pg_constraint k WHERE k.oid = d.objid AND k.contype = 'f')))))
                 AND d.classid != 'pg_class'::regclass  -- exclude self-references
                 AND d.objid != d.refobjid  -- exclude self
                 LIMIT 20";
@@ -969,11 +972,25 @@ public class PgTableCompactor : IDisposable
             sequenceCheckCmd.Parameters.AddWithValue("table", table);
             var ownedSequences = Convert.ToInt32(await sequenceCheckCmd.ExecuteScalarAsync(ct));
 
-            // Any referencing FK, dependent view, other normal dependency or owned sequence makes
-            // the method use VACUUM FULL instead of the swap. PostgreSQL binds those objects to the
-            // table's OID, so after the rename they would follow the old table, and that table is
-            // dropped below; a copy's identity would start over.
-            if (referencingFKs > 0 || dependentViews > 0 || dependencies.Count > 0 || ownedSequences > 0)
+            // 5. Verifică drepturile, proprietarul și row level security, pe care LIKE nu le copiază
+            var rightsCheckSql = @"
+                SELECT COUNT(*)
+                FROM pg_class t
+                JOIN pg_namespace n ON n.oid = t.relnamespace
+                WHERE n.nspname = @schema AND t.relname = @table
+                AND (t.relacl IS NOT NULL OR t.relrowsecurity OR pg_get_userbyid(t.relowner) <> current_user)";
+
+            using var rightsCheckCmd = new NpgsqlCommand(rightsCheckSql, conn);
+            rightsCheckCmd.Parameters.AddWithValue("schema", schema);
+            rightsCheckCmd.Parameters.AddWithValue("table", table);
+            var ownRights = Convert.ToInt32(await rightsCheckCmd.ExecuteScalarAsync(ct));
+
+            // Any referencing FK, dependent view, other dependency, owned sequence or own rights
+            // makes the method use VACUUM FULL instead of the swap. PostgreSQL binds those objects
+            // to the table's OID, so after the rename they would follow the old table, and that
+            // table is dropped below; LIKE copies none of the table's own triggers, policies,
+            // rules, FKs, grants or owner, and a copy's identity would start over.
+            if (referencingFKs > 0 || dependentViews > 0 || dependencies.Count > 0 || ownedSequences > 0 || ownRights > 0)
             {
                 // Warning and fall back to VACUUM FULL
                 var reasons = new List<string>();
@@ -981,6 +998,7 @@ public class PgTableCompactor : IDisposable
                 if (dependentViews > 0) reasons.Add($"{dependentViews} view-uri");
                 if (dependencies.Count > 0) reasons.Add($"{dependencies.Count} alte dependențe");
                 if (ownedSequences > 0) reasons.Add($"{ownedSequences} secvențe serial/identity");
+                if (ownRights > 0) reasons.Add("drepturi/proprietar");
 
                 _reporter.OnWarning(
                     $"Tabela {schema}.{table} are dependențe ({string.Join(", ", reasons)}) - se face VACUUM FULL în loc de recreare.");
@@ -997,6 +1015,16 @@ public class PgTableCompactor : IDisposable
                 Phase = CompactPhase.Compacting,
                 Message = "Creez tabela temporară..."
             });
+
+            // The copy and the swap run in one transaction, and the table is locked against
+            // writes first (readers go on), so no row committed meanwhile stays in the old table
+            // that is dropped below. An error rolls it all back as the transaction is disposed.
+            using var swapTx = conn.BeginTransaction();
+            using (var lockCmd = new NpgsqlCommand($"LOCK TABLE {fullTableName} IN EXCLUSIVE MODE", conn))
+            {
+                lockCmd.CommandTimeout = _options.CommandTimeoutSeconds;
+                await lockCmd.ExecuteNonQueryAsync(ct);
+            }
 
             // Create temp table with same structure
             using var createCmd = new NpgsqlCommand(
@@ -1080,6 +1108,7 @@ public class PgTableCompactor : IDisposable
                     $"ALTER INDEX {QuoteIdentifier(schema)}.{QuoteIdentifier(newName)} RENAME TO {QuoteIdentifier(oldName)}", conn);
                 await renameIndexCmd.ExecuteNonQueryAsync(ct);
             }
+            await swapTx.CommitAsync(ct);
 
             _reporter.OnProgress(new CompactProgress 
             {

@@ -92,7 +92,10 @@ namespace ToolPostgresConf
                             s.avg_leaf_density,
                             100 - s.avg_leaf_density as bloat_percent
                         FROM pg_stat_user_indexes i
-                        CROSS JOIN LATERAL pgstatindex(i.indexrelid) s
+                        JOIN pg_class ic ON ic.oid = i.indexrelid
+                        JOIN pg_am am ON am.oid = ic.relam
+                        -- pgstatindex reads only b-tree indexes: any other gets NULL, and its row drops out below
+                        CROSS JOIN LATERAL pgstatindex(CASE WHEN am.amname = 'btree' THEN i.indexrelid END) s
                         WHERE i.schemaname = @schema
                         AND (s.leaf_fragmentation > 20 OR (100 - s.avg_leaf_density) > 20)
                         ORDER BY s.leaf_fragmentation DESC, (100 - s.avg_leaf_density) DESC;",
@@ -390,7 +393,7 @@ namespace ToolPostgresConf
                 }
 
                 // Creează conexiunea
-                string connString = $"Host={host};Port={tBPort.Text};Database=postgres;User ID={tBUtilizator.Text};Password={tBParola.Text};Timeout=120;CommandTimeout=300;";
+                string connString = new System.Data.Common.DbConnectionStringBuilder { ["Host"] = host, ["Port"] = tBPort.Text, ["Database"] = "postgres", ["User ID"] = tBUtilizator.Text, ["Password"] = tBParola.Text, ["Timeout"] = 120, ["CommandTimeout"] = 300 }.ConnectionString;
                 dataGridViewProcese.Rows.Clear();
                 dataGridViewProcese.Columns.Clear();
 

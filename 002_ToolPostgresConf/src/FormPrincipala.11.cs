@@ -33,7 +33,7 @@ namespace ToolPostgresConf
                 // Always connects to the postgres database; the target schema is then looked up
                 // inside it. Timeout is the connect limit in seconds (120) and CommandTimeout is
                 // the per-command limit (300 s, 5 minutes).
-                string connectionString = $"Host={host};Port={((Control)tBPort).Text};Database=postgres;User ID={((Control)tBUtilizator).Text};Password={((Control)tBParola).Text};Timeout=120;CommandTimeout=300;";
+                string connectionString = new System.Data.Common.DbConnectionStringBuilder { ["Host"] = host, ["Port"] = ((Control)tBPort).Text, ["Database"] = "postgres", ["User ID"] = ((Control)tBUtilizator).Text, ["Password"] = ((Control)tBParola).Text, ["Timeout"] = 120, ["CommandTimeout"] = 300 }.ConnectionString;
 
                 // Configurăm DataGridView
                 dataGridViewProcese.Rows.Clear();

@@ -52,7 +52,7 @@ private sealed partial class l
                 Port                = int.TryParse(eu.tBPort.Text, out int p) ? p : 5432,
                 Database            = "postgres",
                 Username            = eu.tBUtilizator.Text.Trim(),
-                Password            = eu.tBParola.Text.Trim(),
+                Password            = eu.tBParola.Text,
                 Schema              = string.IsNullOrEmpty(schemaSelectata) ? null : schemaSelectata,
                 MinBloatPercent     = (double)numMinBloat.Value,
                 MinIndexBloatPercent = (double)numMinBloat.Value,

@@ -193,7 +193,7 @@ namespace ToolPostgresConf
                     Port = int.TryParse(eu.tBPort.Text, out int port) ? port : 5432,
                     Database = "postgres",
                     Username = eu.tBUtilizator.Text.Trim(),
-                    Password = eu.tBParola.Text.Trim(),
+                    Password = eu.tBParola.Text,
                     Schema = string.IsNullOrEmpty(schemaSelectata) ? null : schemaSelectata,
                     MinBloatPercent = (double)numMinBloat.Value,
                     ProcessIndexes = chkProcessIndexes.Checked,
@@ -326,48 +326,16 @@ namespace ToolPostgresConf
             }
             catch (OperationCanceledException)
             {
-                // Cancellation recreates the keys but swallows every failure, and the journal line
-                // is written no matter how many keys were actually restored.
+                // Cancellation recreates the keys; the journal counts those restored, and the keys
+                // that could not come back are shown.
                 lblStatus.Text = "Compactare anulată.";
                 
                 // Recreăm FK-urile dacă anulăm
                 if (droppedFKs.Count > 0 && directConn != null)
                 {
                     lblStatus.Text = "Compactare anulată. Recreez foreign key-urile...";
-                    foreach (var fk in droppedFKs)
-                    {
-                        try
-                        {
-                            string sqlRecreate = $@"ALTER TABLE {QuoteSqlIdentifier(fk.SourceSchema)}.{QuoteSqlIdentifier(fk.SourceTable)}
-                                        ADD CONSTRAINT {QuoteSqlIdentifier(fk.ConstraintName)}
-                                        FOREIGN KEY ({fk.Columns})
-                                        REFERENCES {QuoteSqlIdentifier(fk.RefSchema)}.{QuoteSqlIdentifier(fk.RefTable)} ({fk.RefColumns})
-                                        ON DELETE {fk.OnDelete} ON UPDATE {fk.OnUpdate}";
-                            
-                            using (var cmd = new NpgsqlCommand(sqlRecreate, directConn))
-                            {
-                                cmd.CommandTimeout = 120;
-                                await cmd.ExecuteNonQueryAsync();
-                            }
-                        }
-                        catch { }
-                    }
-                    eu.AdaugaInJurnal($"FK recreate după anulare compactare: {tableInfo.FullName}");
-                }
-            }
-            catch (Exception ex)
-            {
-                // The error dialog appears before the keys are recreated. Recreation failures here
-                // are silent and are only counted in the journal, and only when at least one key
-                // succeeded.
-                MessageBox.Show($"Eroare la compactare:\n{ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                lblStatus.Text = "Eroare la compactare.";
-                
-                // Recreăm FK-urile dacă eșuează
-                if (droppedFKs.Count > 0 && directConn != null)
-                {
-                    lblStatus.Text = "Eroare la compactare. Recreez foreign key-urile...";
                     int recreated = 0;
+                    List<string> fkErrors = new();
                     foreach (var fk in droppedFKs)
                     {
                         try
@@ -385,10 +353,48 @@ namespace ToolPostgresConf
                                 recreated++;
                             }
                         }
-                        catch { }
+                        catch (Exception fkEx) { fkErrors.Add($"{fk.ConstraintName}: {fkEx.Message}"); }
                     }
-                    if (recreated > 0)
-                        eu.AdaugaInJurnal($"FK recreate ({recreated}/{droppedFKs.Count}) după eroare compactare: {tableInfo.FullName}");
+                    eu.AdaugaInJurnal($"FK recreate ({recreated}/{droppedFKs.Count}) după anulare compactare: {tableInfo.FullName}");
+                    if (fkErrors.Count > 0)
+                        MessageBox.Show($"❌ Erori la recreare FK ({fkErrors.Count}):\n{string.Join("\n", fkErrors.Take(3))}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+            }
+            catch (Exception ex)
+            {
+                // The error dialog appears before the keys are recreated. The journal counts the
+                // keys restored, and the keys that could not come back are shown.
+                MessageBox.Show($"Eroare la compactare:\n{ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                lblStatus.Text = "Eroare la compactare.";
+                
+                // Recreăm FK-urile dacă eșuează
+                if (droppedFKs.Count > 0 && directConn != null)
+                {
+                    lblStatus.Text = "Eroare la compactare. Recreez foreign key-urile...";
+                    int recreated = 0;
+                    List<string> fkErrors = new();
+                    foreach (var fk in droppedFKs)
+                    {
+                        try
+                        {
+                            string sqlRecreate = $@"ALTER TABLE {QuoteSqlIdentifier(fk.SourceSchema)}.{QuoteSqlIdentifier(fk.SourceTable)}
+                                        ADD CONSTRAINT {QuoteSqlIdentifier(fk.ConstraintName)}
+                                        FOREIGN KEY ({fk.Columns})
+                                        REFERENCES {QuoteSqlIdentifier(fk.RefSchema)}.{QuoteSqlIdentifier(fk.RefTable)} ({fk.RefColumns})
+                                        ON DELETE {fk.OnDelete} ON UPDATE {fk.OnUpdate}";
+                            
+                            using (var cmd = new NpgsqlCommand(sqlRecreate, directConn))
+                            {
+                                cmd.CommandTimeout = 120;
+                                await cmd.ExecuteNonQueryAsync();
+                                recreated++;
+                            }
+                        }
+                        catch (Exception fkEx) { fkErrors.Add($"{fk.ConstraintName}: {fkEx.Message}"); }
+                    }
+                    eu.AdaugaInJurnal($"FK recreate ({recreated}/{droppedFKs.Count}) după eroare compactare: {tableInfo.FullName}");
+                    if (fkErrors.Count > 0)
+                        MessageBox.Show($"❌ Erori la recreare FK ({fkErrors.Count}):\n{string.Join("\n", fkErrors.Take(3))}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             finally

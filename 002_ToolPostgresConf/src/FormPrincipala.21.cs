@@ -25,7 +25,7 @@ namespace ToolPostgresConf
                 formCompactare.Refresh();
                 // The port falls back to 5432 when the text box does not hold an integer; the
                 // first connection goes to the postgres database.
-                string connectionString = $"Host={eu.ExtrageHost(eu.comboBoxHost.Text)};Port={(int.TryParse(eu.tBPort.Text, out int _port) ? _port : 5432)};Database=postgres;Username={eu.tBUtilizator.Text.Trim()};Password={eu.tBParola.Text.Trim()}";
+                string connectionString = new NpgsqlConnectionStringBuilder { Host = eu.ExtrageHost(eu.comboBoxHost.Text), Port = int.TryParse(eu.tBPort.Text, out int _port) ? _port : 5432, Database = "postgres", Username = eu.tBUtilizator.Text.Trim(), Password = eu.tBParola.Text }.ConnectionString;
                 // The connection stays open for the life of the form, and the button handlers run
                 // their commands on it.
                 directConn = new NpgsqlConnection(connectionString); // păstrează deschisă

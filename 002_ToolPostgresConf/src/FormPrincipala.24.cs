@@ -206,7 +206,7 @@ namespace ToolPostgresConf
                     RedirectStandardError = true,
                     CreateNoWindow = true
                 };
-                startInfo.EnvironmentVariables["PGPASSWORD"] = tBParola.Text.Trim();
+                startInfo.EnvironmentVariables["PGPASSWORD"] = tBParola.Text;
                 string erori;
                 int codIesire;
                 using (var proces = Process.Start(startInfo)!)

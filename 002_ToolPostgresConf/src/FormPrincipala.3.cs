@@ -264,7 +264,7 @@ namespace ToolPostgresConf
                         // The memory totals are taken from the file value even when validation
                         // just marked it invalid. They are skipped only if an exception reached
                         // the catch below.
-                        var valMB = ParseToMB(value);
+                        var valMB = ParseToMB(value, unit);
                         switch (param) { case "shared_buffers": sharedBuffersMB = valMB; break; case "work_mem": workMemMB = valMB; break; case "maintenance_work_mem": maintMemMB = valMB; break; case "temp_buffers": tempBufMB = valMB; break; case "wal_buffers": walBufMB = valMB; break; case "autovacuum_work_mem": autovacMemMB = valMB; break; case "autovacuum_max_workers": int.TryParse(value, out autovacWorkers); break; }
                     }
                     catch (Exception ex)
@@ -449,10 +449,11 @@ namespace ToolPostgresConf
         }
 
         /// <summary>
-        /// Converts to MB for the memory estimate. A value without a suffix counts as MB, and
-        /// "512kB" gives 0.5. Returns 0 on an empty or unparseable value.
+        /// Converts to MB for the memory estimate. A value without a suffix is in the setting's
+        /// unit (8kB pages, kB or MB), and "512kB" gives 0.5. Returns 0 on an empty or unparseable
+        /// value.
         /// </summary>
-        private double ParseToMB(string value)
+        private double ParseToMB(string value, string pgUnit)
         {
             if (string.IsNullOrEmpty(value)) return 0;
             string numStr = "", unit = "";
@@ -462,7 +463,7 @@ namespace ToolPostgresConf
                 else if (char.IsLetter(c)) unit += c;
             }
             if (!double.TryParse(numStr, NumberStyles.Any, CultureInfo.InvariantCulture, out var num)) return 0;
-            return unit.ToUpper() switch { "KB" => num / 1024, "MB" => num, "GB" => num * 1024, "TB" => num * 1024 * 1024, _ => num };
+            return unit.ToUpper() switch { "KB" => num / 1024, "MB" => num, "GB" => num * 1024, "TB" => num * 1024 * 1024, _ => pgUnit switch { "8kB" => num / 128, "kB" => num / 1024, _ => num } };
         }
         #endregion
     }

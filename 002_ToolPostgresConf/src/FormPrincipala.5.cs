@@ -517,15 +517,14 @@ SURSE SI REFERINTE
 
             string port = tBPort.Text.Trim();
             string utilizator = tBUtilizator.Text.Trim();
-            // The password is trimmed, so leading or trailing spaces in it are lost.
-            string parola = tBParola.Text.Trim();
+            // The password is kept as typed, spaces included.
+            string parola = tBParola.Text;
             // The connection always targets the postgres database, whatever firm is selected.
             string database = "postgres"; // Conectare inițială la baza postgres
 
-            // Values are inserted into the string as they are. A ';' or '=' in the user or
-            // password changes how the string is parsed. Timeout is 30 s for the connection and 60
-            // s for commands, matching the settings text.
-            return $"Host={host};Port={port};Database={database};User ID={utilizator};Password={parola};Timeout=30;CommandTimeout=60;";
+            // The builder quotes a ';' or '=' in the user or password. Timeout is 30 s for the
+            // connection and 60 s for commands, matching the settings text.
+            return new DbConnectionStringBuilder { ["Host"] = host, ["Port"] = port, ["Database"] = database, ["User ID"] = utilizator, ["Password"] = parola, ["Timeout"] = 30, ["CommandTimeout"] = 60 }.ConnectionString;
         }
 
         private void buttonClose_Click(object sender, EventArgs e)

@@ -709,13 +709,12 @@ namespace ToolPostgresConf
             }
             string port = tBPort.Text.Trim();
             string user = tBUtilizator.Text.Trim();
-            // The password is trimmed like the other fields, so leading or trailing spaces in it
-            // are not sent.
-            string pass = tBParola.Text.Trim();
+            // The password is kept as typed, spaces included.
+            string pass = tBParola.Text;
             // Connects to the postgres maintenance database. Schemas are chosen afterwards through
             // comboBoxFirme.
             string database = "postgres";
-            connectionString = $"Host={host};Port={port};Username={user};Password={pass};Database={database}";
+            connectionString = new System.Data.Common.DbConnectionStringBuilder { ["Host"] = host, ["Port"] = port, ["Username"] = user, ["Password"] = pass, ["Database"] = database }.ConnectionString;
 
             try
             {

@@ -226,9 +226,8 @@ public partial class FormPrincipala : Form
 
         // effective_io_concurrency: 0 pe Windows | valoarea din slider în rest
         var effIoConcVal = SliderEffectiveIOConcurrency.Value;
-        // This checks the OS the tool itself runs on, not the Windows/Linux choice used by the
-        // other OS-dependent settings.
-        if (Environment.OSVersion.Platform == PlatformID.Win32NT) effIoConcVal = 0;
+        // The server's OS is the Windows/Linux choice, as for the other OS-dependent settings.
+        if (rBWindows.Checked) effIoConcVal = 0;
         parametri.Add(("effective_io_concurrency", "I/O", effIoConcVal.ToString(), effIoConcVal.ToString()));
 
         // random_page_cost: SSD=1.1 | HDD=4.0
