@@ -9,7 +9,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Cancel
     }
 
-    public class CommonOpenFileDialog
+    public class CommonOpenFileDialog : IDisposable
     {
         private readonly FolderBrowserDialog dialog = new();
 
@@ -25,5 +25,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
             dialog.SelectedPath = InitialDirectory;
             return dialog.ShowDialog() == DialogResult.OK ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
         }
+
+        public void Dispose() => dialog.Dispose();
     }
 }

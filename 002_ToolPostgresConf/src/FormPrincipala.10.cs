@@ -296,7 +296,7 @@ namespace ToolPostgresConf
                 try
                 {
                     // Conexiune la server
-                    var connection = new Npgsql.NpgsqlConnection(GetConnectionString());
+                    using var connection = new Npgsql.NpgsqlConnection(GetConnectionString());
 
                     connection.Open();
 
@@ -351,12 +351,11 @@ namespace ToolPostgresConf
                     connection.Close();
                     return;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Every exception here, including a query failure after a successful
-                    // connection, is reported as a connection or login problem on the port
-                    // entered.
-                    string mesaj = $"Nu m-am putut conectat la baza locala pe portul {tBPort.Text}. User si parola posibil sa nu fie corecte!";
+                    // Every exception here is reported as a connection or login problem on the
+                    // port entered, followed by the server's own message.
+                    string mesaj = $"Nu m-am putut conectat la baza locala pe portul {tBPort.Text}. User si parola posibil sa nu fie corecte!\n{ex.Message}";
                     MessageBox.Show(mesaj);
                     return;
                 }
@@ -518,9 +517,8 @@ namespace ToolPostgresConf
                         // Header
                         writer.WriteLine("TPC-C BENCHMARK RESULTS");
                         writer.WriteLine($"Data/Ora,{DateTime.Now:yyyy-MM-dd HH:mm:ss}");
-                        // The server line always shows localhost with the port field, even when
-                        // the benchmark ran against another host from the combo box.
-                        writer.WriteLine($"Server,localhost:{tBPort.Text}");
+                        // The server line shows the host from the combo box with the port field.
+                        writer.WriteLine($"Server,{ExtrageHost(comboBoxHost.Text)}:{tBPort.Text}");
                         writer.WriteLine($"Database,postgres");
                         writer.WriteLine($"User,{tBUtilizator.Text}");
                         writer.WriteLine();

@@ -459,8 +459,8 @@ namespace ToolPostgresConf
                         string statsQuery = @"
                             SELECT
                                 COUNT(*) as total_tables,
-                                pg_size_pretty(SUM(pg_total_relation_size(c.oid))) as total_size,
-                                pg_size_pretty(SUM(pg_indexes_size(c.oid))) as indexes_size
+                                pg_size_pretty(COALESCE(SUM(pg_total_relation_size(c.oid)), 0)) as total_size,
+                                pg_size_pretty(COALESCE(SUM(pg_indexes_size(c.oid)), 0)) as indexes_size
                             FROM pg_class c
                             JOIN pg_namespace n ON n.oid = c.relnamespace
                             WHERE n.nspname = 'winmadmin'

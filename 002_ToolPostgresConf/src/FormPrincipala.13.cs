@@ -132,10 +132,10 @@ namespace ToolPostgresConf
                             if (readerInfo.Read())
                             {
                                 string dbName = readerInfo.GetString(0);
-                                DateTime serverStart = readerInfo.GetDateTime(1);
+                                DateTime serverStart = readerInfo.GetDateTime(1).ToLocalTime();
                                 // stats_reset is NULL when this database's statistics were never
                                 // reset, so it is read as nullable. GetDateTime would throw on it.
-                                DateTime? statsReset = readerInfo.IsDBNull(2) ? null : readerInfo.GetDateTime(2);
+                                DateTime? statsReset = readerInfo.IsDBNull(2) ? null : readerInfo.GetDateTime(2).ToLocalTime();
                                 // COUNT(*) returns bigint, which is why these columns are read
                                 // with GetInt64.
                                 long totalQueries = readerInfo.GetInt64(3);

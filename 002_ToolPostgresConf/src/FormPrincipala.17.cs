@@ -230,7 +230,7 @@ namespace ToolPostgresConf
                             FROM pg_class c
                             JOIN pg_namespace n ON n.oid = c.relnamespace
                             WHERE c.relkind = 'r'
-                            AND c.relname LIKE '_compact_temp_%'", directConn))
+                            AND c.relname LIKE '\_compact\_temp\_%'", directConn))
                 await using (var reader = await cmdTables.ExecuteReaderAsync())
                 {
                     while (await reader.ReadAsync())
@@ -249,7 +249,7 @@ namespace ToolPostgresConf
                             JOIN pg_index ix ON ix.indexrelid = i.oid
                             JOIN pg_class t ON t.oid = ix.indrelid
                             WHERE i.relkind = 'i'
-                            AND i.relname LIKE '_compact_temp_%'", directConn))
+                            AND i.relname LIKE '\_compact\_temp\_%'", directConn))
                 await using (var reader = await cmdIndexes.ExecuteReaderAsync())
                 {
                     while (await reader.ReadAsync())

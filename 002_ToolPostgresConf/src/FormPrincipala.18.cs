@@ -29,12 +29,14 @@ private sealed partial class l
         // caught below and the finally always re-enables Scan.
         try
         {
-            // Scan, Compact and Reindex stay disabled during the scan so no second scan or action
-            // runs against half-filled lists; only Scan is restored on failure.
+            // Scan and every action on the lists stay disabled during the scan so no second scan or
+            // action runs against half-filled lists; only Scan is restored on failure.
             formCompactare.Cursor = Cursors.WaitCursor;
             btnScan.Enabled       = false;
             btnCompact.Enabled    = false;
             btnReindex.Enabled    = false;
+            btnReindexSelected.Enabled = false;
+            btnApplyAutovacuum.Enabled = false;
             lblStatus.Text        = "Conectare și scanare...";
             dgvTables.Rows.Clear();
             dgvIndexes.Rows.Clear();
@@ -91,7 +93,7 @@ private sealed partial class l
                             SELECT COUNT(*) FROM pg_class c
                             JOIN pg_namespace n ON n.oid = c.relnamespace
                             WHERE c.relkind = 'r' AND {schemaFilterSql}
-                            AND c.relname NOT LIKE '_compact_temp_%'";
+                            AND c.relname NOT LIKE '\_compact\_temp\_%'";
                 using var tablesCmd = new NpgsqlCommand(tablesSql, directConn);
                 // The parameter is added only when the filter text contains @schema, so the
                 // command and its parameters stay in step.
@@ -107,8 +109,8 @@ private sealed partial class l
                             SELECT COUNT(*) FROM pg_class i
                             JOIN pg_namespace n ON n.oid = i.relnamespace
                             WHERE i.relkind = 'i' AND {schemaFilterSql}
-                            AND i.relname NOT LIKE '_compact_temp_%'
-                            AND i.relname NOT LIKE 'pg_%'";
+                            AND i.relname NOT LIKE '\_compact\_temp\_%'
+                            AND i.relname NOT LIKE 'pg\_%'";
                 using var indexesCmd = new NpgsqlCommand(indexesSql, directConn);
                 if (!string.IsNullOrEmpty(schemaSelectata))
                     indexesCmd.Parameters.AddWithValue("schema", schemaSelectata);

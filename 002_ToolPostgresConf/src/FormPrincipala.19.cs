@@ -14,7 +14,7 @@ namespace ToolPostgresConf
     {
     private sealed partial class l
     {
-        private static string QuoteSqlIdentifier(string name)
+        internal static string QuoteSqlIdentifier(string name)
         {
             // Doubles every embedded double quote and wraps the result in double quotes, so a name
             // like a"b becomes "a""b" and keeps its case and any spaces. A null name yields "",

@@ -492,12 +492,12 @@ namespace ToolPostgresConf
             if (rBTotalRAM.Checked)
             {
                 // RAM is converted to GB here because the maintenance_work_mem formula below takes
-                // a natural log of GB.
-                totalRAMGB = Convert.ToDouble(textBoxMemorieRAMTotala.Text) / 1024;
+                // a natural log of GB. Either separator marks the decimals, as for ramMB below.
+                totalRAMGB = Convert.ToDouble(textBoxMemorieRAMTotala.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) / 1024;
             }
             else
             {
-                totalRAMGB = Convert.ToDouble(textBoxMemorieRAMDisponibila.Text) / 1024;
+                totalRAMGB = Convert.ToDouble(textBoxMemorieRAMDisponibila.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture) / 1024;
             }
 
             int maintenanceWorkMemCap = 2047;

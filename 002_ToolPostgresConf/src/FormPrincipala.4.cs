@@ -358,9 +358,11 @@ namespace ToolPostgresConf
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
                     // Dacă nu merge, va folosi C: implicit
+                    MessageBox.Show("Nu s-a putut afla data_directory: " + ex.Message + "\nTestul va folosi discul C: implicit.",
+                        "Avertisment", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
             else
@@ -1141,18 +1143,20 @@ namespace ToolPostgresConf
             bool peMono = Type.GetType("Mono.Runtime") != null;
             if (peMono)
             {
-                totalMemory = (ulong)new PerformanceCounter("Mono Memory", "Total Physical Memory").RawValue / (1024 * 1024);
+                using (var totalCounter = new PerformanceCounter("Mono Memory", "Total Physical Memory"))
+                    totalMemory = (ulong)totalCounter.RawValue / (1024 * 1024);
                 textBoxMemorieRAMTotala.Text = totalMemory.ToString();
             }
             else
-            foreach (var obj in new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem").Get())
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem"))
+            foreach (var obj in searcher.Get())
             {
                 // TotalPhysicalMemory arrives boxed as a 64-bit unsigned value, and it is
                 // converted to MB here. If several instances are returned, the last one wins.
                 totalMemory = (ulong)obj["TotalPhysicalMemory"] / (1024 * 1024);
                 textBoxMemorieRAMTotala.Text = totalMemory.ToString();
             }
-            PerformanceCounter ramCounter = peMono ? new PerformanceCounter("Mono Memory", "Available Physical Memory") : new PerformanceCounter("Memory", "Available MBytes");
+            using PerformanceCounter ramCounter = peMono ? new PerformanceCounter("Mono Memory", "Available Physical Memory") : new PerformanceCounter("Memory", "Available MBytes");
             availableMemory = peMono ? ramCounter.RawValue / (1024 * 1024) : ramCounter.NextValue();
             textBoxMemorieRAMDisponibila.Text = availableMemory.ToString();
 

@@ -247,7 +247,7 @@ namespace ToolPostgresConf
 
             try
             {
-                var connection = new NpgsqlConnection(GetConnectionString());
+                using var connection = new NpgsqlConnection(GetConnectionString());
                 connection.Open();
 
                 NpgsqlCommand select = new NpgsqlCommand();
@@ -329,7 +329,7 @@ namespace ToolPostgresConf
 
             catch (Exception er)
             {
-                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!");
+                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!\n" + er.Message);
             }
             finally
             {
@@ -488,7 +488,7 @@ namespace ToolPostgresConf
 
             try
             {
-                var connection = new NpgsqlConnection(GetConnectionString());
+                using var connection = new NpgsqlConnection(GetConnectionString());
                 connection.Open();
 
                 var select = new NpgsqlCommand
@@ -559,7 +559,7 @@ namespace ToolPostgresConf
             }
             catch (Exception er)
             {
-                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!");
+                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!\n" + er.Message);
             }
             finally
             {
@@ -583,7 +583,7 @@ namespace ToolPostgresConf
             Cursor.Current = Cursors.WaitCursor;
             try
             {
-                var connection = new NpgsqlConnection(GetConnectionString());
+                using var connection = new NpgsqlConnection(GetConnectionString());
                 connection.Open();
 
                 var command = new NpgsqlCommand();
@@ -594,7 +594,7 @@ namespace ToolPostgresConf
                 command.CommandText = "CREATE EXTENSION IF NOT EXISTS pgstattuple;";
                 // pgstattuple() in the next query only exists once this extension is installed. If
                 // the account may not create extensions, the exception lands in the catch below
-                // and shows the generic connection message.
+                // and shows the connection message with the server's own.
                 command.ExecuteNonQuery();
 
                 // 2. Interogarea principala
@@ -672,11 +672,10 @@ namespace ToolPostgresConf
                     // replaced here by short captions, and the full statement moves to Tag.
                     dataGridViewProcese.Rows[newRowIndex].Cells[5].Value = ">> VACUUM FULL";
                     dataGridViewProcese.Rows[newRowIndex].Cells[6].Value = ">> VACUUM ANALYZE";
-                    // Tag holds the statement built from schema and table name without quoting.
-                    // Names with upper case or special characters reach the server exactly as
-                    // written here.
-                    dataGridViewProcese.Rows[newRowIndex].Cells[5].Tag = "VACUUM FULL " + selectedSchema + "." + tableName + ";";
-                    dataGridViewProcese.Rows[newRowIndex].Cells[6].Tag = "VACUUM (ANALYZE, VERBOSE) " + selectedSchema + "." + tableName + ";";
+                    // Tag holds the statement, with schema and table name quoted so upper case and
+                    // special characters reach the server as they are.
+                    dataGridViewProcese.Rows[newRowIndex].Cells[5].Tag = "VACUUM FULL " + l.QuoteSqlIdentifier(selectedSchema) + "." + l.QuoteSqlIdentifier(tableName) + ";";
+                    dataGridViewProcese.Rows[newRowIndex].Cells[6].Tag = "VACUUM (ANALYZE, VERBOSE) " + l.QuoteSqlIdentifier(selectedSchema) + "." + l.QuoteSqlIdentifier(tableName) + ";";
                 }
 
                 // Set only after every row has loaded, and cleared again in the catch. A partly
@@ -688,7 +687,7 @@ namespace ToolPostgresConf
             catch (Exception er)
             {
                 showingSpaceUtilization = false; // Reset on error
-                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!");
+                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!\n" + er.Message);
             }
             finally
             {
@@ -739,6 +738,7 @@ namespace ToolPostgresConf
             {
                 pictureBoxLogare.Image = PGConf.Properties.Resources.uncheck;
                 Interogari.Enabled = false;
+                Flags.EsteConectat = false;
                 MessageBox.Show("Conectare eșuată:\n" + ex.Message, "Logare", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                 return;

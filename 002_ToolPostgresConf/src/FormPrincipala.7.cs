@@ -244,8 +244,8 @@ namespace ToolPostgresConf
             {
 
                 // Every exception, including SQL or timeout errors, is reported as a connection or
-                // credentials failure on the port in tBPort.
-                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!");
+                // credentials failure on the port in tBPort, followed by the server's own message.
+                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!\n" + exp.Message);
 
             }
             finally
@@ -331,7 +331,7 @@ namespace ToolPostgresConf
             catch (Exception exp)
             {
 
-                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!");
+                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!\n" + exp.Message);
 
             }
             finally
@@ -453,9 +453,9 @@ namespace ToolPostgresConf
             {
 
                 // Any failure here, including a rejected ALTER SYSTEM for lack of privileges,
-                // shows the connection message. The UI may then already show the new state if the
+                // shows the connection message with the server's own. The UI may then already show the new state if the
                 // failure came from the reload.
-                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!");
+                MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!\n" + exp.Message);
 
             }
             finally

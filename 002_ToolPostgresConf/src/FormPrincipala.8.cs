@@ -28,7 +28,7 @@ namespace ToolPostgresConf
       try
       {
 
-        NpgsqlConnection conn = new NpgsqlConnection(GetConnectionString());
+        using NpgsqlConnection conn = new NpgsqlConnection(GetConnectionString());
 
         conn.Open();
 
@@ -172,10 +172,11 @@ namespace ToolPostgresConf
       }
 
 
-      catch (Exception)
+      catch (Exception ex)
       {
-        // Every failure, not only a failed connection, is reported as a login or port problem.
-        MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!");
+        // Every failure, not only a failed connection, is reported as a login or port problem,
+        // followed by the server's own message.
+        MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!\n" + ex.Message);
 
       }
       finally

@@ -497,8 +497,8 @@ public partial class FormPrincipala : Form
             return ("≠ Diferit", "Schimbă în: " + valRecomandataRaw, "rosu");
         }
 
-        // -1 = default/necesită schimbare
-        if (valActualaRaw == "-1")
+        // -1 = default/necesită schimbare, unless -1 is also the recommendation
+        if (valActualaRaw == "-1" && valRecomandataRaw != "-1")
             return ("⚙ Default", "Setează explicit: " + valRecomandataRaw, "albastru");
 
         // Valori identice

@@ -257,6 +257,7 @@ namespace ToolPostgresConf
                     details.detailsForm.Controls.Add(mainLayout);
                     }
                     details.detailsForm.ShowDialog();
+                    details.detailsForm.Dispose();
                 }
                 catch (Exception ex)
                 {
