@@ -453,8 +453,8 @@ namespace ToolPostgresConf
             {
 
                 // Any failure here, including a rejected ALTER SYSTEM for lack of privileges,
-                // shows the connection message with the server's own. The UI may then already show the new state if the
-                // failure came from the reload.
+                // shows the connection message with the server's own. The UI may then already
+                // show the new state if the failure came from the reload.
                 MessageBox.Show("Nu m-am putut conectat la baza locala pe portul " + tBPort.Text + ". User si parola posibil sa nu fie corecte!\n" + exp.Message);
 
             }
