@@ -123,6 +123,13 @@ public class QueriesTests
             Ui.WaitUntil(() => Db.Scalar<string>("SHOW enable_seqscan") == "on", 10);
             Assert.Same(PGConf.Properties.Resources.planificator, Ui.Get<PictureBox>(form, "pictureBoxPlanificator").Image);
             Assert.False(((System.Windows.Forms.Timer)Ui.Field(form, "timerSeqScanCheck")!).Enabled);
+
+            // A login that finds it off resets it.
+            Db.Exec("ALTER SYSTEM SET enable_seqscan = off; SELECT pg_reload_conf()");
+            Ui.WaitUntil(() => Db.Scalar<string>("SHOW enable_seqscan") == "off", 10);
+            Ui.Start(dialogs, Db.Password);
+            Assert.Contains("CORECȚIE AUTOMATĂ", dialogs.Last);
+            Ui.WaitUntil(() => Db.Scalar<string>("SHOW enable_seqscan") == "on", 10);
         });
     }
 
