@@ -28,11 +28,9 @@ public class PgTableCompactor : IDisposable
     /// </summary>
     public async Task InitializeAsync(CancellationToken ct = default)
     {
-        var connString = _options.GetConnectionString();
-                
-        _dataSource = NpgsqlDataSource.Create(connString);
+        _dataSource = NpgsqlDataSource.Create(_options.GetConnectionString());
 
-                await using var conn = await _dataSource.OpenConnectionAsync(ct);
+        await using var conn = await _dataSource.OpenConnectionAsync(ct);
         
         // Detectează versiunea PostgreSQL
         _pgVersion = await GetPostgresVersionAsync(conn, ct);
@@ -306,8 +304,7 @@ public class PgTableCompactor : IDisposable
 
         try
         {
-            
-                        await using var conn = await _dataSource!.OpenConnectionAsync(ct);
+            await using var conn = await _dataSource!.OpenConnectionAsync(ct);
             
             // Setează parametri
             await SetSessionParametersAsync(conn, ct);
@@ -531,7 +528,7 @@ public class PgTableCompactor : IDisposable
                 ORDER BY ctid
                 LIMIT {_options.BatchSize} OFFSET {offset}";
 
-                        var ctidsToUpdate = new List<string>();
+            var ctidsToUpdate = new List<string>();
             
             using (var selectCmd = new NpgsqlCommand(selectSql, conn))
             {
@@ -1198,10 +1195,10 @@ public class PgTableCompactor : IDisposable
             throw new InvalidOperationException("Apelați InitializeAsync() înainte de a folosi alte metode");
     }
 
-        /// <summary>
-        /// Embedded double quotes are doubled. For example, a"b becomes "a""b".
-        /// </summary>
-        private static string QuoteIdentifier(string identifier) => 
+    /// <summary>
+    /// Embedded double quotes are doubled. For example, a"b becomes "a""b".
+    /// </summary>
+    private static string QuoteIdentifier(string identifier) =>
         $"\"{identifier.Replace("\"", "\"\"")}\"";
 
     /// <summary>
