@@ -62,7 +62,7 @@ internal static class Seed
     {
         Db.Exec($"CREATE SCHEMA IF NOT EXISTS {Firma}; CREATE TABLE IF NOT EXISTS {Firma}.npart (id int PRIMARY KEY, nume text);" +
                 "CREATE EXTENSION IF NOT EXISTS pgstattuple; CREATE EXTENSION IF NOT EXISTS pg_stat_statements;");
-        string sql = File.ReadAllText(Path.Combine(RepoRoot, "002_ToolPostgresConf", "sql", "durata_liste.sql"));
+        string sql = File.ReadAllText(Path.Combine(RepoRoot, "ToolPostgresConf", "sql", "durata_liste.sql"));
         Db.Exec($"SET search_path TO {Firma}; {sql}");
     }
 

@@ -1,6 +1,6 @@
 -- The runs of the firm's lists, read by "Durată liste". Create it in the firm's schema (the one
 -- that holds npart), for example:
---   psql -h localhost -U postgres -c 'SET search_path TO firma' -f 002_ToolPostgresConf/sql/durata_liste.sql
+--   psql -h localhost -U postgres -c 'SET search_path TO firma' -f ToolPostgresConf/sql/durata_liste.sql
 -- A run that has not finished yet has no data_sfarsit.
 CREATE TABLE IF NOT EXISTS durata_liste (
     id           bigserial PRIMARY KEY,
