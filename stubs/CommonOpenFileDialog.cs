@@ -1,5 +1,6 @@
 // Stand-in for Microsoft.WindowsAPICodePack.Dialogs, which no registry here serves: a folder
-// picker over WinForms' FolderBrowserDialog, with only the members FormPrincipala.5.cs uses.
+// picker over WinForms' FolderBrowserDialog, with only the members that
+// FormPrincipala.MeniuSiConexiuni.cs uses.
 namespace Microsoft.WindowsAPICodePack.Dialogs
 {
     public enum CommonFileDialogResult
