@@ -8,9 +8,9 @@ namespace ToolPostgresConf
     public partial class FormPrincipala : Form
     {
         /// <summary>
-        /// Builds the whole compaction window in code. Its state lives in one l, whose handlers
-        /// share one compactor, one cancellation source and one set of scan results for as long
-        /// as the window is open.
+        /// Builds the whole compaction window in code. Its state lives in one FereastraCompactare,
+        /// whose handlers share one compactor, one cancellation source and one set of scan results
+        /// for as long as the window is open.
         /// </summary>
         private async void btnCompactare_Click(object sender, EventArgs e)
         {
@@ -287,10 +287,10 @@ namespace ToolPostgresConf
 
             formCompactare.Controls.Add(mainLayout);
 
-            // === VERSION B: one l holds the window's state; its handlers do every job ===
-            var ctx = new l
+            // === HANDLERS: one FereastraCompactare holds the window's state; its handlers do every job ===
+            var ctx = new FereastraCompactare
             {
-                eu = this, formCompactare = formCompactare, schemaSelectata = schemaSelectata,
+                formPrincipala = this, formCompactare = formCompactare, schemaSelectata = schemaSelectata,
                 numMinBloat = numMinBloat, chkProcessIndexes = chkProcessIndexes, chkDryRun = chkDryRun, chkForceDeps = chkForceDeps,
                 btnScan = btnScan, btnCompact = btnCompact, btnReindex = btnReindex, btnReindexSelected = btnReindexSelected,
                 btnCancel = btnCancel, btnCleanupTemp = btnCleanupTemp, lblTempWarning = lblTempWarning,

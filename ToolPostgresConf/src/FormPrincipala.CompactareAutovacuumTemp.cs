@@ -12,7 +12,7 @@ namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form
     {
-    private sealed partial class l
+    private sealed partial class FereastraCompactare
     {
         /// <summary>
         /// Creează și inițializează fereastra principală cu dashboard PostgreSQL.
@@ -25,7 +25,7 @@ namespace ToolPostgresConf
                 formCompactare.Refresh();
                 // The port falls back to 5432 when the text box does not hold an integer; the
                 // first connection goes to the postgres database.
-                string connectionString = new NpgsqlConnectionStringBuilder { Host = eu.ExtrageHost(eu.comboBoxHost.Text), Port = int.TryParse(eu.tBPort.Text, out int _port) ? _port : 5432, Database = "postgres", Username = eu.tBUtilizator.Text.Trim(), Password = eu.tBParola.Text }.ConnectionString;
+                string connectionString = new NpgsqlConnectionStringBuilder { Host = formPrincipala.ExtrageHost(formPrincipala.comboBoxHost.Text), Port = int.TryParse(formPrincipala.tBPort.Text, out int _port) ? _port : 5432, Database = "postgres", Username = formPrincipala.tBUtilizator.Text.Trim(), Password = formPrincipala.tBParola.Text }.ConnectionString;
                 // The connection stays open for the life of the form, and the button handlers run
                 // their commands on it.
                 directConn = new NpgsqlConnection(connectionString); // păstrează deschisă
@@ -49,11 +49,6 @@ namespace ToolPostgresConf
         }
 
         /// <summary>
-        /// Pune un identificator PostgreSQL între ghilimele, dublând ghilimelele din nume.
-        /// </summary>
-        private static string CitatIdentificator(string? nume) => "\"" + (nume ?? "").Replace("\"", "\"\"") + "\"";
-
-        /// <summary>
         /// Aplică setările de autovacuum pe tabela selectată.
         /// </summary>
         internal async void btnAplicaAutovacuum_Click(object sender, EventArgs e)
@@ -74,10 +69,10 @@ namespace ToolPostgresConf
             try
             {
                 // Identifiers cannot be bound as parameters, so schema and table are quoted by
-                // CitatIdentificator; the numeric values are inserted as text and the scale factor
+                // QuoteSqlIdentifier; the numeric values are inserted as text and the scale factor
                 // is formatted with the invariant culture so a comma decimal separator cannot end
                 // up in the SQL.
-                string sql = $"ALTER TABLE {CitatIdentificator(schema)}.{CitatIdentificator(table)} SET (\r\n" +
+                string sql = $"ALTER TABLE {QuoteSqlIdentifier(schema)}.{QuoteSqlIdentifier(table)} SET (\r\n" +
                              $"                            autovacuum_vacuum_threshold = {numAvThreshold.Value},\r\n" +
                              $"                            autovacuum_vacuum_scale_factor = {numAvScaleFactor.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)},\r\n" +
                              $"                            autovacuum_vacuum_cost_delay = {numAvCostDelay.Value},\r\n" +
@@ -87,7 +82,7 @@ namespace ToolPostgresConf
                 await cmd.ExecuteNonQueryAsync();
                 MessageBox.Show($"Setări autovacuum aplicate pe {schema}.{table}!", "Succes", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 lblAvStatus.Text = $"✅ Aplicat pe {schema}.{table}";
-                eu.AdaugaInJurnal($"Autovacuum configurat pentru {schema}.{table}");
+                formPrincipala.AdaugaInJurnal($"Autovacuum configurat pentru {schema}.{table}");
                 // The settings are reloaded after the change so the display shows what the server
                 // now holds.
                 await loadAutovacuumSettings();
@@ -149,8 +144,8 @@ namespace ToolPostgresConf
                                 var isConstraint = await checkCmd.ExecuteScalarAsync();
                                 // Curățăm indexul/constraint-ul bazat pe tip
                                 string dropSql = isConstraint != null && elem.TableName != null
-                                    ? $"ALTER TABLE {CitatIdentificator(elem.Schema)}.{CitatIdentificator(elem.TableName)} DROP CONSTRAINT IF EXISTS {CitatIdentificator(elem.Name)}"
-                                    : $"DROP INDEX IF EXISTS {CitatIdentificator(elem.Schema)}.{CitatIdentificator(elem.Name)}";
+                                    ? $"ALTER TABLE {QuoteSqlIdentifier(elem.Schema)}.{QuoteSqlIdentifier(elem.TableName)} DROP CONSTRAINT IF EXISTS {QuoteSqlIdentifier(elem.Name)}"
+                                    : $"DROP INDEX IF EXISTS {QuoteSqlIdentifier(elem.Schema)}.{QuoteSqlIdentifier(elem.Name)}";
                                 using var cmd = new NpgsqlCommand(dropSql, directConn);
                                 // Index and constraint drops get 120 seconds and table drops get
                                 // 60, because they may have to wait for locks on large tables.
@@ -162,13 +157,13 @@ namespace ToolPostgresConf
                         {
                             // CASCADE also removes objects that depend on the temporary table, so
                             // the drop does not fail because of them.
-                            string dropSql2 = $"DROP TABLE IF EXISTS {CitatIdentificator(elem.Schema)}.{CitatIdentificator(elem.Name)} CASCADE";
+                            string dropSql2 = $"DROP TABLE IF EXISTS {QuoteSqlIdentifier(elem.Schema)}.{QuoteSqlIdentifier(elem.Name)} CASCADE";
                             using var cmd = new NpgsqlCommand(dropSql2, directConn);
                             cmd.CommandTimeout = 60;
                             await cmd.ExecuteNonQueryAsync();
                         }
                         droppedCount++;
-                        eu.AdaugaInJurnal($"Element temporar șters: {elem.Schema}.{elem.Name}");
+                        formPrincipala.AdaugaInJurnal($"Element temporar șters: {elem.Schema}.{elem.Name}");
                     }
                     catch (Exception ex)
                     {

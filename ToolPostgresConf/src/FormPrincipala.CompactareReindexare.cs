@@ -10,15 +10,8 @@ namespace ToolPostgresConf
     {
     public partial class FormPrincipala : Form
         {
-        private sealed partial class l
+        private sealed partial class FereastraCompactare
         {
-        /// <summary>
-        /// Wraps a name in double quotes and doubles any embedded quote, so my"idx becomes
-        /// "my""idx". Identifiers cannot be bound as parameters, so every name spliced into SQL
-        /// must pass through here. A null name yields an empty quoted identifier.
-        /// </summary>
-        private static string QuoteIdent ( string? name ) => "\"" + ( name ?? "" ).Replace("\"", "\"\"") + "\"";
-
         /// <summary>
         /// Rebuilds only the index in the current grid row. It reports the size before and after,
         /// then rescans.
@@ -43,7 +36,7 @@ namespace ToolPostgresConf
                     "SELECT pg_relation_size(@rel::regclass)", directConn);
                 // The quoted text is cast to regclass on the server, so mixed case and special
                 // characters resolve to the exact relation.
-                sizeCmd.Parameters.AddWithValue("rel", $"{QuoteIdent(schema)}.{QuoteIdent(indexName)}");
+                sizeCmd.Parameters.AddWithValue("rel", $"{QuoteSqlIdentifier(schema)}.{QuoteSqlIdentifier(indexName)}");
                 var result = await sizeCmd.ExecuteScalarAsync();
                 // A failed size lookup is swallowed and leaves the size at 0. The reindex can
                 // still go ahead.
@@ -72,7 +65,7 @@ namespace ToolPostgresConf
                 // REINDEX CONCURRENTLY cannot run inside a transaction block, so it is sent as a
                 // single standalone command on directConn.
                 using var cmd = new NpgsqlCommand(
-                    $"REINDEX INDEX CONCURRENTLY {QuoteIdent(schema)}.{QuoteIdent(indexName)}", directConn);
+                    $"REINDEX INDEX CONCURRENTLY {QuoteSqlIdentifier(schema)}.{QuoteSqlIdentifier(indexName)}", directConn);
                 // The timeout is in seconds, so 3600 allows up to one hour per index.
                 cmd.CommandTimeout = 3600;
                 await cmd.ExecuteNonQueryAsync();
@@ -83,7 +76,7 @@ namespace ToolPostgresConf
                     {
                     using var sizeCmd = new NpgsqlCommand(
                         "SELECT pg_relation_size(@rel::regclass)", directConn);
-                    sizeCmd.Parameters.AddWithValue("rel", $"{QuoteIdent(schema)}.{QuoteIdent(indexName)}");
+                    sizeCmd.Parameters.AddWithValue("rel", $"{QuoteSqlIdentifier(schema)}.{QuoteSqlIdentifier(indexName)}");
                     var result = await sizeCmd.ExecuteScalarAsync();
                     newSize = Convert.ToInt64(result ?? 0);
                     }
@@ -105,7 +98,7 @@ namespace ToolPostgresConf
                     MessageBoxIcon.Information);
 
                 lblStatus.Text = $"Reindexare completă: {schema}.{indexName}. Se rescanează...";
-                eu.AdaugaInJurnal($"Reindex completat: {schema}.{indexName} ({FormatBytesCompact(currentSize)} → {FormatBytesCompact(newSize)})");
+                formPrincipala.AdaugaInJurnal($"Reindex completat: {schema}.{indexName} ({FormatBytesCompact(currentSize)} → {FormatBytesCompact(newSize)})");
 
                 // Rescanează pentru a actualiza datele
                 btnScan.PerformClick();
@@ -162,7 +155,7 @@ namespace ToolPostgresConf
                     {
                     MessageBox.Show($"Tranzacția {pid} a fost terminată.", "Succes",
                         MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    eu.AdaugaInJurnal($"Tranzacție terminată forțat: PID {pid}");
+                    formPrincipala.AdaugaInJurnal($"Tranzacție terminată forțat: PID {pid}");
                     await loadTransactions();
                     await updateDashboard();
                     }
@@ -236,11 +229,11 @@ namespace ToolPostgresConf
                     try
                         {
                         using var cmd = new NpgsqlCommand(
-                            $"REINDEX INDEX CONCURRENTLY {QuoteIdent(idx.Schema)}.{QuoteIdent(idx.IndexName)}", directConn);
+                            $"REINDEX INDEX CONCURRENTLY {QuoteSqlIdentifier(idx.Schema)}.{QuoteSqlIdentifier(idx.IndexName)}", directConn);
                         cmd.CommandTimeout = 3600;
                         await cmd.ExecuteNonQueryAsync(cts.Token);
                         successCount++;
-                        eu.AdaugaInJurnal($"Reindex completat: {idx.Schema}.{idx.IndexName}");
+                        formPrincipala.AdaugaInJurnal($"Reindex completat: {idx.Schema}.{idx.IndexName}");
                         }
                     catch (OperationCanceledException)
                         {

@@ -12,7 +12,7 @@ namespace ToolPostgresConf;
 
 public partial class FormPrincipala
 {
-private sealed partial class l
+private sealed partial class FereastraCompactare
 {
     // =========================================================
     //  PG COMPACT SCAN
@@ -50,11 +50,11 @@ private sealed partial class l
             // port falls back to 5432 when the text does not parse.
             CompactOptions options = new CompactOptions
             {
-                Host                = eu.ExtrageHost(eu.comboBoxHost.Text),
-                Port                = int.TryParse(eu.tBPort.Text, out int p) ? p : 5432,
+                Host                = formPrincipala.ExtrageHost(formPrincipala.comboBoxHost.Text),
+                Port                = int.TryParse(formPrincipala.tBPort.Text, out int p) ? p : 5432,
                 Database            = "postgres",
-                Username            = eu.tBUtilizator.Text.Trim(),
-                Password            = eu.tBParola.Text,
+                Username            = formPrincipala.tBUtilizator.Text.Trim(),
+                Password            = formPrincipala.tBParola.Text,
                 Schema              = string.IsNullOrEmpty(schemaSelectata) ? null : schemaSelectata,
                 MinBloatPercent     = (double)numMinBloat.Value,
                 MinIndexBloatPercent = (double)numMinBloat.Value,

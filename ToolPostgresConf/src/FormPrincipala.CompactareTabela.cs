@@ -12,13 +12,14 @@ namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form
     {
-    private sealed partial class l
+    private sealed partial class FereastraCompactare
     {
-        internal static string QuoteSqlIdentifier(string name)
+        internal static string QuoteSqlIdentifier(string? name)
         {
             // Doubles every embedded double quote and wraps the result in double quotes, so a name
-            // like a"b becomes "a""b" and keeps its case and any spaces. A null name yields "",
-            // which PostgreSQL rejects as a zero-length identifier.
+            // like a"b becomes "a""b" and keeps its case and any spaces. Identifiers cannot be
+            // bound as parameters, so every name spliced into SQL passes through here. A null name
+            // yields "", which PostgreSQL rejects as a zero-length identifier.
             return "\"" + (name ?? string.Empty).Replace("\"", "\"\"") + "\"";
         }
 
@@ -180,7 +181,7 @@ namespace ToolPostgresConf
                             }
                         }
                         
-                        eu.AdaugaInJurnal($"Dezactivate {droppedFKs.Count} FK pentru compactare: {tableInfo.FullName}");
+                        formPrincipala.AdaugaInJurnal($"Dezactivate {droppedFKs.Count} FK pentru compactare: {tableInfo.FullName}");
                     }
                 }
 
@@ -189,11 +190,11 @@ namespace ToolPostgresConf
                 // not parse falls back to 5432.
                 var options = new CompactOptions
                 {
-                    Host = eu.ExtrageHost(eu.comboBoxHost.Text),
-                    Port = int.TryParse(eu.tBPort.Text, out int port) ? port : 5432,
+                    Host = formPrincipala.ExtrageHost(formPrincipala.comboBoxHost.Text),
+                    Port = int.TryParse(formPrincipala.tBPort.Text, out int port) ? port : 5432,
                     Database = "postgres",
-                    Username = eu.tBUtilizator.Text.Trim(),
-                    Password = eu.tBParola.Text,
+                    Username = formPrincipala.tBUtilizator.Text.Trim(),
+                    Password = formPrincipala.tBParola.Text,
                     Schema = string.IsNullOrEmpty(schemaSelectata) ? null : schemaSelectata,
                     MinBloatPercent = (double)numMinBloat.Value,
                     ProcessIndexes = chkProcessIndexes.Checked,
@@ -302,7 +303,7 @@ namespace ToolPostgresConf
                     if (recreated > 0)
                     {
                         msg.AppendLine($"\n🔗 FK recreate: {recreated}/{droppedFKs.Count}");
-                        eu.AdaugaInJurnal($"Recreate {recreated}/{droppedFKs.Count} FK după compactare: {tableInfo.FullName}");
+                        formPrincipala.AdaugaInJurnal($"Recreate {recreated}/{droppedFKs.Count} FK după compactare: {tableInfo.FullName}");
                     }
                     
                     if (fkErrors.Count > 0)
@@ -316,7 +317,7 @@ namespace ToolPostgresConf
                 MessageBox.Show(msg.ToString(), "Completat", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                 lblStatus.Text = $"Completat: {bytesRecovered} recuperați din {tableInfo.FullName}. Se rescanează...";
-                eu.AdaugaInJurnal($"Compactare completată: {tableInfo.FullName}, {bytesRecovered} recuperați");
+                formPrincipala.AdaugaInJurnal($"Compactare completată: {tableInfo.FullName}, {bytesRecovered} recuperați");
 
                 // The rescan is started only on success. It refreshes bloatedTables, and the
                 // cancel and error paths leave that list as it was. A disabled button ignores
@@ -355,7 +356,7 @@ namespace ToolPostgresConf
                         }
                         catch (Exception fkEx) { fkErrors.Add($"{fk.ConstraintName}: {fkEx.Message}"); }
                     }
-                    eu.AdaugaInJurnal($"FK recreate ({recreated}/{droppedFKs.Count}) după anulare compactare: {tableInfo.FullName}");
+                    formPrincipala.AdaugaInJurnal($"FK recreate ({recreated}/{droppedFKs.Count}) după anulare compactare: {tableInfo.FullName}");
                     if (fkErrors.Count > 0)
                         MessageBox.Show($"❌ Erori la recreare FK ({fkErrors.Count}):\n{string.Join("\n", fkErrors.Take(3))}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -392,7 +393,7 @@ namespace ToolPostgresConf
                         }
                         catch (Exception fkEx) { fkErrors.Add($"{fk.ConstraintName}: {fkEx.Message}"); }
                     }
-                    eu.AdaugaInJurnal($"FK recreate ({recreated}/{droppedFKs.Count}) după eroare compactare: {tableInfo.FullName}");
+                    formPrincipala.AdaugaInJurnal($"FK recreate ({recreated}/{droppedFKs.Count}) după eroare compactare: {tableInfo.FullName}");
                     if (fkErrors.Count > 0)
                         MessageBox.Show($"❌ Erori la recreare FK ({fkErrors.Count}):\n{string.Join("\n", fkErrors.Take(3))}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }

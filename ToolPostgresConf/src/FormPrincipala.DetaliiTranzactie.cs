@@ -20,19 +20,19 @@ namespace ToolPostgresConf
     public partial class FormPrincipala : Form
     {
     /// <summary>
-    /// The transaction-details dialog of the compaction window: gf is the window's state, pid the
-    /// session shown.
+    /// The transaction-details dialog of the compaction window: fereastra is the window's state,
+    /// pid the session shown.
     /// </summary>
-    private sealed class n
+    private sealed class DetaliiTranzactie
     {
-        internal l gf = null!;
+        internal FereastraCompactare fereastra = null!;
         internal string? pid;
         internal Form detailsForm = null!;
         internal TextBox queryText = null!;
 
-        internal void gg(object? s, EventArgs ev) => detailsForm.Close();
+        internal void OnCloseClick(object? s, EventArgs ev) => detailsForm.Close();
 
-        internal void gh(object? s, EventArgs ev)
+        internal void OnCopyQueryClick(object? s, EventArgs ev)
         {
             if (!string.IsNullOrEmpty(queryText.Text)) Clipboard.SetText(queryText.Text);
         }
@@ -41,7 +41,7 @@ namespace ToolPostgresConf
           API Kill Tranzactie dialog detalii tabel de asteptare
         ------------------------------*/
         
-        internal async void gi(object? s, EventArgs ev)
+        internal async void OnTerminateClick(object? s, EventArgs ev)
         {
             // The prompt runs first; any answer other than Yes leaves the backend untouched and
             // nothing is logged or refreshed.
@@ -52,7 +52,7 @@ namespace ToolPostgresConf
                 {
                     // The @pid::int cast makes the server read the parameter as an integer, which
                     // is the argument type pg_terminate_backend takes.
-                    using var cmd = new NpgsqlCommand("SELECT pg_terminate_backend(@pid::int)", gf.directConn);
+                    using var cmd = new NpgsqlCommand("SELECT pg_terminate_backend(@pid::int)", fereastra.directConn);
                     cmd.Parameters.AddWithValue("pid", pid);
                     var result = await cmd.ExecuteScalarAsync();
                     // Logging, closing and refreshing happen only on a true result; false or any
@@ -60,12 +60,12 @@ namespace ToolPostgresConf
                     if (result is bool success && success)
                     {
                         MessageBox.Show($"Tranzacția {pid} a fost terminată.", "Succes", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        gf.eu.AdaugaInJurnal($"Tranzacție terminată din dialog detalii: PID {pid}");
+                        fereastra.formPrincipala.AdaugaInJurnal($"Tranzacție terminată din dialog detalii: PID {pid}");
                         detailsForm.Close(); // Închide dialogul
                         // The dialog closes before the refresh, so the list and dashboard are
                         // reloaded after the terminated backend is gone.
-                        await gf.loadTransactions(); // Refresh lista
-                        await gf.updateDashboard(); // Refresh dashboard
+                        await fereastra.loadTransactions(); // Refresh lista
+                        await fereastra.updateDashboard(); // Refresh dashboard
                     }
                 }
                 catch (Exception ex)

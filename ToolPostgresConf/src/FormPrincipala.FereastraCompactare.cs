@@ -12,10 +12,10 @@ namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form
     {
-        private sealed partial class l
+        private sealed partial class FereastraCompactare
         {
             // The state and controls of one compaction window, handed over by btnCompactare_Click.
-            internal FormPrincipala eu = null!;
+            internal FormPrincipala formPrincipala = null!;
             internal Form formCompactare = null!;
             internal string schemaSelectata = "";
             internal PgTableCompactor? compactor;
@@ -55,8 +55,8 @@ namespace ToolPostgresConf
             {
                 // The detail holder is created before the guard checks; on an early return it is
                 // simply dropped.
-                var details = new FormPrincipala.n();
-                details.gf = this;
+                var details = new FormPrincipala.DetaliiTranzactie();
+                details.fereastra = this;
                 // Without a direct connection or a selected row there is nothing to query, so the
                 // click does nothing.
                 if (directConn == null || dgvTransactions.CurrentRow == null)
@@ -154,7 +154,7 @@ namespace ToolPostgresConf
                     TimeSpan xactDuration = reader.IsDBNull(14) ? TimeSpan.Zero : reader.GetTimeSpan(14);
                     TimeSpan queryDuration = reader.IsDBNull(15) ? TimeSpan.Zero : reader.GetTimeSpan(15);
 
-                    Label Caption(string text) => new Label { Text = text, Font = new Font(eu.Font, FontStyle.Bold), AutoSize = true };
+                    Label Caption(string text) => new Label { Text = text, Font = new Font(formPrincipala.Font, FontStyle.Bold), AutoSize = true };
                     Label Value(string text) => new Label { Text = text, AutoSize = true };
                     // These helpers read from the open reader, so they are only valid while it is
                     // still on the current row.
@@ -244,9 +244,9 @@ namespace ToolPostgresConf
                     var btnClose = new Button { Text = "Închide", Width = 100, Height = 30 };
                     var btnCopy = new Button { Text = "📋 Copiază Query", Width = 120, Height = 30 };
                     var btnTerminate = new Button { Text = "💀 Termină", Width = 100, Height = 30, BackColor = Color.MistyRose };
-                    btnClose.Click += details.gg;
-                    btnCopy.Click += details.gh;
-                    btnTerminate.Click += details.gi;
+                    btnClose.Click += details.OnCloseClick;
+                    btnCopy.Click += details.OnCopyQueryClick;
+                    btnTerminate.Click += details.OnTerminateClick;
                     // With right-to-left flow the first control added sits at the right edge, so
                     // Close is rightmost, then Terminate, then Copy.
                     buttonPanel.Controls.Add(btnClose);

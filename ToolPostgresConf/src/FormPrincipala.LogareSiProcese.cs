@@ -674,8 +674,8 @@ namespace ToolPostgresConf
                     dataGridViewProcese.Rows[newRowIndex].Cells[6].Value = ">> VACUUM ANALYZE";
                     // Tag holds the statement, with schema and table name quoted so upper case and
                     // special characters reach the server as they are.
-                    dataGridViewProcese.Rows[newRowIndex].Cells[5].Tag = "VACUUM FULL " + l.QuoteSqlIdentifier(selectedSchema) + "." + l.QuoteSqlIdentifier(tableName) + ";";
-                    dataGridViewProcese.Rows[newRowIndex].Cells[6].Tag = "VACUUM (ANALYZE, VERBOSE) " + l.QuoteSqlIdentifier(selectedSchema) + "." + l.QuoteSqlIdentifier(tableName) + ";";
+                    dataGridViewProcese.Rows[newRowIndex].Cells[5].Tag = "VACUUM FULL " + FereastraCompactare.QuoteSqlIdentifier(selectedSchema) + "." + FereastraCompactare.QuoteSqlIdentifier(tableName) + ";";
+                    dataGridViewProcese.Rows[newRowIndex].Cells[6].Tag = "VACUUM (ANALYZE, VERBOSE) " + FereastraCompactare.QuoteSqlIdentifier(selectedSchema) + "." + FereastraCompactare.QuoteSqlIdentifier(tableName) + ";";
                 }
 
                 // Set only after every row has loaded, and cleared again in the catch. A partly
