@@ -28,12 +28,12 @@ namespace ToolPostgresConf
 
             try
             {
-                string host = this.ExtrageHost(((Control)comboBoxHost).Text);
+                string host = ExtrageHost(comboBoxHost.Text);
                 if (string.IsNullOrEmpty(host)) host = "localhost";
                 // Always connects to the postgres database; the target schema is then looked up
                 // inside it. Timeout is the connect limit in seconds (120) and CommandTimeout is
                 // the per-command limit (300 s, 5 minutes).
-                string connectionString = new System.Data.Common.DbConnectionStringBuilder { ["Host"] = host, ["Port"] = ((Control)tBPort).Text, ["Database"] = "postgres", ["User ID"] = ((Control)tBUtilizator).Text, ["Password"] = ((Control)tBParola).Text, ["Timeout"] = 120, ["CommandTimeout"] = 300 }.ConnectionString;
+                string connectionString = new System.Data.Common.DbConnectionStringBuilder { ["Host"] = host, ["Port"] = tBPort.Text, ["Database"] = "postgres", ["User ID"] = tBUtilizator.Text, ["Password"] = tBParola.Text, ["Timeout"] = 120, ["CommandTimeout"] = 300 }.ConnectionString;
 
                 // Configurăm DataGridView
                 dataGridViewProcese.Rows.Clear();

@@ -31,7 +31,7 @@ namespace ToolPostgresConf
             {
                 // Next(100, 10000) / 100 gives prices 1.00..99.99, formatted with the invariant
                 // culture so the decimal point is always '.' inside the SQL text.
-                decimal itemPrice = (decimal)(random.Next(100, 10000) / 100.0m);
+                decimal itemPrice = random.Next(100, 10000) / 100.0m;
                 string sqlItem = $@"
                     INSERT INTO tpcc_test.item (i_id, i_im_id, i_name, i_price, i_data)
                     VALUES (
@@ -45,9 +45,9 @@ namespace ToolPostgresConf
             for (int w = 1; w <= numWarehouses; w++)
             {
                 // Generare valoare decimal pentru w_tax si w_ytd
-                decimal warehouseTaxValue = (decimal)(random.Next(0, 2000) / 10000.0m); // Taxa intre 0.00 si 0.20
+                decimal warehouseTaxValue = random.Next(0, 2000) / 10000.0m; // Taxa intre 0.00 si 0.20
                 // Next excludes 500000, so the largest value is 499,999.
-                decimal warehouseYTDValue = (decimal)(random.Next(300000, 500000)); // YTD intre 300,000.00 si 500,000.00
+                decimal warehouseYTDValue = random.Next(300000, 500000); // YTD intre 300,000.00 si 500,000.00
 
                 string sqlWarehouse = $@"
                     INSERT INTO tpcc_test.warehouse (w_id, w_name, w_street_1, w_street_2, w_city, w_state, w_zip, w_tax, w_ytd)
@@ -76,8 +76,8 @@ namespace ToolPostgresConf
                 for (int d = 1; d <= 10; d++)
                 {
                     // Generare valoare decimal pentru d_tax si d_ytd
-                    decimal districtTaxValue = (decimal)(random.Next(0, 2000) / 10000.0m);
-                    decimal districtYTDValue = (decimal)(random.Next(30000, 50000));
+                    decimal districtTaxValue = random.Next(0, 2000) / 10000.0m;
+                    decimal districtYTDValue = random.Next(30000, 50000);
 
                     string sqlDistrict = $@"
                         INSERT INTO tpcc_test.district (d_id, d_w_id, d_name, d_street_1, d_street_2, d_city, d_state, d_zip, d_tax, d_ytd, d_next_o_id)
@@ -91,7 +91,7 @@ namespace ToolPostgresConf
                     for (int c = 1; c <= 3000; c++)
                     {
                         string lastName = GenerateLastName(c);
-                        decimal customerDiscountValue = (decimal)(random.Next(0, 5000) / 10000.0m); // Convertit la decimal la utilizare (intre 0.00 si 0.50)
+                        decimal customerDiscountValue = random.Next(0, 5000) / 10000.0m; // Convertit la decimal la utilizare (intre 0.00 si 0.50)
 
                         string sqlCustomer = $@"
                             INSERT INTO tpcc_test.customer (c_id, c_d_id, c_w_id, c_first, c_middle, c_last, c_street_1, c_street_2, c_city, c_state, c_zip, c_phone, c_since, c_credit, c_credit_lim, c_discount, c_balance, c_ytd_payment, c_payment_cnt, c_delivery_cnt, c_data)
@@ -140,7 +140,7 @@ namespace ToolPostgresConf
                         {
                             int itemId = random.Next(1, numItems + 1);
                             // Generare ol_amount decimal
-                            decimal olAmountValue = (decimal)(random.Next(1, 10000) / 100.0m);
+                            decimal olAmountValue = random.Next(1, 10000) / 100.0m;
 
                             string sqlOrderLine = $@"
                                 INSERT INTO tpcc_test.order_line (ol_o_id, ol_d_id, ol_w_id, ol_number, ol_i_id, ol_supply_w_id, ol_delivery_d, ol_quantity, ol_amount, ol_dist_info)

@@ -328,7 +328,7 @@ namespace ToolPostgresConf
             btnAnalyzeSelected.Click += (s, ev) => BtnAnalyzeSelected_Click(s, ev, dgvAutovacuum, btnAnalyzeSelected, btnAnalyzeCritical, formCompactare, ruleazaAnalyze);
             btnAnalyzeCritical.Click += (s, ev) => BtnAnalyzeCritical_Click(s, ev, criticalTables, btnAnalyzeSelected, btnAnalyzeCritical, formCompactare, ruleazaAnalyze);
             formCompactare.FormClosing += ctx.OnFormClosing;
-            formCompactare.Load += ctx.Form1_Load;
+            formCompactare.Load += ctx.OnFormLoad;
             // Modal: execution stays here until the window closes, and then the finally block
             // disposes it.
             formCompactare.ShowDialog(this);

@@ -17,7 +17,7 @@ namespace ToolPostgresConf
         /// <summary>
         /// Creează și inițializează fereastra principală cu dashboard PostgreSQL.
         /// </summary>
-        internal async void Form1_Load(object? sender, EventArgs e)
+        internal async void OnFormLoad(object? sender, EventArgs e)
         {
             try
             {
@@ -25,7 +25,7 @@ namespace ToolPostgresConf
                 formCompactare.Refresh();
                 // The port falls back to 5432 when the text box does not hold an integer; the
                 // first connection goes to the postgres database.
-                string connectionString = new NpgsqlConnectionStringBuilder { Host = formPrincipala.ExtrageHost(formPrincipala.comboBoxHost.Text), Port = int.TryParse(formPrincipala.tBPort.Text, out int _port) ? _port : 5432, Database = "postgres", Username = formPrincipala.tBUtilizator.Text.Trim(), Password = formPrincipala.tBParola.Text }.ConnectionString;
+                string connectionString = new NpgsqlConnectionStringBuilder { Host = formPrincipala.ExtrageHost(formPrincipala.comboBoxHost.Text), Port = int.TryParse(formPrincipala.tBPort.Text, out int port) ? port : 5432, Database = "postgres", Username = formPrincipala.tBUtilizator.Text.Trim(), Password = formPrincipala.tBParola.Text }.ConnectionString;
                 // The connection stays open for the life of the form, and the button handlers run
                 // their commands on it.
                 directConn = new NpgsqlConnection(connectionString); // păstrează deschisă

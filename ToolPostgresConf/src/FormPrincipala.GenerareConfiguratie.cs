@@ -241,7 +241,7 @@ namespace ToolPostgresConf
             int parallelSetupCost = Math.Max(50, coresPg * 2);
             int standardParallelSetupCost = Math.Max(100, coresPg * 8);
             double parallelTupleCostOpt = Math.Max(0.005, 0.5 / coresPg);
-            double parallelTupleCostStd = Math.Max(0.01, 1.0 / (double)coresPg);
+            double parallelTupleCostStd = Math.Max(0.01, 1.0 / coresPg);
             if (checkBoxOptimizareQueryComplex.Checked)
             {
                 config += "from_collapse_limit = 16\n";
@@ -366,7 +366,7 @@ namespace ToolPostgresConf
             config += $"# autovacuum_work_mem: {autovacuumWorkMem}MB x {autovacuumWorkers} workers = {autovacuumWorkMem * autovacuumWorkers / 1024.0:F1}GB total (explicit, nu -1 care mosteneste maintenance_work_mem)\n";
 
             // Dynamic paging work_mem calc - always defined for logging context
-            double totalRAM = (double)ramMBLocal;
+            double totalRAM = ramMBLocal;
             double valoareSharedBuffers = (double)sharedBuffersNumericUpDown.Value;
             // Example: 16384 MB RAM, 4096 MB shared_buffers and 100 connections gives 12288 / 300
             // = 40.96, written as 40 MB. The result is clamped to 4..2047 MB before truncation.
