@@ -7,31 +7,31 @@ using Npgsql;
 using DialogResult = System.Windows.Forms.DialogResult;
 
 namespace ToolPostgresConf
-    {
+{
     public partial class FormPrincipala : Form
-        {
+    {
         private sealed partial class FereastraCompactare
         {
         /// <summary>
         /// Rebuilds only the index in the current grid row. It reports the size before and after,
         /// then rescans.
         /// </summary>
-        internal async void btnReindexSelected_Click ( object? sender, EventArgs e )
-            {
-            if ( directConn == null || dgvIndexes.CurrentRow == null)
+        internal async void btnReindexSelected_Click(object? sender, EventArgs e)
+        {
+            if (directConn == null || dgvIndexes.CurrentRow == null)
                 return;
 
             var schema = dgvIndexes.CurrentRow.Cells["Schema"].Value?.ToString();
             var indexName = dgvIndexes.CurrentRow.Cells["IndexName"].Value?.ToString();
             var tableName = dgvIndexes.CurrentRow.Cells["TableName"].Value?.ToString();
 
-            if ( string.IsNullOrEmpty(schema) || string.IsNullOrEmpty(indexName))
+            if (string.IsNullOrEmpty(schema) || string.IsNullOrEmpty(indexName))
                 return;
 
             // Obține dimensiunea curentă
             long currentSize = 0;
             try
-                {
+            {
                 using var sizeCmd = new NpgsqlCommand(
                     "SELECT pg_relation_size(@rel::regclass)", directConn);
                 // The quoted text is cast to regclass on the server, so mixed case and special
@@ -41,7 +41,7 @@ namespace ToolPostgresConf
                 // A failed size lookup is swallowed and leaves the size at 0. The reindex can
                 // still go ahead.
                 currentSize = Convert.ToInt64(result ?? 0);
-                }
+            }
             catch { }
 
             var confirm = MessageBox.Show(
@@ -52,11 +52,11 @@ namespace ToolPostgresConf
                 MessageBoxButtons.YesNo,
                 MessageBoxIcon.Question);
 
-            if ( confirm != DialogResult.Yes)
+            if (confirm != DialogResult.Yes)
                 return;
 
             try
-                {
+            {
                 formCompactare.Cursor = Cursors.WaitCursor;
                 lblStatus.Text = $"Reindexare {schema}.{indexName}...";
                 // Forces a repaint so the wait cursor and status text show before the long await.
@@ -73,13 +73,13 @@ namespace ToolPostgresConf
                 // Obține dimensiunea nouă
                 long newSize = 0;
                 try
-                    {
+                {
                     using var sizeCmd = new NpgsqlCommand(
                         "SELECT pg_relation_size(@rel::regclass)", directConn);
                     sizeCmd.Parameters.AddWithValue("rel", $"{QuoteSqlIdentifier(schema)}.{QuoteSqlIdentifier(indexName)}");
                     var result = await sizeCmd.ExecuteScalarAsync();
                     newSize = Convert.ToInt64(result ?? 0);
-                    }
+                }
                 catch { }
 
                 // This goes zero or negative when the index did not shrink or either size lookup
@@ -102,30 +102,30 @@ namespace ToolPostgresConf
 
                 // Rescanează pentru a actualiza datele
                 btnScan.PerformClick();
-                }
-            catch ( Exception ex )
-                {
+            }
+            catch (Exception ex)
+            {
                 MessageBox.Show($"Eroare la reindexare:\n{ex.Message}",
                     "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 lblStatus.Text = "Eroare la reindexare.";
-                }
-            finally
-                {
-                formCompactare.Cursor = Cursors.Default;
-                }
             }
+            finally
+            {
+                formCompactare.Cursor = Cursors.Default;
+            }
+        }
 
         /// <summary>
         /// Ends the whole server backend for the PID in the selected row, not just its current
         /// statement, after the user confirms.
         /// </summary>
         internal async void BtnKillTrans_Click(object? sender, EventArgs e)
-            {
-            if ( directConn == null || dgvTransactions.CurrentRow == null)
+        {
+            if (directConn == null || dgvTransactions.CurrentRow == null)
                 return;
 
             var pid = dgvTransactions.CurrentRow.Cells["PID"].Value?.ToString();
-            if ( string.IsNullOrEmpty(pid))
+            if (string.IsNullOrEmpty(pid))
                 return;
 
             // Confirmă acțiunea
@@ -136,11 +136,11 @@ namespace ToolPostgresConf
                 MessageBoxButtons.YesNo,
                 MessageBoxIcon.Warning);
 
-            if ( confirm != DialogResult.Yes)
+            if (confirm != DialogResult.Yes)
                 return;
 
             try
-                {
+            {
                 using var cmd = new NpgsqlCommand(
                     "SELECT pg_terminate_backend(@pid)", directConn);
                 // A PID that is not an integer throws FormatException here, and the catch below
@@ -151,33 +151,33 @@ namespace ToolPostgresConf
                 // pg_terminate_backend returns false when it could not signal the process. Any
                 // non-boolean result is also treated as failure. The log and the reloads run only
                 // on success.
-                if ( result is bool success && success )
-                    {
+                if (result is bool success && success)
+                {
                     MessageBox.Show($"Tranzacția {pid} a fost terminată.", "Succes",
                         MessageBoxButtons.OK, MessageBoxIcon.Information);
                     formPrincipala.AdaugaInJurnal($"Tranzacție terminată forțat: PID {pid}");
                     await loadTransactions();
                     await updateDashboard();
-                    }
+                }
                 else
-                    {
+                {
                     MessageBox.Show($"Nu s-a putut termina tranzacția {pid}.", "Atenție",
                         MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    }
-                }
-            catch ( Exception ex )
-                {
-                MessageBox.Show($"Eroare:\n{ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Eroare:\n{ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
 
         /// <summary>
         /// Rebuilds every index in bloatedIndexes, one command at a time, and collects per-index
         /// errors instead of stopping at the first one.
         /// </summary>
-        internal async void BtnReindex_Click ( object? sender, EventArgs e )
-            {
-            if ( directConn == null || bloatedIndexes.Count == 0)
+        internal async void BtnReindex_Click(object? sender, EventArgs e)
+        {
+            if (directConn == null || bloatedIndexes.Count == 0)
                 return;
 
             var confirm = MessageBox.Show(
@@ -187,7 +187,7 @@ namespace ToolPostgresConf
                 MessageBoxButtons.YesNo,
                 MessageBoxIcon.Warning);
 
-            if ( confirm != DialogResult.Yes)
+            if (confirm != DialogResult.Yes)
                 return;
 
             // This token is checked before each index and passed to each command, so cancelling
@@ -195,7 +195,7 @@ namespace ToolPostgresConf
             cts = new CancellationTokenSource();
 
             try
-                {
+            {
                 formCompactare.Cursor = Cursors.WaitCursor;
                 // Scan, compact and reindex stay disabled while the loop runs, so only Cancel can
                 // act on the running batch.
@@ -211,57 +211,57 @@ namespace ToolPostgresConf
                 var errorCount = 0;
                 var errors = new List<string>();
 
-                for ( var i = 0 ; i < bloatedIndexes.Count ; i++ )
-                    {
-                    if ( cts.Token.IsCancellationRequested)
+                for (var i = 0; i < bloatedIndexes.Count; i++)
+                {
+                    if (cts.Token.IsCancellationRequested)
                         break;
 
                     var idx = bloatedIndexes[i];
                     lblCurrentTable.Text = $"[{i + 1}/{bloatedIndexes.Count}] {idx.Schema}.{idx.IndexName}";
                     // Integer division rounds the percentage down. For example, the 3rd of 7
                     // indexes gives 3*100/7 = 42.
-                    var percent = ( i + 1 ) * 100 / bloatedIndexes.Count;
+                    var percent = (i + 1) * 100 / bloatedIndexes.Count;
                     lblProgressPct.Text = $"{percent}%";
                     progressBar.Value = i + 1;
                     lblStatus.Text = $"Reindexare {idx.Schema}.{idx.IndexName}...";
                     formCompactare.Refresh();
 
                     try
-                        {
+                    {
                         using var cmd = new NpgsqlCommand(
                             $"REINDEX INDEX CONCURRENTLY {QuoteSqlIdentifier(idx.Schema)}.{QuoteSqlIdentifier(idx.IndexName)}", directConn);
                         cmd.CommandTimeout = 3600;
                         await cmd.ExecuteNonQueryAsync(cts.Token);
                         successCount++;
                         formPrincipala.AdaugaInJurnal($"Reindex completat: {idx.Schema}.{idx.IndexName}");
-                        }
+                    }
                     catch (OperationCanceledException)
-                        {
+                    {
                         // A cancelled command leaves the loop. The summary and the rescan below
                         // still run with the counts gathered so far.
                         break;
-                        }
-                    catch ( Exception ex )
-                        {
+                    }
+                    catch (Exception ex)
+                    {
                         // Other failures are counted and the loop continues with the next index.
                         errorCount++;
                         errors.Add($"{idx.Schema}.{idx.IndexName}: {ex.Message}");
-                        }
                     }
+                }
 
                 // The bar is set to full even when the loop ended early through cancellation.
                 progressBar.Value = progressBar.Maximum;
                 lblProgressPct.Text = "100%";
 
                 var resultMsg = $"Reindexare completă!\n\nReușite: {successCount}\nEșuate: {errorCount}";
-                if ( errors.Count > 0)
-                    {
+                if (errors.Count > 0)
+                {
                     // At most five error lines are shown. With 8 errors, five are listed followed
                     // by "... și încă 3 erori".
                     resultMsg += $"\n\nErori:\n{string.Join("\n", errors.Take(5))}";
-                    if ( errors.Count > 5)
+                    if (errors.Count > 5)
                         resultMsg += $"\n... și încă {errors.Count - 5} erori";
-                    }
+                }
 
                 MessageBox.Show(resultMsg, "Rezultat", MessageBoxButtons.OK,
                     errorCount > 0 ? MessageBoxIcon.Warning : MessageBoxIcon.Information);
@@ -272,17 +272,17 @@ namespace ToolPostgresConf
                 // PerformClick, so Scan is enabled first)
                 btnScan.Enabled = true;
                 btnScan.PerformClick();
-                }
-            catch ( OperationCanceledException )
-                {
+            }
+            catch (OperationCanceledException)
+            {
                 lblStatus.Text = "Reindexare anulată.";
-                }
-            catch ( Exception ex )
-                {
+            }
+            catch (Exception ex)
+            {
                 MessageBox.Show($"Eroare:\n{ex.Message}", "Eroare", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
+            }
             finally
-                {
+            {
                 formCompactare.Cursor = Cursors.Default;
                 btnScan.Enabled = true;
                 // Buttons are re-enabled from the current lists, and stay off in dry-run mode. The
@@ -293,8 +293,8 @@ namespace ToolPostgresConf
                 btnCancel.Enabled = false;
                 cts?.Dispose();
                 cts = null;
-                }
             }
         }
+        }
     }
-    }
+}

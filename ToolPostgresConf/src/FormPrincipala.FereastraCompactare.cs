@@ -106,155 +106,155 @@ namespace ToolPostgresConf
                     // because the dialog's Terminate runs on the same connection, and Npgsql hands
                     // this very reader object to the connection's next command.
                     {
-                    await using var reader = await cmd.ExecuteReaderAsync();
-                    // The session may have ended between the grid refresh and this click, so no
-                    // row is reported as information, not as an error.
-                    if (!await reader.ReadAsync())
-                    {
-                        MessageBox.Show("Nu s-au găsit informații pentru PID " + details.pid + ".\nTranzacția s-ar putea să fi fost terminată.",
-                            "Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        return;
-                    }
+                        await using var reader = await cmd.ExecuteReaderAsync();
+                        // The session may have ended between the grid refresh and this click, so no
+                        // row is reported as information, not as an error.
+                        if (!await reader.ReadAsync())
+                        {
+                            MessageBox.Show("Nu s-au găsit informații pentru PID " + details.pid + ".\nTranzacția s-ar putea să fi fost terminată.",
+                                "Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            return;
+                        }
 
-                    details.detailsForm = new Form
-                    {
-                        Text = "Detalii Tranzacție - PID " + details.pid,
-                        Size = new Size(800, 650),
-                        StartPosition = FormStartPosition.CenterParent,
-                        FormBorderStyle = FormBorderStyle.Sizable,
-                        MaximizeBox = true,
-                        MinimizeBox = false
-                    };
+                        details.detailsForm = new Form
+                        {
+                            Text = "Detalii Tranzacție - PID " + details.pid,
+                            Size = new Size(800, 650),
+                            StartPosition = FormStartPosition.CenterParent,
+                            FormBorderStyle = FormBorderStyle.Sizable,
+                            MaximizeBox = true,
+                            MinimizeBox = false
+                        };
 
-                    var mainLayout = new TableLayoutPanel
-                    {
-                        Dock = DockStyle.Fill,
-                        ColumnCount = 1,
-                        RowCount = 3,
-                        Padding = new Padding(10)
-                    };
-                    // Connection info has a fixed 280 px row, the button bar 45 px, and the query
-                    // box takes all remaining height.
-                    mainLayout.RowStyles.Add(new RowStyle(SizeType.Absolute, 280f));
-                    mainLayout.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
-                    mainLayout.RowStyles.Add(new RowStyle(SizeType.Absolute, 45f));
+                        var mainLayout = new TableLayoutPanel
+                        {
+                            Dock = DockStyle.Fill,
+                            ColumnCount = 1,
+                            RowCount = 3,
+                            Padding = new Padding(10)
+                        };
+                        // Connection info has a fixed 280 px row, the button bar 45 px, and the query
+                        // box takes all remaining height.
+                        mainLayout.RowStyles.Add(new RowStyle(SizeType.Absolute, 280f));
+                        mainLayout.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
+                        mainLayout.RowStyles.Add(new RowStyle(SizeType.Absolute, 45f));
 
-                    var infoGroup = new GroupBox { Text = "Informații Conexiune", Dock = DockStyle.Fill };
-                    var infoLayout = new TableLayoutPanel
-                    {
-                        Dock = DockStyle.Fill,
-                        ColumnCount = 4,
-                        RowCount = 7,
-                        Padding = new Padding(5)
-                    };
+                        var infoGroup = new GroupBox { Text = "Informații Conexiune", Dock = DockStyle.Fill };
+                        var infoLayout = new TableLayoutPanel
+                        {
+                            Dock = DockStyle.Fill,
+                            ColumnCount = 4,
+                            RowCount = 7,
+                            Padding = new Padding(5)
+                        };
 
-                    // Ordinals 13 to 15 are the three now() minus start intervals in the SELECT
-                    // order; a null interval becomes zero.
-                    TimeSpan sessionDuration = reader.IsDBNull(13) ? TimeSpan.Zero : reader.GetTimeSpan(13);
-                    TimeSpan xactDuration = reader.IsDBNull(14) ? TimeSpan.Zero : reader.GetTimeSpan(14);
-                    TimeSpan queryDuration = reader.IsDBNull(15) ? TimeSpan.Zero : reader.GetTimeSpan(15);
+                        // Ordinals 13 to 15 are the three now() minus start intervals in the SELECT
+                        // order; a null interval becomes zero.
+                        TimeSpan sessionDuration = reader.IsDBNull(13) ? TimeSpan.Zero : reader.GetTimeSpan(13);
+                        TimeSpan xactDuration = reader.IsDBNull(14) ? TimeSpan.Zero : reader.GetTimeSpan(14);
+                        TimeSpan queryDuration = reader.IsDBNull(15) ? TimeSpan.Zero : reader.GetTimeSpan(15);
 
-                    Label Caption(string text) => new Label { Text = text, Font = new Font(formPrincipala.Font, FontStyle.Bold), AutoSize = true };
-                    Label Value(string text) => new Label { Text = text, AutoSize = true };
-                    // These helpers read from the open reader, so they are only valid while it is
-                    // still on the current row.
-                    string TextOrDash(int ordinal) => reader.IsDBNull(ordinal) ? "-" : reader.GetString(ordinal);
-                    string DateOrDash(int ordinal) => reader.IsDBNull(ordinal) ? "-" : reader.GetDateTime(ordinal).ToString("yyyy-MM-dd HH:mm:ss");
+                        Label Caption(string text) => new Label { Text = text, Font = new Font(formPrincipala.Font, FontStyle.Bold), AutoSize = true };
+                        Label Value(string text) => new Label { Text = text, AutoSize = true };
+                        // These helpers read from the open reader, so they are only valid while it is
+                        // still on the current row.
+                        string TextOrDash(int ordinal) => reader.IsDBNull(ordinal) ? "-" : reader.GetString(ordinal);
+                        string DateOrDash(int ordinal) => reader.IsDBNull(ordinal) ? "-" : reader.GetDateTime(ordinal).ToString("yyyy-MM-dd HH:mm:ss");
 
-                    infoLayout.Controls.Add(Caption("PID:"), 0, 0);
-                    infoLayout.Controls.Add(Value(details.pid), 1, 0);
-                    infoLayout.Controls.Add(Caption("Backend Type:"), 2, 0);
-                    infoLayout.Controls.Add(Value(TextOrDash(16)), 3, 0);
+                        infoLayout.Controls.Add(Caption("PID:"), 0, 0);
+                        infoLayout.Controls.Add(Value(details.pid), 1, 0);
+                        infoLayout.Controls.Add(Caption("Backend Type:"), 2, 0);
+                        infoLayout.Controls.Add(Value(TextOrDash(16)), 3, 0);
 
-                    infoLayout.Controls.Add(Caption("Utilizator:"), 0, 1);
-                    infoLayout.Controls.Add(Value(TextOrDash(1)), 1, 1);
-                    infoLayout.Controls.Add(Caption("Bază Date:"), 2, 1);
-                    infoLayout.Controls.Add(Value(TextOrDash(2)), 3, 1);
+                        infoLayout.Controls.Add(Caption("Utilizator:"), 0, 1);
+                        infoLayout.Controls.Add(Value(TextOrDash(1)), 1, 1);
+                        infoLayout.Controls.Add(Caption("Bază Date:"), 2, 1);
+                        infoLayout.Controls.Add(Value(TextOrDash(2)), 3, 1);
 
-                    infoLayout.Controls.Add(Caption("Aplicație:"), 0, 2);
-                    infoLayout.Controls.Add(Value(reader.GetString(3)), 1, 2);
-                    infoLayout.Controls.Add(Caption("Client:"), 2, 2);
-                    infoLayout.Controls.Add(Value(reader.GetString(4) + ":" + reader.GetString(5)), 3, 2);
+                        infoLayout.Controls.Add(Caption("Aplicație:"), 0, 2);
+                        infoLayout.Controls.Add(Value(reader.GetString(3)), 1, 2);
+                        infoLayout.Controls.Add(Caption("Client:"), 2, 2);
+                        infoLayout.Controls.Add(Value(reader.GetString(4) + ":" + reader.GetString(5)), 3, 2);
 
-                    infoLayout.Controls.Add(Caption("Stare:"), 0, 3);
-                    var stateLabel = Value(TextOrDash(6));
-                    // State is compared as an empty string when null, so neither colour branch
-                    // applies.
-                    string state = reader.IsDBNull(6) ? "" : reader.GetString(6);
-                    // Idle in transaction is highlighted because such a session holds its
-                    // transaction open without running anything.
-                    if (state == "idle in transaction")
-                    {
-                        stateLabel.ForeColor = Color.OrangeRed;
-                    }
-                    else if (state == "active")
-                    {
-                        stateLabel.ForeColor = Color.Green;
-                    }
-                    infoLayout.Controls.Add(stateLabel, 1, 3);
-                    infoLayout.Controls.Add(Caption("Wait Event:"), 2, 3);
-                    infoLayout.Controls.Add(Value(reader.GetString(7) + ":" + reader.GetString(8)), 3, 3);
+                        infoLayout.Controls.Add(Caption("Stare:"), 0, 3);
+                        var stateLabel = Value(TextOrDash(6));
+                        // State is compared as an empty string when null, so neither colour branch
+                        // applies.
+                        string state = reader.IsDBNull(6) ? "" : reader.GetString(6);
+                        // Idle in transaction is highlighted because such a session holds its
+                        // transaction open without running anything.
+                        if (state == "idle in transaction")
+                        {
+                            stateLabel.ForeColor = Color.OrangeRed;
+                        }
+                        else if (state == "active")
+                        {
+                            stateLabel.ForeColor = Color.Green;
+                        }
+                        infoLayout.Controls.Add(stateLabel, 1, 3);
+                        infoLayout.Controls.Add(Caption("Wait Event:"), 2, 3);
+                        infoLayout.Controls.Add(Value(reader.GetString(7) + ":" + reader.GetString(8)), 3, 3);
 
-                    infoLayout.Controls.Add(Caption("Durată Sesiune:"), 0, 4);
-                    infoLayout.Controls.Add(Value(FormPrincipala.FormatDurata(sessionDuration)), 1, 4);
-                    infoLayout.Controls.Add(Caption("Durată Tranzacție:"), 2, 4);
-                    // A zero transaction duration is shown as a dash, since a missing xact_start
-                    // was coalesced to interval 0.
-                    var xactLabel = Value(xactDuration == TimeSpan.Zero ? "-" : FormPrincipala.FormatDurata(xactDuration));
-                    // Red above 30 minutes, orange above 5; for example 12 minutes is orange and
-                    // exactly 30 minutes is still orange.
-                    if (xactDuration.TotalMinutes > 30)
-                    {
-                        xactLabel.ForeColor = Color.Red;
-                    }
-                    else if (xactDuration.TotalMinutes > 5)
-                    {
-                        xactLabel.ForeColor = Color.Orange;
-                    }
-                    infoLayout.Controls.Add(xactLabel, 3, 4);
+                        infoLayout.Controls.Add(Caption("Durată Sesiune:"), 0, 4);
+                        infoLayout.Controls.Add(Value(FormPrincipala.FormatDurata(sessionDuration)), 1, 4);
+                        infoLayout.Controls.Add(Caption("Durată Tranzacție:"), 2, 4);
+                        // A zero transaction duration is shown as a dash, since a missing xact_start
+                        // was coalesced to interval 0.
+                        var xactLabel = Value(xactDuration == TimeSpan.Zero ? "-" : FormPrincipala.FormatDurata(xactDuration));
+                        // Red above 30 minutes, orange above 5; for example 12 minutes is orange and
+                        // exactly 30 minutes is still orange.
+                        if (xactDuration.TotalMinutes > 30)
+                        {
+                            xactLabel.ForeColor = Color.Red;
+                        }
+                        else if (xactDuration.TotalMinutes > 5)
+                        {
+                            xactLabel.ForeColor = Color.Orange;
+                        }
+                        infoLayout.Controls.Add(xactLabel, 3, 4);
 
-                    infoLayout.Controls.Add(Caption("Backend Start:"), 0, 5);
-                    infoLayout.Controls.Add(Value(DateOrDash(9)), 1, 5);
-                    infoLayout.Controls.Add(Caption("Xact Start:"), 2, 5);
-                    infoLayout.Controls.Add(Value(DateOrDash(10)), 3, 5);
+                        infoLayout.Controls.Add(Caption("Backend Start:"), 0, 5);
+                        infoLayout.Controls.Add(Value(DateOrDash(9)), 1, 5);
+                        infoLayout.Controls.Add(Caption("Xact Start:"), 2, 5);
+                        infoLayout.Controls.Add(Value(DateOrDash(10)), 3, 5);
 
-                    infoLayout.Controls.Add(Caption("Query Start:"), 0, 6);
-                    infoLayout.Controls.Add(Value(DateOrDash(11)), 1, 6);
-                    infoLayout.Controls.Add(Caption("State Change:"), 2, 6);
-                    infoLayout.Controls.Add(Value(DateOrDash(12)), 3, 6);
+                        infoLayout.Controls.Add(Caption("Query Start:"), 0, 6);
+                        infoLayout.Controls.Add(Value(DateOrDash(11)), 1, 6);
+                        infoLayout.Controls.Add(Caption("State Change:"), 2, 6);
+                        infoLayout.Controls.Add(Value(DateOrDash(12)), 3, 6);
 
-                    infoGroup.Controls.Add(infoLayout);
-                    mainLayout.Controls.Add(infoGroup, 0, 0);
+                        infoGroup.Controls.Add(infoLayout);
+                        mainLayout.Controls.Add(infoGroup, 0, 0);
 
-                    var queryGroup = new GroupBox { Text = "Query Complet", Dock = DockStyle.Fill };
-                    details.queryText = new TextBox
-                    {
-                        Multiline = true,
-                        ReadOnly = true,
-                        ScrollBars = ScrollBars.Both,
-                        Dock = DockStyle.Fill,
-                        Font = new Font("Consolas", 9f),
-                        Text = TextOrDash(17),
-                        WordWrap = false
-                    };
-                    queryGroup.Controls.Add(details.queryText);
-                    mainLayout.Controls.Add(queryGroup, 0, 1);
+                        var queryGroup = new GroupBox { Text = "Query Complet", Dock = DockStyle.Fill };
+                        details.queryText = new TextBox
+                        {
+                            Multiline = true,
+                            ReadOnly = true,
+                            ScrollBars = ScrollBars.Both,
+                            Dock = DockStyle.Fill,
+                            Font = new Font("Consolas", 9f),
+                            Text = TextOrDash(17),
+                            WordWrap = false
+                        };
+                        queryGroup.Controls.Add(details.queryText);
+                        mainLayout.Controls.Add(queryGroup, 0, 1);
 
-                    var buttonPanel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft };
-                    var btnClose = new Button { Text = "Închide", Width = 100, Height = 30 };
-                    var btnCopy = new Button { Text = "📋 Copiază Query", Width = 120, Height = 30 };
-                    var btnTerminate = new Button { Text = "💀 Termină", Width = 100, Height = 30, BackColor = Color.MistyRose };
-                    btnClose.Click += details.OnCloseClick;
-                    btnCopy.Click += details.OnCopyQueryClick;
-                    btnTerminate.Click += details.OnTerminateClick;
-                    // With right-to-left flow the first control added sits at the right edge, so
-                    // Close is rightmost, then Terminate, then Copy.
-                    buttonPanel.Controls.Add(btnClose);
-                    buttonPanel.Controls.Add(btnTerminate);
-                    buttonPanel.Controls.Add(btnCopy);
-                    mainLayout.Controls.Add(buttonPanel, 0, 2);
+                        var buttonPanel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft };
+                        var btnClose = new Button { Text = "Închide", Width = 100, Height = 30 };
+                        var btnCopy = new Button { Text = "📋 Copiază Query", Width = 120, Height = 30 };
+                        var btnTerminate = new Button { Text = "💀 Termină", Width = 100, Height = 30, BackColor = Color.MistyRose };
+                        btnClose.Click += details.OnCloseClick;
+                        btnCopy.Click += details.OnCopyQueryClick;
+                        btnTerminate.Click += details.OnTerminateClick;
+                        // With right-to-left flow the first control added sits at the right edge, so
+                        // Close is rightmost, then Terminate, then Copy.
+                        buttonPanel.Controls.Add(btnClose);
+                        buttonPanel.Controls.Add(btnTerminate);
+                        buttonPanel.Controls.Add(btnCopy);
+                        mainLayout.Controls.Add(buttonPanel, 0, 2);
 
-                    details.detailsForm.Controls.Add(mainLayout);
+                        details.detailsForm.Controls.Add(mainLayout);
                     }
                     details.detailsForm.ShowDialog();
                     details.detailsForm.Dispose();

@@ -285,26 +285,25 @@ namespace ToolPostgresConf
         // ---------------------------------------------------------------------
         private void btnSpatiuScheme_Click(object sender, EventArgs e)
         {
+            // Curăță datele anterioare
+            dataGridViewProcese.Rows.Clear();
+            dataGridViewProcese.Columns.Clear();
+            errorDetailsByRow.Clear();
+            showingSpaceUtilization = false;
+            Cursor.Current = Cursors.WaitCursor;
+
+            try
             {
-                // Curăță datele anterioare
-                dataGridViewProcese.Rows.Clear();
-                dataGridViewProcese.Columns.Clear();
-                errorDetailsByRow.Clear();
-                showingSpaceUtilization = false;
-                Cursor.Current = Cursors.WaitCursor;
+                // Conexiune la server
+                using var connection = new Npgsql.NpgsqlConnection(GetConnectionString());
 
-                try
+                connection.Open();
+
+                // SQL pentru obținerea sizei pe schemă
+                var schemaSizeQuery = new Npgsql.NpgsqlCommand
                 {
-                    // Conexiune la server
-                    using var connection = new Npgsql.NpgsqlConnection(GetConnectionString());
-
-                    connection.Open();
-
-                    // SQL pentru obținerea sizei pe schemă
-                    var schemaSizeQuery = new Npgsql.NpgsqlCommand
-                    {
-                        Connection = connection,
-                        CommandText = @"SELECT
+                    Connection = connection,
+                    CommandText = @"SELECT
                                   n.nspname AS schema_name,
                                   pg_size_pretty(SUM(pg_total_relation_size(c.oid))) AS total_size
                                   FROM pg_class c
@@ -313,56 +312,55 @@ namespace ToolPostgresConf
                                   AND c.relkind IN ('r','m','t','p') -- doar tabele: normale, materializate, TOAST, partitioned
                                   GROUP BY n.nspname
                                   ORDER BY SUM(pg_total_relation_size(c.oid)) DESC;"
-                    };
+                };
 
-                    dataGridViewProcese.Rows.Clear();
-                    Cursor.Current = Cursors.WaitCursor;
+                dataGridViewProcese.Rows.Clear();
+                Cursor.Current = Cursors.WaitCursor;
 
-                    schemaSizeQuery.CommandTimeout = 600;
+                schemaSizeQuery.CommandTimeout = 600;
 
-                    var schemaReader = schemaSizeQuery.ExecuteReader();
-                    // Adaugă coloanele pentru schema size
+                var schemaReader = schemaSizeQuery.ExecuteReader();
+                // Adaugă coloanele pentru schema size
 
-                    dataGridViewProcese.ColumnCount = 2;
-                    dataGridViewProcese.Columns[0].Name = "Nume schema";
-                    dataGridViewProcese.Columns[1].Name = "Total ocupat";
+                dataGridViewProcese.ColumnCount = 2;
+                dataGridViewProcese.Columns[0].Name = "Nume schema";
+                dataGridViewProcese.Columns[1].Name = "Total ocupat";
 
-                    // Setează stil diferit pentru coloana Total ocupat
-                    dataGridViewProcese.Columns[1].DefaultCellStyle.BackColor = Color.LightBlue;
-                    dataGridViewProcese.Columns[1].DefaultCellStyle.ForeColor = Color.DarkRed;
+                // Setează stil diferit pentru coloana Total ocupat
+                dataGridViewProcese.Columns[1].DefaultCellStyle.BackColor = Color.LightBlue;
+                dataGridViewProcese.Columns[1].DefaultCellStyle.ForeColor = Color.DarkRed;
 
-                    // Configurare DataGridView - lățime coloane identică
-                    dataGridViewProcese.Columns[0].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-                    dataGridViewProcese.Columns[1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-                    dataGridViewProcese.RowHeadersVisible = false;
-                    dataGridViewProcese.AllowUserToAddRows = false;
-                    dataGridViewProcese.AllowUserToDeleteRows = false;
-                    dataGridViewProcese.ReadOnly = true;
+                // Configurare DataGridView - lățime coloane identică
+                dataGridViewProcese.Columns[0].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                dataGridViewProcese.Columns[1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                dataGridViewProcese.RowHeadersVisible = false;
+                dataGridViewProcese.AllowUserToAddRows = false;
+                dataGridViewProcese.AllowUserToDeleteRows = false;
+                dataGridViewProcese.ReadOnly = true;
 
-                    // Adaugă rândurile pentru schema size
-                    while (schemaReader.Read())
-                    {
-                        dataGridViewProcese.Rows.Add(
-                            schemaReader[0],
-                            schemaReader[1]
-                        );
-                    }
-
-                    connection.Close();
-                    return;
-                }
-                catch (Exception ex)
+                // Adaugă rândurile pentru schema size
+                while (schemaReader.Read())
                 {
-                    // Every exception here is reported as a connection or login problem on the
-                    // port entered, followed by the server's own message.
-                    string mesaj = $"Nu m-am putut conectat la baza locala pe portul {tBPort.Text}. User si parola posibil sa nu fie corecte!\n{ex.Message}";
-                    MessageBox.Show(mesaj);
-                    return;
+                    dataGridViewProcese.Rows.Add(
+                        schemaReader[0],
+                        schemaReader[1]
+                    );
                 }
-                finally
-                {
-                    Cursor.Current = Cursors.Default;
-                }
+
+                connection.Close();
+                return;
+            }
+            catch (Exception ex)
+            {
+                // Every exception here is reported as a connection or login problem on the
+                // port entered, followed by the server's own message.
+                string mesaj = $"Nu m-am putut conectat la baza locala pe portul {tBPort.Text}. User si parola posibil sa nu fie corecte!\n{ex.Message}";
+                MessageBox.Show(mesaj);
+                return;
+            }
+            finally
+            {
+                Cursor.Current = Cursors.Default;
             }
         }
         private void btnSpatiuScheme_Leave(object sender, EventArgs e)
