@@ -2,7 +2,6 @@
 // registry here serves. Each control keeps the served in-memory chart (SKCartesianChart,
 // SKPieChart) and paints its image at the control's size, so the chart shows on screen and in
 // DrawToBitmap. Only the members that PGConf/FormGraficListe.cs uses are here.
-using LiveChartsCore;
 using LiveChartsCore.Kernel.Sketches;
 using LiveChartsCore.Measure;
 using LiveChartsCore.SkiaSharpView.SKCharts;

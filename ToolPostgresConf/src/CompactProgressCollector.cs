@@ -1,18 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Management;
-using System.Net.Http;
-using System.Windows.Forms;
-using LiveChartsCore;
-using LiveChartsCore.Geo;
-using LiveChartsCore.SkiaSharpView;
-using LiveChartsCore.SkiaSharpView.Painting.Effects;
-using LiveChartsCore.SkiaSharpView.WinForms;
-using Npgsql;
-using NpgsqlTypes;
 using PgCompactTable;
-using SkiaSharp;
-using ToolPostgresConf;
 
 
 namespace ToolPostgresConf

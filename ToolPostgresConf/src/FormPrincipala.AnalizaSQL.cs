@@ -1,24 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.IO.Compression;
-using System.Management;
-using System.Net.NetworkInformation;
-using System.Security.Principal;
-using System.Text;
-using System.Text.Json;
-using System.Windows.Forms;
-using LiveChartsCore;
-using LiveChartsCore.Kernel;
-using LiveChartsCore.Kernel.Sketches;
-using LiveChartsCore.SkiaSharpView;
-using LiveChartsCore.SkiaSharpView.Painting;
-using LiveChartsCore.SkiaSharpView.WinForms;
 using Npgsql;
-using ToolPostgresConf;
-using PgCompactTable;
 
 namespace ToolPostgresConf
 {

@@ -1,6 +1,4 @@
 using Npgsql;
-using System;
-using System.Windows.Forms;
 
 namespace ToolPostgresConf
 {

@@ -1,8 +1,3 @@
-using System.Data;
-using System.Text;
-using System.Runtime.InteropServices;
-using System.Management;
-using Npgsql;
 namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form

@@ -1,12 +1,4 @@
 using Npgsql;
-using PgCompactTable;
-using SkiaSharp;
-using System.Data;
-using System.Drawing.Drawing2D;
-using System.Management;
-using System.Windows.Forms;
-using static System.Net.Mime.MediaTypeNames;
-using RtbPanel = System.Windows.Forms.RichTextBox;
 
 namespace ToolPostgresConf
 {

@@ -1,12 +1,6 @@
-using LiveChartsCore;
-using LiveChartsCore.SkiaSharpView;
-using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
-using LiveChartsCore.SkiaSharpView.Painting;
 using Npgsql;
 using PgCompactTable;
-using SkiaSharp;
 using System.Data;
-using System.Security.Principal;
 using System.Text;
 
 namespace ToolPostgresConf

@@ -1,8 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Windows.Forms;
 using Npgsql;
 using DialogResult = System.Windows.Forms.DialogResult;
 

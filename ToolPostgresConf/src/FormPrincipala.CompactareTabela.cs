@@ -1,11 +1,5 @@
 using Npgsql;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
 using System.Text;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using System.Security.Cryptography;
-using System.Management; 
-using System.Security.Principal;
 using PgCompactTable;
 
 namespace ToolPostgresConf

@@ -1,9 +1,5 @@
 using Npgsql;
 using PgCompactTable;
-using System.Data;
-using System.Drawing;
-using System.Management;
-using System.Runtime.Versioning;
 
 // ==========================================
 // GUI WINDOWS FORMS APPLICATION

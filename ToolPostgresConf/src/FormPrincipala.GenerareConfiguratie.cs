@@ -1,10 +1,7 @@
 namespace ToolPostgresConf
 {
     using System;
-    using System.Net.Http;
-    using System.Threading.Tasks;
     using System.Windows.Forms;
-    using System.Linq;
     public partial class FormPrincipala : Form
     {
         /// <summary>

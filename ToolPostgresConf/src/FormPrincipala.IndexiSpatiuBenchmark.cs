@@ -1,12 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Windows.Forms;
-using LiveChartsCore;
-using LiveChartsCore.SkiaSharpView;
-using LiveChartsCore.SkiaSharpView.WinForms;
-using ToolPostgresConf;
-
 namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form

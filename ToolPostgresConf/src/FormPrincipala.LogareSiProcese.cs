@@ -1,10 +1,4 @@
-using System;
-using System.IO;
-using System.Linq;
 using System.Text;
-using System.Windows.Forms;
-using System.Security.Cryptography;
-using System.Management;
 using System.Net.NetworkInformation;
 using Npgsql;
 

@@ -1,19 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Linq;
-using System.Text;
-using System.Threading.Tasks;
-using System.Windows.Forms;
-using Npgsql;
-using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using System.IO.Compression;
 using System.Net.NetworkInformation;
-using System.Management;
-using System.Diagnostics;
-using System.Security.Cryptography;
-using PgCompactTable;
 using System.Data.Common;
 
 namespace ToolPostgresConf

@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.Management;
-
 namespace ToolPostgresConf;
 
 public partial class FormPrincipala : Form

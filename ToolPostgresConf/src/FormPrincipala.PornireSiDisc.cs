@@ -1,15 +1,6 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Management;
-using System.Windows.Forms;
-using System.IO;
 using System.Diagnostics;
 using Npgsql;
-using LiveChartsCore;
-using LiveChartsCore.SkiaSharpView;
-using SkiaSharp;
-using LiveChartsCore.SkiaSharpView.WinForms;
 namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form

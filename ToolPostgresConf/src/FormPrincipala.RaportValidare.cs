@@ -1,11 +1,4 @@
-using System.Drawing.Drawing2D;
-using System.Management;
-using System.Runtime.InteropServices;
 using System.Text;
-using LiveChartsCore;
-using LiveChartsCore.SkiaSharpView;
-using Npgsql;
-using PGConf;
 
 
 namespace ToolPostgresConf

@@ -1,12 +1,7 @@
 using Npgsql;
 using PGConf.Properties;
-using System;
 using System.Data;
-using System.Drawing;
-using System.Net.NetworkInformation;
 using System.Text;
-using System.Windows.Forms;
-using System.Windows.Forms.VisualStyles;
 
 namespace ToolPostgresConf
 {

@@ -1,12 +1,6 @@
 using Npgsql;
-using System;
-using System.Collections.Generic;
-using System.Data;
 using System.Diagnostics;
-using System.Drawing;
-using System.Linq;
 using System.Text;
-using System.Windows.Forms;
 
 namespace ToolPostgresConf
 {

@@ -1,19 +1,6 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Drawing;
 using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
-using System.Windows.Forms;
-using LiveChartsCore;
-using LiveChartsCore.SkiaSharpView;
-using LiveChartsCore.SkiaSharpView.WinForms;
 using Npgsql;
-using PgCompactTable;
-using ToolPostgresConf;
 
 namespace ToolPostgresConf
 {

@@ -1,13 +1,4 @@
-using Npgsql;
-using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.IO;
-using System.Linq;
-using System.Management;
 using System.Text;
-using System.Threading;
-using System.Windows.Forms;
 
 namespace ToolPostgresConf
 {

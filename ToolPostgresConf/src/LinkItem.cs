@@ -1,15 +1,3 @@
-using System.Management;
-using System.Net.Http;
-using System.Windows.Forms;
-using LiveChartsCore;
-using LiveChartsCore.Geo;
-using LiveChartsCore.SkiaSharpView;
-using LiveChartsCore.SkiaSharpView.Painting.Effects;
-using LiveChartsCore.SkiaSharpView.WinForms;
-using SkiaSharp;
-using ToolPostgresConf;
-
-
 namespace ToolPostgresConf
 {
     internal class LinkItem
