@@ -1,6 +1,5 @@
 using PgCompactTable;
 
-
 namespace ToolPostgresConf
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using Npgsql;
 
-
 namespace ToolPostgresConf
 {
     public static class DbConnectionManager

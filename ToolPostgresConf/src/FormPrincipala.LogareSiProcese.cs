@@ -2,7 +2,6 @@ using System.Text;
 using System.Net.NetworkInformation;
 using Npgsql;
 
-
 namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form

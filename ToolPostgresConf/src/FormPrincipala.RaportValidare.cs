@@ -1,6 +1,5 @@
 using System.Text;
 
-
 namespace ToolPostgresConf
 {
     public partial class FormPrincipala : Form
