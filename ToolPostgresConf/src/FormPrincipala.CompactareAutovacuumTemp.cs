@@ -149,8 +149,8 @@ namespace ToolPostgresConf
                         {
                             // CASCADE also removes objects that depend on the temporary table, so
                             // the drop does not fail because of them.
-                            string dropSql2 = $"DROP TABLE IF EXISTS {QuoteSqlIdentifier(elem.Schema)}.{QuoteSqlIdentifier(elem.Name)} CASCADE";
-                            using var cmd = new NpgsqlCommand(dropSql2, directConn);
+                            string dropSql = $"DROP TABLE IF EXISTS {QuoteSqlIdentifier(elem.Schema)}.{QuoteSqlIdentifier(elem.Name)} CASCADE";
+                            using var cmd = new NpgsqlCommand(dropSql, directConn);
                             cmd.CommandTimeout = 60;
                             await cmd.ExecuteNonQueryAsync();
                         }

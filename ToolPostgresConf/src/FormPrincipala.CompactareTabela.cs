@@ -213,17 +213,17 @@ namespace ToolPostgresConf
                 lblStatus.Text = $"Compactare {tableInfo.FullName}...";
                 progressBar.Value = 25;
 
-                var result_compact = await compactor.CompactTableAsync(tableInfo.Schema, tableInfo.TableName, cts.Token);
+                var compactResult = await compactor.CompactTableAsync(tableInfo.Schema, tableInfo.TableName, cts.Token);
                 // CompactTableAsync reports a failure or a cancellation in its result instead of
                 // throwing, so both are raised here for the handlers below.
                 cts.Token.ThrowIfCancellationRequested();
-                if (!result_compact.Success) throw new InvalidOperationException(result_compact.ErrorMessage);
+                if (!compactResult.Success) throw new InvalidOperationException(compactResult.ErrorMessage);
 
                 progressBar.Value = 100;
                 lblProgressPct.Text = "100%";
 
-                string bytesRecovered = result_compact.BytesReclaimed > 0 
-                    ? FormatBytesCompact(result_compact.BytesReclaimed)
+                string bytesRecovered = compactResult.BytesReclaimed > 0 
+                    ? FormatBytesCompact(compactResult.BytesReclaimed)
                     : "0 B (tabela era deja compactă)";
                     
                 // The method label is inferred only from warning text that contains "VACUUM FULL".
@@ -237,8 +237,8 @@ namespace ToolPostgresConf
                 msg.AppendLine($"Tabelă: {tableInfo.FullName}");
                 msg.AppendLine($"Metodă: {method}");
                 msg.AppendLine($"Spațiu recuperat: {bytesRecovered}");
-                msg.AppendLine($"Indexi reconstruiți: {result_compact.IndexesRebuilt}");
-                msg.AppendLine($"Durată: {result_compact.Duration.TotalSeconds:F1} secunde");
+                msg.AppendLine($"Indexi reconstruiți: {compactResult.IndexesRebuilt}");
+                msg.AppendLine($"Durată: {compactResult.Duration.TotalSeconds:F1} secunde");
                 
                 // In the VACUUM FULL case only the first three warnings are scanned, and of those
                 // only the ones that mention dependencies are shown. Their fixed suffix is removed

@@ -62,7 +62,7 @@ namespace ToolPostgresConf
             config += "wal_compression = on\n";
             int coresGeqo = Environment.ProcessorCount;
             config += "geqo = on\n";
-            config += $"geqo_effort = 5\n";
+            config += "geqo_effort = 5\n";
             config += "geqo_generations = 0\n";  // 0 = auto, PostgreSQL calculeaza singur
             config += "geqo_pool_size = 0\n";    // 0 = auto, 2^(n+1) pentru n relatii
             config += "geqo_seed = 0\n";
@@ -97,24 +97,22 @@ namespace ToolPostgresConf
             int tempBuffersMin = ComputeTempBuffersTierMB(ramMB);
             // Aplicam maximul dintre slider si tier-ul minim
             int tempBuffersSecured = Math.Max(tempBuffersMin, tempBuffers);
-            long ramMBLocal = ramMB;
             // When the disk test ran, its result wins. Otherwise the disk type text is matched
             // case-insensitively for SSD, NVME or SOLID, and anything else is treated as HDD.
-            bool discEsteSSD3 = discTestat ? discEsteSSD : (textBoxTipDisc.Text.ToUpper().Contains("SSD") || textBoxTipDisc.Text.ToUpper().Contains("NVME") || textBoxTipDisc.Text.ToUpper().Contains("SOLID"));
+            bool esteSSD = discTestat ? discEsteSSD : (textBoxTipDisc.Text.ToUpper().Contains("SSD") || textBoxTipDisc.Text.ToUpper().Contains("NVME") || textBoxTipDisc.Text.ToUpper().Contains("SOLID"));
             string minParallelIndexSize;
             if (coresGeqo > 8) minParallelIndexSize = "2MB";
             else if (coresGeqo > 4) minParallelIndexSize = "4MB";
             else minParallelIndexSize = "8MB";
             string minParallelIndexSizeBlocks;
-            int coresAcryllic = coresGeqo;
-            if (coresAcryllic > 8) minParallelIndexSizeBlocks = "128kB";
-            else if (coresAcryllic > 4) minParallelIndexSizeBlocks = "256kB";
+            if (coresGeqo > 8) minParallelIndexSizeBlocks = "128kB";
+            else if (coresGeqo > 4) minParallelIndexSizeBlocks = "256kB";
             else minParallelIndexSizeBlocks = "512kB";
-            if (discEsteSSD3)
+            if (esteSSD)
             {
                 config += "bgwriter_delay = 100ms\n";
-                if (ramMBLocal >= 16384)      config += "bgwriter_lru_maxpages = 400\n";
-                else if (ramMBLocal >= 8192)  config += "bgwriter_lru_maxpages = 200\n";
+                if (ramMB >= 16384)      config += "bgwriter_lru_maxpages = 400\n";
+                else if (ramMB >= 8192)  config += "bgwriter_lru_maxpages = 200\n";
                 else                          config += "bgwriter_lru_maxpages = 100\n";
                 config += "bgwriter_lru_multiplier = 4.0\n";
             }
@@ -195,7 +193,7 @@ namespace ToolPostgresConf
             config += $"temp_buffers = {tempBuffers}MB\n";
             config += "wal_init_zero = on\n";
             config += "wal_recycle = on\n";
-            if (discEsteSSD3)
+            if (esteSSD)
                 config += "wal_writer_delay = 100ms\n";
             else
                 config += "wal_writer_delay = 200ms\n";
@@ -226,7 +224,7 @@ namespace ToolPostgresConf
             config += $"cursor_tuple_fraction = {cursorFraction}\n";
 
             // hash_mem_multiplier: tier by RAM (nu fix 2.0)
-            double hashMemMult = ramMBLocal >= 16384 ? 4.0 : (ramMBLocal >= 8192 ? 3.0 : 2.0);
+            double hashMemMult = ramMB >= 16384 ? 4.0 : (ramMB >= 8192 ? 3.0 : 2.0);
             // Invariant culture keeps a dot as the decimal separator. Under a comma-decimal
             // culture, "4,0" would not be a valid setting value.
             config += $"hash_mem_multiplier = {hashMemMult.ToString("F1", System.Globalization.CultureInfo.InvariantCulture)}\n";
@@ -280,12 +278,12 @@ namespace ToolPostgresConf
 
             // autovacuum_analyze + vacuum + insert scale factors: tier dupa RAM
             string analyzeScaleFactor, vacumScaleFactor, insertScaleFactor;
-            if (ramMBLocal > 32768) { analyzeScaleFactor = "0.01"; vacumScaleFactor = "0.02"; insertScaleFactor = "0.01"; }
-            else if (ramMBLocal >= 8192) { analyzeScaleFactor = "0.02"; vacumScaleFactor = "0.05"; insertScaleFactor = "0.02"; }
+            if (ramMB > 32768) { analyzeScaleFactor = "0.01"; vacumScaleFactor = "0.02"; insertScaleFactor = "0.01"; }
+            else if (ramMB >= 8192) { analyzeScaleFactor = "0.02"; vacumScaleFactor = "0.05"; insertScaleFactor = "0.02"; }
             else { analyzeScaleFactor = "0.05"; vacumScaleFactor = "0.1"; insertScaleFactor = "0.05"; }
 
-            int analyzeThreshold = ramMBLocal > 32768 ? 10 : 25;
-            int vacumAnalyzeThreshold = ramMBLocal >= 8192 ? 25 : 50;
+            int analyzeThreshold = ramMB > 32768 ? 10 : 25;
+            int vacumAnalyzeThreshold = ramMB >= 8192 ? 25 : 50;
 
             config += $"autovacuum_analyze_scale_factor = {analyzeScaleFactor}\n";
             config += $"autovacuum_analyze_threshold = {analyzeThreshold}\n";
@@ -305,7 +303,7 @@ namespace ToolPostgresConf
             // autovacuum_naptime: 10s productie normal, 5s doar high-traffic critic
             int autovacuumNaptime = maxConnections > 200 ? 5 : 10;
             config += $"autovacuum_naptime = {autovacuumNaptime}s\n";
-            config += $"autovacuum_vacuum_cost_delay = {(discEsteSSD3 ? "2ms" : "10ms")}\n";
+            config += $"autovacuum_vacuum_cost_delay = {(esteSSD ? "2ms" : "10ms")}\n";
 
             // --- AUTOVACUUM cost_limit: tier by RAM (evita autovacuum starvation) ---
             // Default PG 200 insuficient pentru DB >8GB: workers se starve, bloat acumuleaza
@@ -314,30 +312,30 @@ namespace ToolPostgresConf
             // The tiers are checked from largest RAM down, so 16 GB and up takes the first two
             // branches whatever the 8 GB tests say. An SSD gets the higher limit within each RAM
             // tier.
-            if (ramMBLocal >= 16384 && discEsteSSD3)
+            if (ramMB >= 16384 && esteSSD)
             {
                 autovacuumCostLimit = 2000;
-                autovacuumOptimProfile = $"productie mare SSD (RAM={ramMBLocal/1024}GB, SSD) | 10x default, SSD suporta I/O paralel";
+                autovacuumOptimProfile = $"productie mare SSD (RAM={ramMB/1024}GB, SSD) | 10x default, SSD suporta I/O paralel";
             }
-            else if (ramMBLocal >= 16384)
+            else if (ramMB >= 16384)
             {
                 autovacuumCostLimit = 1200;
-                autovacuumOptimProfile = $"productie mare HDD (RAM={ramMBLocal/1024}GB, HDD) | 6x default, conservator pt I/O disc";
+                autovacuumOptimProfile = $"productie mare HDD (RAM={ramMB/1024}GB, HDD) | 6x default, conservator pt I/O disc";
             }
-            else if (ramMBLocal >= 8192 && discEsteSSD3)
+            else if (ramMB >= 8192 && esteSSD)
             {
                 autovacuumCostLimit = 1200;
-                autovacuumOptimProfile = $"productie SSD (RAM={ramMBLocal/1024}GB, SSD) | 6x default";
+                autovacuumOptimProfile = $"productie SSD (RAM={ramMB/1024}GB, SSD) | 6x default";
             }
-            else if (ramMBLocal >= 8192)
+            else if (ramMB >= 8192)
             {
                 autovacuumCostLimit = 800;
-                autovacuumOptimProfile = $"productie HDD (RAM={ramMBLocal/1024}GB, HDD) | 4x default, protejeaza I/O disc";
+                autovacuumOptimProfile = $"productie HDD (RAM={ramMB/1024}GB, HDD) | 4x default, protejeaza I/O disc";
             }
             else
             {
                 autovacuumCostLimit = 400;
-                autovacuumOptimProfile = $"dezvoltare/test (RAM={ramMBLocal/1024}GB) | 2x default, resurse limitate";
+                autovacuumOptimProfile = $"dezvoltare/test (RAM={ramMB/1024}GB) | 2x default, resurse limitate";
             }
             config += $"autovacuum_vacuum_cost_limit = {autovacuumCostLimit}\n";
             config += $"# Profil autovacuum: {autovacuumOptimProfile}\n";
@@ -345,17 +343,17 @@ namespace ToolPostgresConf
             // --- AUTOVACUUM INSERT SETTINGS ---
             // autovacuum_vacuum_insert_*: vacuum pentru tabele cu multe INSERT-uri (PG 13+)
             config += $"autovacuum_vacuum_insert_scale_factor = {insertScaleFactor}\n";
-            int insertThreshold = ramMBLocal > 32768 ? 100 : (ramMBLocal >= 8192 ? 200 : 500);
+            int insertThreshold = ramMB > 32768 ? 100 : (ramMB >= 8192 ? 200 : 500);
             config += $"autovacuum_vacuum_insert_threshold = {insertThreshold}\n";
             config += $"autovacuum_vacuum_scale_factor = {vacumScaleFactor}\n";
             config += $"autovacuum_vacuum_threshold = {vacumAnalyzeThreshold}\n";
-            config += $"# Autovacuum scale: analyze={analyzeScaleFactor}/vacuum={vacumScaleFactor}/insert={insertScaleFactor} (RAM={ramMBLocal/1024}GB)\n";
+            config += $"# Autovacuum scale: analyze={analyzeScaleFactor}/vacuum={vacumScaleFactor}/insert={insertScaleFactor} (RAM={ramMB/1024}GB)\n";
 
             // autovacuum_work_mem: setat explicit, nu -1 (care mosteneste maintenance_work_mem)
             // autovacuum_work_mem mare = mai putine scanari de index per ciclu
             int autovacuumWorkMem;
-            if (ramMBLocal >= 16384)      autovacuumWorkMem = 512;    // 16GB+: autovacuum suporta mai multa memorie
-            else if (ramMBLocal >= 8192)  autovacuumWorkMem = 256;
+            if (ramMB >= 16384)      autovacuumWorkMem = 512;    // 16GB+: autovacuum suporta mai multa memorie
+            else if (ramMB >= 8192)  autovacuumWorkMem = 256;
             else                          autovacuumWorkMem = 128;
             config += $"autovacuum_work_mem = {autovacuumWorkMem}MB\n";
             // Total shows the worst case when every worker uses its full allowance. Example: 512
@@ -363,14 +361,14 @@ namespace ToolPostgresConf
             config += $"# autovacuum_work_mem: {autovacuumWorkMem}MB x {autovacuumWorkers} workers = {autovacuumWorkMem * autovacuumWorkers / 1024.0:F1}GB total (explicit, nu -1 care mosteneste maintenance_work_mem)\n";
 
             // Dynamic paging work_mem calc - always defined for logging context
-            double totalRAM = ramMBLocal;
+            double totalRAM = ramMB;
             double valoareSharedBuffers = (double)sharedBuffersNumericUpDown.Value;
             // Example: 16384 MB RAM, 4096 MB shared_buffers and 100 connections gives 12288 / 300
             // = 40.96, written as 40 MB. The result is clamped to 4..2047 MB before truncation.
             double dynamicWorkMem = (totalRAM - valoareSharedBuffers) / (maxConnections * 3);
             dynamicWorkMem = Math.Max(4, Math.Min(2047, dynamicWorkMem));
             config += $"work_mem = {(int)dynamicWorkMem}MB\n";
-            config += $"# work_mem: (RAM-shared_buffers)/(max_connections*3) = ({ramMBLocal}-{(int)valoareSharedBuffers})/({maxConnections}*3) = {(int)dynamicWorkMem}MB\n";
+            config += $"# work_mem: (RAM-shared_buffers)/(max_connections*3) = ({ramMB}-{(int)valoareSharedBuffers})/({maxConnections}*3) = {(int)dynamicWorkMem}MB\n";
             config += "# Sursa: Radu Marinescu, PostgresWorld 2025 — per operatie sort/hash, nu per conexiune\n";
             // Five operations per connection is the assumed worst case. For example, 100 x 5 x 40
             // MB = 19.5 GB, which the comment asks to keep under RAM.
@@ -379,20 +377,20 @@ namespace ToolPostgresConf
             config += $"effective_cache_size = {effectiveCacheSize}MB\n";
             int checkpointTimeout;
             string checkpointOptimProfile;
-            if (ramMBLocal >= 16384)
+            if (ramMB >= 16384)
             {
                 checkpointTimeout = 15;
-                checkpointOptimProfile = $"productie intensiva (RAM={ramMBLocal/1024}GB >= 16GB)";
+                checkpointOptimProfile = $"productie intensiva (RAM={ramMB/1024}GB >= 16GB)";
             }
-            else if (ramMBLocal >= 8192)
+            else if (ramMB >= 8192)
             {
                 checkpointTimeout = 10;
-                checkpointOptimProfile = $"productie (RAM={ramMBLocal/1024}GB >= 8GB)";
+                checkpointOptimProfile = $"productie (RAM={ramMB/1024}GB >= 8GB)";
             }
             else
             {
                 checkpointTimeout = 5;
-                checkpointOptimProfile = $"dezvoltare/test (RAM={ramMBLocal/1024}GB < 8GB)";
+                checkpointOptimProfile = $"dezvoltare/test (RAM={ramMB/1024}GB < 8GB)";
             }
             config += $"checkpoint_timeout = {checkpointTimeout}min\n";
             config += $"# Profil: {checkpointOptimProfile} | recomandat productie: 10-15min | creste la 15min pentru write-uri intensive\n";
@@ -403,22 +401,22 @@ namespace ToolPostgresConf
             config += $"min_wal_size = {minWalValue}MB\n";
             // wal_buffers - min(shared_buffers/32, 16-64MB), nu fix 16MB default
             int walBasedOnSB = (int)sharedBuffersNumericUpDown.Value / 32;
-            int walMaxBySize = ramMBLocal >= 16384 ? 64 : (ramMBLocal >= 8192 ? 32 : 16);
+            int walMaxBySize = ramMB >= 16384 ? 64 : (ramMB >= 8192 ? 32 : 16);
             // The upper bound comes from RAM (16/32/64 MB), and the lower bound is 1 MB when
             // shared_buffers is under 32 MB. Example: 4096 MB shared_buffers gives 128, capped to
             // 64 MB at 16 GB+ RAM.
             int walBuffers = Math.Max(1, Math.Min(walMaxBySize, walBasedOnSB));
             config += $"wal_buffers = {walBuffers}MB\n";
-            config += $"# wal_buffers: shared_buffers/32={walBasedOnSB}MB, limitat la {walMaxBySize}MB (profil RAM={ramMBLocal/1024}GB)\n";
+            config += $"# wal_buffers: shared_buffers/32={walBasedOnSB}MB, limitat la {walMaxBySize}MB (profil RAM={ramMB/1024}GB)\n";
             // default_statistics_target - tier by RAM (nu fix 200)
             int statsTargetTier;
-            if (ramMBLocal > 32768) statsTargetTier = 300;
-            else if (ramMBLocal >= 8192) statsTargetTier = 200;
+            if (ramMB > 32768) statsTargetTier = 300;
+            else if (ramMB >= 8192) statsTargetTier = 200;
             else statsTargetTier = 100;
             config += $"default_statistics_target = {statsTargetTier}\n";
             config += "seq_page_cost = 1.0\n";
             // random_page_cost - crucial for index usage in ERP
-            if (discEsteSSD3)
+            if (esteSSD)
             {
                 config += "random_page_cost = 1.1\n";
             }
@@ -519,9 +517,9 @@ namespace ToolPostgresConf
             int sharedBuffersInt = Convert.ToInt32(Math.Round(sharedBuffersNumericUpDown.Value));
             // The tier range is only reported in a comment. The written shared_buffers always
             // comes from the numeric control.
-            (int Min, int Default, int Max) sbRange = ComputeSharedBuffersRange(ramMBLocal);
+            (int Min, int Default, int Max) sbRange = ComputeSharedBuffersRange(ramMB);
             config += $"shared_buffers = {sharedBuffersInt}MB\n";
-            config += $"# Tier range pentru {ramMBLocal / 1024}GB RAM: {sbRange.Min}-{sbRange.Max}MB (default {sbRange.Default}MB). Sursa: EDB Harnessing Shared Buffers 2024 + pgdba.org 2025.\n";
+            config += $"# Tier range pentru {ramMB / 1024}GB RAM: {sbRange.Min}-{sbRange.Max}MB (default {sbRange.Default}MB). Sursa: EDB Harnessing Shared Buffers 2024 + pgdba.org 2025.\n";
             config += "listen_addresses = '*'\n";
             config += $"max_connections = {maxConnections}\n";
 
@@ -580,7 +578,7 @@ namespace ToolPostgresConf
             config += $"max_pred_locks_per_transaction = {dynamicLocksPerTransaction / 2}\n";
             config += "deadlock_timeout = 1s\n";
             config += "log_lock_waits = on\n";  // Critic: vizibilitate diagnosticare blocaje ERP
-            config += discEsteSSD3 ? "lock_timeout = 15s\n" : "lock_timeout = 30s\n";
+            config += esteSSD ? "lock_timeout = 15s\n" : "lock_timeout = 30s\n";
             // timeout-urile vor fi setate pe roluri specifice
             config += $"idle_in_transaction_session_timeout = 0\n";
             config += $"idle_session_timeout = 0\n";
@@ -646,23 +644,23 @@ namespace ToolPostgresConf
             string pgStatOptimProfile;
             // Tiers are computed even when the extension is missing, so the commented lines still
             // show the values to uncomment.
-            if (ramMBLocal >= 16384)
+            if (ramMB >= 16384)
             {
                 pgStatTrack = "all";
                 pgStatMax = 20000;
-                pgStatOptimProfile = $"productie mare (RAM={ramMBLocal/1024}GB >= 16GB) | track=all pentru vizibilitate completa functii/triggere";
+                pgStatOptimProfile = $"productie mare (RAM={ramMB/1024}GB >= 16GB) | track=all pentru vizibilitate completa functii/triggere";
             }
-            else if (ramMBLocal >= 8192)
+            else if (ramMB >= 8192)
             {
                 pgStatTrack = "all";
                 pgStatMax = 10000;
-                pgStatOptimProfile = $"productie (RAM={ramMBLocal/1024}GB >= 8GB) | track=all pentru vizibilitate completa functii/triggere";
+                pgStatOptimProfile = $"productie (RAM={ramMB/1024}GB >= 8GB) | track=all pentru vizibilitate completa functii/triggere";
             }
             else
             {
                 pgStatTrack = "top";
                 pgStatMax = 5000;
-                pgStatOptimProfile = $"dezvoltare/test (RAM={ramMBLocal/1024}GB < 8GB) | track=top pentru overhead redus";
+                pgStatOptimProfile = $"dezvoltare/test (RAM={ramMB/1024}GB < 8GB) | track=top pentru overhead redus";
             }
 
             if (pgStatAvailable)
@@ -684,9 +682,9 @@ namespace ToolPostgresConf
             int logMinDuration;
             // More RAM gives a lower slow-query threshold: 500 ms at 64 GB+, rising to 1500 ms
             // below 16 GB.
-            if (ramMBLocal >= 65536)      logMinDuration = 500;    // 64GB+: logheaza tot peste 500ms
-            else if (ramMBLocal >= 32768) logMinDuration = 750;    // 32-64GB: logheaza peste 750ms
-            else if (ramMBLocal >= 16384) logMinDuration = 1000;   // 16-32GB: standard
+            if (ramMB >= 65536)      logMinDuration = 500;    // 64GB+: logheaza tot peste 500ms
+            else if (ramMB >= 32768) logMinDuration = 750;    // 32-64GB: logheaza peste 750ms
+            else if (ramMB >= 16384) logMinDuration = 1000;   // 16-32GB: standard
             else                          logMinDuration = 1500;   // < 16GB: doar cele mai lente
             config += $"log_min_duration_statement = {logMinDuration}\n";
             config += "log_checkpoints = on\n";   // Critic: diagnosticare spike WAL
@@ -806,7 +804,7 @@ namespace ToolPostgresConf
 
                 if (raspunsVerificare == DialogResult.Yes)
                 {
-                    ValidateParametri(path, ramMBLocal, maxConnections);
+                    ValidateParametri(path, ramMB, maxConnections);
                     // This returns straight into validation, so the plain success message below is
                     // shown only when no server connection exists.
                     return; // Utilizatorul va reveni la UI
