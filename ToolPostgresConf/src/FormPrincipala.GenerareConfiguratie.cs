@@ -277,13 +277,13 @@ namespace ToolPostgresConf
             config += "autovacuum = on\n";
 
             // autovacuum_analyze + vacuum + insert scale factors: tier dupa RAM
-            string analyzeScaleFactor, vacumScaleFactor, insertScaleFactor;
-            if (ramMB > 32768) { analyzeScaleFactor = "0.01"; vacumScaleFactor = "0.02"; insertScaleFactor = "0.01"; }
-            else if (ramMB >= 8192) { analyzeScaleFactor = "0.02"; vacumScaleFactor = "0.05"; insertScaleFactor = "0.02"; }
-            else { analyzeScaleFactor = "0.05"; vacumScaleFactor = "0.1"; insertScaleFactor = "0.05"; }
+            string analyzeScaleFactor, vacuumScaleFactor, insertScaleFactor;
+            if (ramMB > 32768) { analyzeScaleFactor = "0.01"; vacuumScaleFactor = "0.02"; insertScaleFactor = "0.01"; }
+            else if (ramMB >= 8192) { analyzeScaleFactor = "0.02"; vacuumScaleFactor = "0.05"; insertScaleFactor = "0.02"; }
+            else { analyzeScaleFactor = "0.05"; vacuumScaleFactor = "0.1"; insertScaleFactor = "0.05"; }
 
             int analyzeThreshold = ramMB > 32768 ? 10 : 25;
-            int vacumAnalyzeThreshold = ramMB >= 8192 ? 25 : 50;
+            int vacuumThreshold = ramMB >= 8192 ? 25 : 50;
 
             config += $"autovacuum_analyze_scale_factor = {analyzeScaleFactor}\n";
             config += $"autovacuum_analyze_threshold = {analyzeThreshold}\n";
@@ -345,9 +345,9 @@ namespace ToolPostgresConf
             config += $"autovacuum_vacuum_insert_scale_factor = {insertScaleFactor}\n";
             int insertThreshold = ramMB > 32768 ? 100 : (ramMB >= 8192 ? 200 : 500);
             config += $"autovacuum_vacuum_insert_threshold = {insertThreshold}\n";
-            config += $"autovacuum_vacuum_scale_factor = {vacumScaleFactor}\n";
-            config += $"autovacuum_vacuum_threshold = {vacumAnalyzeThreshold}\n";
-            config += $"# Autovacuum scale: analyze={analyzeScaleFactor}/vacuum={vacumScaleFactor}/insert={insertScaleFactor} (RAM={ramMB/1024}GB)\n";
+            config += $"autovacuum_vacuum_scale_factor = {vacuumScaleFactor}\n";
+            config += $"autovacuum_vacuum_threshold = {vacuumThreshold}\n";
+            config += $"# Autovacuum scale: analyze={analyzeScaleFactor}/vacuum={vacuumScaleFactor}/insert={insertScaleFactor} (RAM={ramMB/1024}GB)\n";
 
             // autovacuum_work_mem: setat explicit, nu -1 (care mosteneste maintenance_work_mem)
             // autovacuum_work_mem mare = mai putine scanari de index per ciclu
@@ -480,7 +480,7 @@ namespace ToolPostgresConf
             }
             else
             {
-                config += $"synchronous_commit = off\n";
+                config += "synchronous_commit = off\n";
             }
 
             double totalRAMGB;
@@ -539,7 +539,7 @@ namespace ToolPostgresConf
                 config += $"# SSL dezactivat: lipsesc certificate ({(sslCertExists?"":"server.crt ")}{(sslKeyExists?"":"server.key ")}) din {directory}\n";
             }
 
-            // === BLOC 2: max_locks_per_transaction DINAMIC (bazat pe nr tabele detectate) ===
+            // === max_locks_per_transaction DINAMIC (bazat pe nr tabele detectate) ===
             int dynamicEstimatedTables = 0;
             // Any connection or query failure leaves the count at 0, which selects the fixed
             // default of 512 below.
@@ -584,14 +584,14 @@ namespace ToolPostgresConf
             config += $"idle_session_timeout = 0\n";
             config += $"statement_timeout = 0\n";
             config += "\n";
-            // BLOC 3A: TCP keepalives - detecteaza conexiuni moarte
+            // TCP keepalives - detecteaza conexiuni moarte
             config += "# Detectie conexiuni moarte (inlocuieste idle_in_transaction_session_timeout)\n";
             config += "tcp_keepalives_idle = 60\n";      // 60s idle inainte de prima sonda keepalive
             config += "tcp_keepalives_interval = 10\n";  // 10s intre sondele keepalive
             // Detection time is 60s idle plus 3 probes x 10s, about 90s, before a silent peer is
             // dropped.
             config += "tcp_keepalives_count = 3\n";       // 3 sonde fara raspuns = conexiune moarta (~90s detectie)
-            // BLOC 3B: client_connection_check_interval - DOAR Linux
+            // client_connection_check_interval - DOAR Linux
             if (!rBWindows.Checked)
             {
                 config += "client_connection_check_interval = 5000\n";  // Linux: detect client disconnect early

@@ -566,7 +566,7 @@ namespace ToolPostgresConf
         private void btnSpatiuUtilizat_Click(object sender, EventArgs e)
         {
             showingSQLAnalysis = false; // Reset tracking - not SQL View
-            showingSpaceUtilization = false; // Reset new tracking flag
+            showingSpaceUtilization = false; // Reset tracking flag
             errorDetailsByRow.Clear();
            
             // Clear grid
@@ -673,7 +673,7 @@ namespace ToolPostgresConf
 
                 // Set only after every row has loaded, and cleared again in the catch. A partly
                 // filled grid from a failed run is therefore never marked as the space view.
-                showingSpaceUtilization = true; // Set new tracking flag
+                showingSpaceUtilization = true; // Set tracking flag
 
                 connection.Close();
             }
