@@ -533,7 +533,6 @@ namespace ToolPostgresConf
             }
         }
 
-
         private void btnSpatiuUtilizat_Leave(object sender, EventArgs e)
         {
 

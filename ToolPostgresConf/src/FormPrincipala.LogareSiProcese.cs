@@ -538,7 +538,6 @@ namespace ToolPostgresConf
                             reader[8] // durata
                         );
 
-
                         // Column 0 is the pid column from the SELECT above.
                         if (!reader.IsDBNull(0)) // Pid-ul
                         {
@@ -561,7 +560,6 @@ namespace ToolPostgresConf
 
             return;
         }
-
 
         private void btnSpatiuUtilizat_Click(object sender, EventArgs e)
         {
@@ -714,7 +712,6 @@ namespace ToolPostgresConf
                 // failure icon and disables the query controls.
                 DbConnectionManager.Initialize(connectionString);
 
-               
                 //Conexiune noua
                 if (!Flags.EsteConectat)
                 {

@@ -6,7 +6,6 @@ namespace ToolPostgresConf
     public partial class FormPrincipala : Form
     {
 
-
         private void Form1_Load(object sender, EventArgs e)
         {
             // ==================== BLOCARE DUPĂ DATA EXPIRĂRII ====================
@@ -27,7 +26,6 @@ namespace ToolPostgresConf
                 return;
             }
 
-
             AflaDatePC();
 
             // Initial values are set before the handlers below are attached, so they raise no
@@ -45,7 +43,6 @@ namespace ToolPostgresConf
             tBUtilizator.Text = "postgres";
             tBParola.Text = "";
             tBPort.Text = "5432";
-
 
             comboBoxHugePages.SelectedIndex = 1;
             comboBoxHugePages.Enabled = true;
@@ -65,10 +62,7 @@ namespace ToolPostgresConf
             dataGridViewProcese.CellClick += dataGridViewProcese_CellClick;
         }
 
-
         // Returnează valoarea DBMS fraction pentru cursor_tuple_fraction.
-
-
 
         private string GetCursorTupleFraction()
         {
@@ -81,7 +75,6 @@ namespace ToolPostgresConf
             };
         }
 
-
         // Returnează numele profilului selectat (pentru audit în pgc_ancora).
         private string GetCursorProfilNume()
         {
@@ -90,11 +83,6 @@ namespace ToolPostgresConf
             return comboBoxCursorProfil?.SelectedItem?.ToString()
                    ?? "Rapoarte - full scan (1.0)";
         }
-
-
-
-
-
 
         // Întoarce valoarea recomandată pentru temp_buffers (MB) în funcție de RAM.
         private int ComputeTempBuffersTierMB(long ramMB)
@@ -106,8 +94,6 @@ namespace ToolPostgresConf
             if (ramGB <= 128) return 32;
             return 64;
         }
-
-
 
         // Formula non-PGB (pos=1):
         //   mc = useri + 10
@@ -125,11 +111,6 @@ namespace ToolPostgresConf
             // and 5 users give 15, raised to 20.
             return Math.Max(20, Math.Min(500, mc));
         }
-
-
-
-
-
 
         private void RecomputeMaxConnections()
         {
@@ -159,7 +140,6 @@ namespace ToolPostgresConf
                     : $"→ max_connections = {useri} + 10 admin = {recomandat}";
             }
         }
-
 
         private void AdaugaLinkuri()
         {
@@ -300,7 +280,6 @@ namespace ToolPostgresConf
             }
             return $"{bytes} bytes";
         }
-
 
         /// <summary>
         /// Measures write and read speed on the disk that holds the PostgreSQL data directory, or
@@ -504,8 +483,6 @@ namespace ToolPostgresConf
                         File.Delete(testFile);
                 }
 
-
-
                 // === TEST CITIRE (sequencial optimizat) ===
                 var readSpeedsOnly = new List<double>();
                 // The file is written once, without timing, so every read run reads the same 100
@@ -558,7 +535,6 @@ namespace ToolPostgresConf
                     Application.DoEvents();
                 }
 
-
                 // === CALCUL MEDIE (excludem primul test - cold cache) ===
                 double writeAvg = writeSpeeds.Count > 1
                     ? writeSpeeds.Skip(1).Average()  // Excludem #1
@@ -570,10 +546,6 @@ namespace ToolPostgresConf
 
                 textBoxVitezaScriereDisc.Text = FormatSpeed(writeAvg);
                 textBoxVitezaCitireDisc.Text = FormatSpeed(readAvg);
-
-
-
-
 
                 // === DETECTARE TIP STOCARE (pentru discul PostgreSQL detectat) ===
                 var wmiResult = DetectDiskTypeFromWMI(driveInfo.Name.TrimEnd('\\'));
@@ -1070,7 +1042,6 @@ namespace ToolPostgresConf
             return (tipStocare, tipDiscDetaliu, esteSSD);
         }
 
-
         private static (int min, int recomandat, int max) ComputeSharedBuffersRange(double ramMB)
         {
             int r, rMax, rDefault;
@@ -1108,9 +1079,6 @@ namespace ToolPostgresConf
             // rDefault is the upper limit.
             return (r, rMax, rDefault);
         }
-
-
-
 
         /// <summary>
         /// Versiunea auto-calculată: 0.lună.săptămână – independentă de .csproj.
@@ -1153,7 +1121,6 @@ namespace ToolPostgresConf
 
             // Used RAM is total minus available, both in MB.
             textBoxMemorieRAMOcupata.Text = ((float)totalMemory - availableMemory).ToString();
-
 
             var sbRange = ComputeSharedBuffersRange(totalMemory);
 

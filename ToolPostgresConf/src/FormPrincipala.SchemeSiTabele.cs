@@ -29,7 +29,6 @@ namespace ToolPostgresConf
             try
             {
 
-
                 using (var cmd = new NpgsqlCommand(query, DbConnectionManager.GetConnection()))
                 using (var reader = cmd.ExecuteReader(CommandBehavior.Default))
                 {
@@ -111,7 +110,6 @@ namespace ToolPostgresConf
                     }
                 }
 
-
             }
             catch (Exception ex)
             {
@@ -139,7 +137,6 @@ namespace ToolPostgresConf
                 {
                     // Execute all vacuum commands in the selected column
                     ExecuteAllVacuumCommands(e.ColumnIndex);
-
 
                     return; // Don't perform normal copying
                 }
@@ -190,7 +187,6 @@ namespace ToolPostgresConf
             var searchPath = comboBoxFirme.SelectedItem?.ToString();
             try
             {
-
 
                 using var connection = new NpgsqlConnection(GetConnectionString());
                 connection.Open();
@@ -265,7 +261,6 @@ namespace ToolPostgresConf
             try
             {
 
-
                 using var connection = new NpgsqlConnection(GetConnectionString());
                 connection.Open();
                 using var cmdTablesNames = new NpgsqlCommand
@@ -320,7 +315,6 @@ namespace ToolPostgresConf
 
                 connection.Close();
 
-
             }
 
             catch (Exception exp)
@@ -350,7 +344,6 @@ namespace ToolPostgresConf
             Cursor.Current = Cursors.WaitCursor;
             try
             {
-
 
                 using var connection = new NpgsqlConnection(GetConnectionString());
                 connection.Open();

@@ -111,7 +111,6 @@ namespace ToolPostgresConf
             _ => null
           };
 
-
           string val64GB = dr[0].ToString() switch
           {
             "max_connections" => "150",
@@ -127,7 +126,6 @@ namespace ToolPostgresConf
             "log_min_duration_statement" => "750",
             _ => null
           };
-
 
           string val128GB = dr[0].ToString() switch
           {
@@ -160,7 +158,6 @@ namespace ToolPostgresConf
 
         conn.Close();
       }
-
 
       catch (Exception ex)
       {

@@ -291,7 +291,6 @@ namespace PGConf
             return $"{hours}h {mins}m {secs}s";
         }
 
-
         private void CreateCharts()
         {
             CreateUtilizatoriChart();
@@ -763,7 +762,6 @@ namespace PGConf
 
             chartTrend.TooltipPosition = TooltipPosition.Top;
         }
-
 
         /// <summary>
         /// Saves the chart on the visible tab as a PNG at its current on-screen size.
