@@ -1,7 +1,7 @@
 #nullable disable // Suppress CS8632 annotation-in-nullable-context warnings
 
 // ============================================================
-//  ToolPostgresConf — PGConfForm_Main_DBCheck.cs
+//  ToolPostgresConf — FormPrincipala.CompactareScanare.cs
 //  Scanarea Database Check / PgCompactTable din FormPrincipala.
 // ============================================================
 
