@@ -295,9 +295,9 @@ public partial class FormPrincipala : Form
         // Detectează conexiuni moarte în timpul execuției unei query
         // Linux: 5000 = 5 secunde
         // Windows: 0 = dezactivat
-        var ccci = rBWindows.Checked ? "0" : "5000";
-        var cciComment = rBWindows.Checked ? "0 (Windows: nu suporta poll/epoll)" : "5000ms (PG 14+)";
-        parametri.Add(("client_connection_check_interval", "TCP KEEPALIVES", ccci, cciComment));
+        var clientConnCheckInterval = rBWindows.Checked ? "0" : "5000";
+        var clientConnCheckComment = rBWindows.Checked ? "0 (Windows: nu suporta poll/epoll)" : "5000ms (PG 14+)";
+        parametri.Add(("client_connection_check_interval", "TCP KEEPALIVES", clientConnCheckInterval, clientConnCheckComment));
 
         // GRUP: AUTOVACUUM
         parametri.Add(("autovacuum", "AUTOVACUUM", "on", "on"));
@@ -481,14 +481,14 @@ public partial class FormPrincipala : Form
                 return ("OK", "Fără modificare", "galben");
             if (tradeoffParams.Contains(paramName))
             {
-                var trOff = paramName switch
+                var tradeoff = paramName switch
                 {
                     "wal_compression" => "Trade-off: on=↓I/O ↑CPU, off=↓CPU ↑I/O",
                     "synchronous_commit" => "Trade-off: on=sigur, off=rapid dar risc",
                     "huge_pages" => "Necesită config OS",
                     _ => "Depinde de context"
                 };
-                return ("ℹ Info", trOff, "galben");
+                return ("ℹ Info", tradeoff, "galben");
             }
 
             return ("≠ Diferit", "Schimbă în: " + valRecomandataRaw, "rosu");

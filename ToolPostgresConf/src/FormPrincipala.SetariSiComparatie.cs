@@ -597,7 +597,7 @@ namespace ToolPostgresConf
         }
 
         // Citește conținutul actual
-        string contenut = System.IO.File.ReadAllText(confPath);
+        string continut = System.IO.File.ReadAllText(confPath);
 
         // Formatează valoarea corect pentru postgresql.conf
         string sqlValue = FormatSqlValue(paramName, valoareRecomandata);
@@ -613,10 +613,10 @@ namespace ToolPostgresConf
         // Multiline makes ^ and $ match at each line, so every line setting this parameter is
         // rewritten, commented ones included. That uncomments an entry such as "#work_mem = 4MB"
         // in place rather than leaving it and adding a duplicate.
-        if (regexLine.IsMatch(contenut))
+        if (regexLine.IsMatch(continut))
         {
           // Parametrul există - ÎNLOCUIEȘTE-L
-          contenut = regexLine.Replace(contenut, newLine);
+          continut = regexLine.Replace(continut, newLine);
 
           MessageBox.Show(
               $"Parametrul a fost actualizat în postgresql.conf:\n\n{newLine}",
@@ -627,7 +627,7 @@ namespace ToolPostgresConf
         else
         {
           // Parametrul NU există - ADAUGĂ la sfârșit
-          contenut += $"\n# Adăugat de PGConf la {System.DateTime.Now:yyyy-MM-dd HH:mm}\n{newLine}\n";
+          continut += $"\n# Adăugat de PGConf la {System.DateTime.Now:yyyy-MM-dd HH:mm}\n{newLine}\n";
 
           MessageBox.Show(
               $"Parametrul a fost adăugat în postgresql.conf:\n\n{newLine}",
@@ -637,7 +637,7 @@ namespace ToolPostgresConf
         }
 
         // Scrie înapoi
-        System.IO.File.WriteAllText(confPath, contenut);
+        System.IO.File.WriteAllText(confPath, continut);
       }
       catch (Exception ex)
       {
