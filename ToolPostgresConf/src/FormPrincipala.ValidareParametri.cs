@@ -191,12 +191,12 @@ namespace ToolPostgresConf
                                 // The value goes through set_config with is_local = true inside a
                                 // transaction that is always rolled back, so the server parses and
                                 // range-checks it without keeping it for the session.
-                                using var T = conn.BeginTransaction();
-                                using var cmd = new NpgsqlCommand("SELECT set_config(@name, @value, true)", conn) { Transaction = T };
+                                using var transaction = conn.BeginTransaction();
+                                using var cmd = new NpgsqlCommand("SELECT set_config(@name, @value, true)", conn) { Transaction = transaction };
                                 cmd.Parameters.AddWithValue("name", param);
                                 cmd.Parameters.AddWithValue("value", value);
                                 cmd.ExecuteNonQuery();
-                                T.Rollback();
+                                transaction.Rollback();
                                 rezultate.Add((param, valueRaw, "OK", $"Validat prin SET LOCAL (context: {context}, actual: {actualSetting}{unit})"));
                             }
                             catch (Exception ex)
