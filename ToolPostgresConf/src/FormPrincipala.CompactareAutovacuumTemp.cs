@@ -7,7 +7,7 @@ namespace ToolPostgresConf
     private sealed partial class FereastraCompactare
     {
         /// <summary>
-        /// Creează și inițializează fereastra principală cu dashboard PostgreSQL.
+        /// La deschiderea ferestrei de compactare: conectează și încarcă dashboard-ul PostgreSQL.
         /// </summary>
         internal async void OnFormLoad(object? sender, EventArgs e)
         {
